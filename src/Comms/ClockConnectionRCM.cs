@@ -117,13 +117,13 @@ namespace Comms
             connectionInfo = info;
 
             if (info.BroadcastOnly)
-                clockAddress = IPAddress.Broadcast;
+                clockAddress = Helpers.BroadcastAddress;
             else
             {
                 clockAddress = Helpers.StringToEP(info.RemoteAddress, 0).Address;
             }
 
-            if (clockAddress.Equals (IPAddress.Broadcast))
+            if (clockAddress.Equals (Helpers.BroadcastAddress))
                 lastKnownClockAddress = null;
             else
             {
@@ -448,7 +448,7 @@ namespace Comms
                                  * configured address - So check if this new address is on the remote network */
                                 if (ClockDiscovery.is_on_remote_network(new IPEndPoint(switchingToAddress, 0),
                                     localEndPoint.Address, ClockDiscovery.get_netmask(localEndPoint.Address)))
-                                        switchingToAddress = IPAddress.Broadcast;
+                                        switchingToAddress = Helpers.BroadcastAddress;
                             }
                             
                         }
@@ -456,7 +456,7 @@ namespace Comms
                         {
                             /* At present we don't know what address to expect next, so use only broadcast */
                             if (t.Value.Bool)
-                                switchingToAddress = IPAddress.Broadcast;
+                                switchingToAddress = Helpers.BroadcastAddress;
                         }
 
                         thing = translator.objects[t.Key];
@@ -509,7 +509,7 @@ namespace Comms
                         case 0x88:
                         case 0x99:
                             enterLoader = true;
-                            switchingToAddress = IPAddress.Broadcast;
+                            switchingToAddress = Helpers.BroadcastAddress;
                             break;
 
                         case 85:
@@ -597,18 +597,18 @@ namespace Comms
                         // adopted only if it is on the local subnet.
                         if (switchingToAddress != null)
                         {
-                            atBroadcast = switchingToAddress.Equals(IPAddress.Broadcast);
+                            atBroadcast = switchingToAddress.Equals(Helpers.BroadcastAddress);
                             clockAddress = switchingToAddress;
                             connectionInfo.RemoteAddress = string.Format("{0}:9997", clockAddress.ToString());
 
-                            if (switchingToAddress.Equals(IPAddress.Broadcast))
+                            if (switchingToAddress.Equals(Helpers.BroadcastAddress))
                             {
                                 switchingToAddress = null;
                             }
                             else
                             {
                                 connectionInfo.BroadcastOnly = true;
-                                switchingToAddress = IPAddress.Broadcast;
+                                switchingToAddress = Helpers.BroadcastAddress;
                             }
                         }
 
@@ -1353,7 +1353,7 @@ namespace Comms
                                 if (ClockDiscovery.is_on_local_network(responseEvent.Address, localEndPoint.Address))
                                     nextAddress = responseEvent.Address;
                                 else
-                                    nextAddress = IPAddress.Broadcast;
+                                    nextAddress = Helpers.BroadcastAddress;
                             }
 
                             ObmeLix.Logger.debug.dprint("rediscover: candidate {1} {2}", nextAddress.ToString(), info.Model);
@@ -1364,7 +1364,7 @@ namespace Comms
                                 connectionInfo = info;
                                 versions = new ClockConnectionInfo.NewVersionBreakdown(info.Model);
 
-                                if (nextAddress.Equals (IPAddress.Broadcast))
+                                if (nextAddress.Equals (Helpers.BroadcastAddress))
                                     connectionInfo.BroadcastOnly = true;
 
                                 clockAddress = nextAddress;
@@ -1426,7 +1426,7 @@ namespace Comms
                     broadcast = lastKnownClockAddress;
                 }
                 else {
-                    broadcast = IPAddress.Broadcast;
+                    broadcast = Helpers.BroadcastAddress;
                 }
  
                 if ((kind & REDISCOVER_MAINLINE) == REDISCOVER_MAINLINE)

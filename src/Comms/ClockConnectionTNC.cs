@@ -741,7 +741,7 @@ namespace Comms {
 							buf = udp.EndReceive(udpAsync, ref remote);
 							if (passiveDiscovery) {
 								passiveDiscovery = false;
-								if (clockAddress.Address.Equals(IPAddress.Broadcast) && !ClockDiscovery.is_on_remote_network(remote, localAddress.Address, ClockDiscovery.get_netmask(localAddress.Address))) {
+								if (clockAddress.Address.Equals(Helpers.BroadcastAddress) && !ClockDiscovery.is_on_remote_network(remote, localAddress.Address, ClockDiscovery.get_netmask(localAddress.Address))) {
 									clockAddress.Address = new IPAddress(remote.Address.GetAddressBytes());
 									connectionInfo.BroadcastOnly = false;
 									connectionInfo.RemoteAddress = clockAddress.ToString();
@@ -1017,7 +1017,7 @@ namespace Comms {
 			add_default_objects();
 			if ((info.Protocol & 0x7c) != 0) {
 				if (info.BroadcastOnly) {
-					clockAddress = Helpers.StringToEP(IPAddress.Broadcast.ToString(), 9997);
+					clockAddress = Helpers.StringToEP(Helpers.BroadcastAddress.ToString(), 9997);
 				} else {
 					clockAddress = Helpers.StringToEP(info.RemoteAddress, 9997);
 				}
@@ -1805,7 +1805,7 @@ namespace Comms {
 						ClockDiscovery.is_on_remote_network(clockAddress, localAddress.Address, ClockDiscovery.get_netmask(localAddress.Address)))) {
 						passiveDiscovery = true;
 						connectionInfo.BroadcastOnly = true;
-						clockAddress.Address = IPAddress.Broadcast;
+						clockAddress.Address = Helpers.BroadcastAddress;
 					}
 					connectionInfo.RemoteAddress = setNewAddress.ToString();
 				}

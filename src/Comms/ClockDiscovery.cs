@@ -203,7 +203,7 @@ namespace Comms
             BerEncoder enc = new BerEncoder();
             foreach (BerElement e in pkt)
                 enc.Encode(s, e);
-            return s.GetBuffer();
+            return s.ToArray();
             }
 
         public static byte[] BuildLegacyDiscovery(string uniqueId, Byte cmd, bool encrypted)
@@ -394,7 +394,7 @@ namespace Comms
                             eh = new IPEndPoint(IPAddress.Any, 0);
                         IPEndPoint ep = Helpers.StringToEP(info.RemoteAddress, RCM_PORT);
                         if (info.BroadcastOnly)
-                            ep.Address = IPAddress.Broadcast;
+                            ep.Address = Helpers.BroadcastAddress;
 
                         u = new UdpClient(eh);
                         while (count < i)
@@ -600,7 +600,7 @@ namespace Comms
                         if (targetIP != null && (count & 1) == 0)
                             dip = new IPAddress(targetIP.GetAddressBytes());
                         else
-                            dip = IPAddress.Broadcast;
+                            dip = Helpers.BroadcastAddress;
                         sock.state.dest = dip;
                         if ((protocolMask & PROTOCOL_TNC) != 0)
                             {
@@ -655,7 +655,7 @@ namespace Comms
                                         }
                                     IPEndPoint ep = Helpers.StringToEP(dinfo.info.RemoteAddress, RCM_PORT);
                                     if (dinfo.info.BroadcastOnly)
-                                        ep.Address = IPAddress.Broadcast;
+                                        ep.Address = Helpers.BroadcastAddress;
                                     cli.Send(dinfo.request, dinfo.request.Length, ep);
                                     }
                                 else
@@ -725,7 +725,7 @@ namespace Comms
                                 IPEndPoint epc = ep == null ? null : new IPEndPoint(ep.Address, ep.Port);
                                 bool targeting = false;
                                 if (st != null)
-                                    targeting = (st.dest != null && !st.dest.Equals(IPAddress.Broadcast));
+                                    targeting = (st.dest != null && !st.dest.Equals(Helpers.BroadcastAddress));
 
                                 info = ProcessDiscoveryResult(ChosenClocks, client, jobs[result].Result, protocol, epc, sp == null ? null : sp.PortName);
                                 if (info != null)
@@ -1325,6 +1325,7 @@ namespace Comms
             {
             var s = new List<string>();
 
+            try { // Mono has no WMI (the searcher throws NotImplementedException): no ports are listed there
             // The ClassGuid selects devices in the Ports (COM & LPT) class.
             using (ManagementObjectSearcher moSearch = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_PnPEntity WHERE ClassGuid=\"{4d36e978-e325-11ce-bfc1-08002be10318}\""))
                 {
@@ -1390,6 +1391,7 @@ namespace Comms
                         s.Add('#' + portNm);
                     }
                 }
+            } catch (NotImplementedException) { }
 
             return s;
             }

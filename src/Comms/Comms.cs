@@ -10,49 +10,6 @@ using System.Windows.Threading;
 using System.Windows.Forms;
 using KAV;
 
-namespace Comms {
-	public enum Result
-	{
-		/// <summary>
-		/// Zero is success, PENDING is the only positive value, and all failures are negative.
-		/// </summary>
-		PENDING = 1,
-		OK = 0,
-
-		UNKNOWN = -1,
-		EICS_INVALID_KEY	 = -2,
-		EICS_UNSUPPORTED = -3,
-		EICS_ERROR_RESULT = -4,
-		EICS_INVALID_STATE = -5,
-		EICS_INIT_FAIL = -6,
-		EICS_INVALID_PARAMS = -7,
-
-		UNIMPLEMENTED = -8,
-		BROKEN_PIPE = -9,
-		PERMISSION_DENIED = -10,
-		CANT_OPEN_FILE = -11,
-
-		IDENT_MISSING = -12,
-		IDENT_TOO_SMALL = -13,
-		IDENT_INVALID = -14,
-		CHECKSUM_MISMATCH = -15,
-		NO_FILE_DATA = -16
-	};
-
-	/// <summary>
-	/// Ordered so that values below LOGIN_OK are not logged in and LOGIN_ADMIN is the highest
-	/// level.
-	/// </summary>
-	public enum LoginStatus
-	{
-		LOGIN_OFFLINE = -3,
-		LOGIN_LOCKED_OUT = -2,
-		LOGIN_FAILED = -1,
-		LOGIN_OK = 0,
-		LOGIN_ADMIN = 1
-	};
-}
-
 namespace Comms
 {
 	using PairList = List<KeyValuePair<string, KavElement>>;

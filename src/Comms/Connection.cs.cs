@@ -6,6 +6,7 @@ namespace Comms
     internal enum AuthenticationMethod
     {
         AUTH_NONE = 0,
+        NONE = AUTH_NONE,
         AUTH_MD5 = 1,
         AUTH_SHA = 2
     }
@@ -48,7 +49,8 @@ namespace Comms
         NO_RELOGIN = 0,
         COLD = 1,
         WARM = 2,
-        HOT = 3
+        HOT = 3,
+        RL_SESSION = 4
     }
 
     /// <summary>
@@ -57,6 +59,8 @@ namespace Comms
     internal enum Result
     {
         SUCCESS = 0,
+        OK = SUCCESS,
+        Success = SUCCESS,
         BAD_OBJECT = 1,
         AUTH_FAILURE = 2,
         NO_ACCESS = 3,

@@ -116,7 +116,7 @@ namespace Comms
 					    info.Protocol == (byte)ClockDiscovery.ProtocolMask.BroadcastOnly) {
 						removals.Add (lvi);
 					} else {
-						var r = disco.QueryClock (info.Protocol, info.RemoteAddress, 1).Result;
+						var r = disco.QueryClock (info.Protocol, info.RemoteAddress, 1000).Result;
 						if (r != null) {
 							var j = info.RemoteAddress.LastIndexOf (':');
 							var addr = j != -1 ? info.RemoteAddress.Substring (0, j) : info.RemoteAddress;

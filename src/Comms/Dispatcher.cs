@@ -6,9 +6,8 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using KAV;
-using KAV.AdvancedConfig;
+using static KAV.AdvancedConfig;
 using ObmeLix;
-using SolrenorUtilities;
 
 namespace Comms
 {
@@ -744,6 +743,7 @@ namespace Comms
 					{
 						tact.result = transactionResult = Result.PROTOCOL_ERROR;
 						tact.ev.Set();
+						return true;
 					}
 					// remove in local arglist
 					int i;

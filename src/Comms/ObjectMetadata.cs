@@ -13,6 +13,12 @@ namespace Comms
 	/// </summary>
 	class ObjectMetadata : Dictionary<ObjectName, ObjectInfo>
 	{
+		/// <summary>Rights under the names the tabs compare them with.</summary>
+		public static class Access
+		{
+			public const KavElement.AccessType None = KavElement.AccessType.None;
+		}
+
 		Dictionary<uint, ObjectName> objIndex = new Dictionary<uint, ObjectName>();
 		SortedSet<uint> FlagObjects = new SortedSet<uint>();
 
@@ -308,7 +314,7 @@ namespace Comms
 			return true;
 		}
 
-		public KavElement.AccessType GetAccess(ObjectName id, int dev)
+		public KavElement.AccessType GetAccess(ObjectName id, int dev = 0)
 		{
 			ObjectInfo info;
 

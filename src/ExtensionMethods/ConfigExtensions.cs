@@ -1,11 +1,30 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Forms;
 
 namespace ExtensionMethods
 {
     public static class ConfigExtensions
     {
+        /// <summary>
+        /// Compare two whole arrays item by item
+        /// </summary>
+        public static bool Compare<T>(this T[] c, T[] c2)
+        {
+            return (c == null || c2 == null) ? c == c2 : c.Length == c2.Length && c.Compare(c2, 0);
+        }
+
+        public static void ControlVisible(this Control c, bool visible) { c.Visible = visible; }
+
+        public static void ControlEnabled(this Control c, bool enabled) { c.Enabled = enabled; }
+
+        public static void ControlTag(this Control c, bool tag) { c.Tag = tag; }
+
+        public static void ControlText(this Control c, string text) { c.Text = text; }
+
+        public static void AddItem(this ListView list, ListViewItem item) { list.Items.Add(item); }
+
         /// <summary>
         /// Compare an array section against another array section
         /// </summary>

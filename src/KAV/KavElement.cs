@@ -22,7 +22,22 @@ namespace KAV {
 			None        = 0,
 			ReadOnly    = 1,
 			ReadWrite   = 3,
+			NoAccess    = None,
+			NotAccessable = None,
+			NotVisible  = None,
+			Read        = ReadOnly,
 		};
+
+		/// <summary>
+		/// Where a value came from, or-ed together into the tag of KavSet.SetAccess; above the
+		/// 16-bit object ids.
+		/// </summary>
+		public static class SourceSubsystem
+		{
+			public const uint ConfigTool = 0x00100000;
+			public const uint ValueSet   = 0x00200000;
+			public const uint Network    = 0x00400000;
+		}
 
         public enum Base
         {

@@ -452,6 +452,11 @@ namespace KAV
         /// <summary>
         /// 指定キーの中で最大の KavElement.AccessType を返す。
         /// </summary>
+        public KavElement.AccessType MaximumAccess(params string[] keys)
+        {
+            return MaximumAccess((IEnumerable<string>)keys);
+        }
+
         public KavElement.AccessType MaximumAccess(IEnumerable<string> keys)
         {
             KavElement.AccessType work = KavElement.AccessType.None;

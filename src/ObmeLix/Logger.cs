@@ -12,7 +12,7 @@ namespace ObmeLix
         private String logFileName;
         private Stopwatch runTime;
 
-        public static Logger debug;
+        public static Logger debug = new Logger("debug.log");
 
         public Logger(string logFile)
         {

@@ -3,7 +3,7 @@ namespace ValvaVia
 	using ApplicationBranding;
 	using Comms;
 	using CommonForms;
-	using HelpDictionary;
+	using static ValvaVia.HelpDictionary;
 	using KAV;
 	using ListViewSorter;
 	using System;

@@ -2,7 +2,7 @@ using KAV;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Solrenor.Comms;
+using Comms;
 
 namespace Solrenor.Config
 {

@@ -198,7 +198,7 @@ namespace Solrenor.Controls
         /// <summary>
         /// Analog hides this control entirely. Both digital types show it and set the hour format.
         /// </summary>
-        public void setup( ctrl_deligate.ClickDelegate OnClick, ClockType clockType, TimeChanged updateTime)
+        public void setup( ctrl_deligate.ClickDelegate OnClick, ClockType clockType, TimeChanged updateTime = null)
         {
             MyClickDelegate = OnClick;
             MyTimeChanged = updateTime;

@@ -33,7 +33,7 @@ namespace Solrenor.UnitWindow
         /// A null alarms argument registers every alarm type. An array holding the same type twice
         /// throws on the second Add, because the element keys must be unique.
         /// </summary>
-        public AlarmNoConfigPort(string name, KavSet config, HasChanged changed, AlarmType [] alarms = null) : base(config)
+        public AlarmNoConfigPort(string name, KavSet config, HasChanged changed, params AlarmType [] alarms) : base(config)
         {
 
             InitializeComponent();

@@ -5,11 +5,9 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 
-using STim.KavFormatter;
 using KAV;
 
-using Solrenor.Comms;
-using Solrenor.CommsDevices;
+using Comms;
 using Solrenor.Controls;
 using Solrenor.Windows;
 

@@ -67,10 +67,10 @@ namespace Solrenor.UnitWindow
                 snr_names.Add(string.Format("satellite.signal_to_noise.{0}", i));
             }
 
-            MyDynamicElements.Add("SatVisibility", new UserElement(null, UserElement.pollSpeed.Slow, names.ToArray(), null));
+            MyDynamicElements.Add("SatVisibility", new UserElement(null, UserElement.pollSpeed.Slow, names.ToArray(), (Control[])null));
             // SNR is polled fast and position and ephemeris slowly, which is why they are separate
             // elements.
-            MyDynamicElements.Add("SatSnr", new UserElement(null, UserElement.pollSpeed.Fast, snr_names.ToArray(), null));
+            MyDynamicElements.Add("SatSnr", new UserElement(null, UserElement.pollSpeed.Fast, snr_names.ToArray(), (Control[])null));
 
             rbLive.Checked = true;
             SetAccessRights();

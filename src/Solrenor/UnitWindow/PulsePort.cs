@@ -101,9 +101,9 @@ namespace Solrenor.UnitWindow
 
             // Entry order is fixed: 0 is pulse, 1 is DCF-77 and 2 is IRIG-B, as relied on by
             // SetType and cbOutputKind_SelectedIndexChanged.
-            cbOutputKind.Items.Add(new PulsePort.IrigItem(0, "User defined pulse"));
-            cbOutputKind.Items.Add(new PulsePort.IrigItem(0, "DCF-77 simulation"));
-            cbOutputKind.Items.Add(new PulsePort.IrigItem(1, "IRIG-B"));
+            cbOutputKind.Items.Add(new IrigItem(0, "User defined pulse"));
+            cbOutputKind.Items.Add(new IrigItem(0, "DCF-77 simulation"));
+            cbOutputKind.Items.Add(new IrigItem(1, "IRIG-B"));
         }
 
         override internal void SetBool(UserElement me, KAV.KavSet NewData, bool UpdateOnly)

@@ -62,7 +62,7 @@ namespace Solrenor.UnitWindow
       this.rtIrigInputText.Name = "rtIrigInputText";
       this.rtIrigInputText.Size = new System.Drawing.Size (363, 83);
       this.rtIrigInputText.TabIndex = 0;
-      this.rtIrigInputText.Text = Solrenor.ValvaVia.Properties.Resources.SerialString;
+      this.rtIrigInputText.Text = ValvaVia.Properties.Resources.SerialString;
       // 
       // TCGPulseInputPort
       // 

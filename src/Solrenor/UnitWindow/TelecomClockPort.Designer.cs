@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 using KAV;
-using TelecomPort;
+using static Solrenor.UnitWindow.TelecomPort;
 using ValvaVia.Controls;
 
 namespace Solrenor.UnitWindow

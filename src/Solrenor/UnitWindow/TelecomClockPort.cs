@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using KAV;
 using ValvaVia.Controls;
-using TelecomPort;
+using static Solrenor.UnitWindow.TelecomPort;
 
 namespace Solrenor.UnitWindow
 {

@@ -18,7 +18,9 @@ namespace Solrenor.UnitWindow
         {
             Static = 0,
             Slow = 1,
-            Fast = 2 
+            Fast = 2,
+            // Names the callers use: UnitWind polls Slow in the SLOW group and every other speed in the FAST group.
+            SL = Slow, SLOW = Slow, Medium = Fast, MEDIUM = Fast, Normal = Fast
         };
 
         UserTabControl.NewDispatcher NewDispatcher;
@@ -40,7 +42,7 @@ namespace Solrenor.UnitWindow
             }
         }
 
-		public UserElement(UserTabControl.NewDispatcher Dispatcher, pollSpeed pollspeed, string[] VariableNames, Control[] controls)
+		public UserElement(UserTabControl.NewDispatcher Dispatcher, pollSpeed pollspeed, string[] VariableNames, params Control[] controls)
 		{
 			NewDispatcher = Dispatcher; NewFetcher = null; 
             MyPollSpeed = pollspeed;
@@ -48,7 +50,7 @@ namespace Solrenor.UnitWindow
 			MyShortNames = null; 
 			MyControls = controls;
 		}
-		public UserElement(UserTabControl.NewDispatcher Dispatcher,  pollSpeed pollspeed, string[] VariableNames, string[] ShortNames, Control[] controls)
+		public UserElement(UserTabControl.NewDispatcher Dispatcher,  pollSpeed pollspeed, string[] VariableNames, string[] ShortNames, params Control[] controls)
 		{
 			NewDispatcher = Dispatcher; NewFetcher = null; 
             MyPollSpeed = pollspeed;
@@ -60,7 +62,7 @@ namespace Solrenor.UnitWindow
 		/// Each variable name is a format string. For example, "port{0}.mode" with index 2 becomes
 		/// "port2.mode".
 		/// </summary>
-		public UserElement(int index, UserTabControl.NewDispatcher Dispatcher, pollSpeed pollspeed, string[] VariableNames, Control[] controls)
+		public UserElement(int index, UserTabControl.NewDispatcher Dispatcher, pollSpeed pollspeed, string[] VariableNames, params Control[] controls)
 		{
 			NewDispatcher = Dispatcher; NewFetcher = null; 
             MyPollSpeed = pollspeed;
@@ -73,7 +75,7 @@ namespace Solrenor.UnitWindow
 		public UserElement(UserTabControl.NewDispatcher Dispatcher, 
                     UserTabControl.NewFetcher Fetcher, 
                     string[] VariableNames,
-		            string[] ShortNames, Control[] controls)
+		            string[] ShortNames, params Control[] controls)
 		{
 			NewDispatcher = Dispatcher; NewFetcher = Fetcher; 
             MyPollSpeed = pollSpeed.Static;
@@ -85,7 +87,7 @@ namespace Solrenor.UnitWindow
                     UserTabControl.NewDispatcher Dispatcher, 
                     UserTabControl.NewFetcher Fetcher, 
                     string[] VariableNames, 
-                    string[] ShortNames, Control[] controls)
+                    string[] ShortNames, params Control[] controls)
 		{
 			NewDispatcher = Dispatcher; NewFetcher = Fetcher; 
             MyPollSpeed = pollSpeed.Static;

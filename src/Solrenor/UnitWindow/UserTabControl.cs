@@ -46,6 +46,10 @@ namespace Solrenor.UnitWindow
         internal List<string> MyPrintExclude = new List<string>();
         internal int MyMaxIRIG = 1;
 
+        // Names under which callers compare UserElement.AccessRights entries: an absent or hidden field has access None.
+        public static class AccessLevels { public const KavElement.AccessType None = KavElement.AccessType.None, NotPresent = KavElement.AccessType.None; }
+        public static class AccessRight { public const KavElement.AccessType Hide = KavElement.AccessType.None; }
+
         internal virtual void SetCallbackParentWindow(ParentWindowUpdate functobecalled) { }
 
         /// <summary>
@@ -446,6 +450,8 @@ namespace Solrenor.UnitWindow
                 }
             return false;
         }
+
+        public void CheckFieldAvailability() { CheckFieldAvailability(false); }
 
         public virtual void CheckFieldAvailability(bool ShowStatic)
         {
