@@ -89,15 +89,15 @@ namespace CommonForms
         internal static string CheckPolicy(KavSet data, string password)
         {
             KavElement value;
-            if (data.TryGetValue(PasswordPolicy.F.minimumLength, out value) && password.Length < value.Int32)
+            if ((value = Value(data, PasswordPolicy.F.minimumLength)) != null && password.Length < value.Int32)
             {
                 return string.Format("The password must be at least {0} characters long.", value.Int32);
             }
-            if (data.TryGetValue(PasswordPolicy.F.maximumLength, out value) && value.Int32 > 0 && password.Length > value.Int32)
+            if ((value = Value(data, PasswordPolicy.F.maximumLength)) != null && value.Int32 > 0 && password.Length > value.Int32)
             {
                 return string.Format("The password must be at most {0} characters long.", value.Int32);
             }
-            if (data.TryGetValue(PasswordPolicy.F.nOfFour, out value))
+            if ((value = Value(data, PasswordPolicy.F.nOfFour)) != null)
             {
                 int kinds = (password.Any(char.IsUpper) ? 1 : 0)
                     + (password.Any(char.IsLower) ? 1 : 0)
@@ -108,14 +108,24 @@ namespace CommonForms
                     return string.Format("The password must contain at least {0} of: upper case, lower case, numeric and other characters.", value.Int32);
                 }
             }
-            KavElement name;
-            if (data.TryGetValue(PasswordPolicy.F.cantContainUsername, out value) && value.Bool
-                && data.TryGetValue("user.own.name", out name) && name.String.Length > 0
+            KavElement name = Value(data, "user.own.name");
+            if ((value = Value(data, PasswordPolicy.F.cantContainUsername)) != null && value.Bool
+                && name != null && name.String.Length > 0
                 && password.IndexOf(name.String, StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 return "The password must not contain the user name.";
             }
             return null;
+        }
+
+        /// <summary>
+        /// The element of key when it holds a value. Its access does not matter: the dialog's
+        /// callers add "user.own.name" themselves, without access.
+        /// </summary>
+        private static KavElement Value(KavSet data, string key)
+        {
+            KavElement element = data.Get(key);
+            return element != null && element.IsSet() ? element : null;
         }
 
         private void InitializeComponent()

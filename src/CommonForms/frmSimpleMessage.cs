@@ -43,7 +43,7 @@ namespace CommonForms
             int width = Math.Max(lText.Left + textSize.Width + 12, 220);
             int top = Math.Max(lText.Top + textSize.Height, pbIcon.Bottom) + 16;
             bSecond.Location = new Point(width - 12 - bSecond.Width, top);
-            bFirst.Location = new Point((bSecond.Visible ? bSecond.Left - 6 : width - 12) - bFirst.Width, top);
+            bFirst.Location = new Point((button2 != null ? bSecond.Left - 6 : width - 12) - bFirst.Width, top);
             ClientSize = new Size(width, top + bFirst.Height + 12);
         }
 

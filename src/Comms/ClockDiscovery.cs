@@ -28,6 +28,19 @@ namespace Comms
         private const byte RCM_PROTOCOLS = PROTOCOL_LEGACY | PROTOCOL_LEGACY_ENC | PROTOCOL_TNC | PROTOCOL_LOADER | PROTOCOL_TFTP;
         private const byte SERIAL_PROTOCOLS = PROTOCOL_TLV | PROTOCOL_BLE;
 
+        /// <summary>
+        /// Protocol bits as callers outside pass and compare them. Unspecified asks for every
+        /// protocol that QueryClock can probe at an address.
+        /// </summary>
+        public enum ProtocolMask : byte
+            {
+            Unspecified = RCM_PROTOCOLS,
+            EicsOnly = PROTOCOL_BLE,
+            BroadcastOnly = PROTOCOL_LOADER,
+            SccOnly = PROTOCOL_TLV,
+            New = PROTOCOL_TNC
+            }
+
         private const int RCM_PORT = 9997;
         private const int TFTP_PORT = 9992;
         private const int LOADER_PORT = 9999;

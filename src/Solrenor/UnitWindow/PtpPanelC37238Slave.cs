@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Forms;
 
 using KAV;
@@ -34,8 +35,17 @@ namespace Solrenor.UnitWindow
     /// </summary>
     public void SetProfile(string profile)
     {
-      if (cbC37238Require.Enabled)
+      if (CanSet("cbC37238Require"))
         cbC37238Require.Checked = (profile == "power");
+    }
+
+    /// <summary>
+    /// A profile fills only fields the user may change.
+    /// </summary>
+    private bool CanSet(string element)
+    {
+      UserElement work;
+      return MyStaticElements.TryGetValue(element, out work) && configNew.Access(work.VariableNames.First()) == KavElement.AccessType.ReadWrite;
     }
 
     /// <summary> 

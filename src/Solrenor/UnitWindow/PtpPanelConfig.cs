@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Forms;
 
 using KAV;
@@ -46,7 +47,7 @@ namespace Solrenor.UnitWindow
     }
 
     /// <summary>
-    /// Fills the fields the profile fixes; fields the user cannot change are left alone.
+    /// Fills the fields the profile fixes.
     /// </summary>
     public void SetProfile(string profile)
     {
@@ -66,34 +67,43 @@ namespace Solrenor.UnitWindow
           Select(cbDelayMechanism, 1);
           break;
         case "telecom":
-          if (nudDomain.Enabled)
+          if (CanSet("nudDomain"))
             nudDomain.Value = 4;
           Select(cbTransport, 1);
           Select(cbDelayMechanism, 0);
-          if (cbTelecomSlave.Enabled)
+          if (CanSet("cbTelecomSlave"))
             cbTelecomSlave.Checked = true;
           return;
       }
-      if (cbTelecomSlave.Enabled)
+      if (CanSet("cbTelecomSlave"))
         cbTelecomSlave.Checked = false;
     }
 
     private void SetDefaults(int domain, int announce, int sync, int pdelay)
     {
-      if (nudDomain.Enabled)
+      if (CanSet("nudDomain"))
         nudDomain.Value = domain;
-      if (lcbAnnounceInterval.Enabled)
+      if (CanSet("lcbAnnounceInterval"))
         lcbAnnounceInterval.Value = announce;
-      if (lcbSyncInterval.Enabled)
+      if (CanSet("lcbSyncInterval"))
         lcbSyncInterval.Value = sync;
-      if (lcbPdelayInterval.Enabled)
+      if (CanSet("lcbPdelayInterval"))
         lcbPdelayInterval.Value = pdelay;
     }
 
-    private static void Select(ComboBox combo, int index)
+    private void Select(ComboBox combo, int index)
     {
-      if (combo.Enabled)
+      if (CanSet(combo.Name))
         combo.SelectedIndex = index;
+    }
+
+    /// <summary>
+    /// A profile fills only fields the user may change.
+    /// </summary>
+    private bool CanSet(string element)
+    {
+      UserElement work;
+      return MyStaticElements.TryGetValue(element, out work) && configNew.Access(work.VariableNames.First()) == KavElement.AccessType.ReadWrite;
     }
 
     /// <summary>

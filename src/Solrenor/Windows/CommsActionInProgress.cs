@@ -126,8 +126,10 @@ namespace Solrenor.Windows
             // CommsActionInProgress
             // 
             this.CancelButton = this.bCancel;
-            this.ClientSize = new Size(324, 115);
             this.ControlBox = false;
+            // A title from the start, so that the title bar (and with it the client size) does
+            // not change when the constructor sets the real one.
+            this.Text = "Communicating";
             this.Controls.Add(this.lText);
             this.Controls.Add(this.pbBusy);
             this.Controls.Add(this.bCancel);
@@ -137,6 +139,7 @@ namespace Solrenor.Windows
             this.Name = "CommsActionInProgress";
             this.ShowInTaskbar = false;
             this.StartPosition = FormStartPosition.CenterParent;
+            this.ClientSize = new Size(324, 115);
             this.ResumeLayout(false);
         }
     }
