@@ -108,5 +108,49 @@ namespace ValvaVia.Tests
             Assert.Equal(-200, negative);
             Assert.Equal(0xFFFFFFFFUL, large);
         }
+    
+        [Fact]
+        public void LegacyConfigBlockWritesSettingsAndReadsThemBack()
+        {
+            var translator = new RCMTranslator(false);
+            var block = new byte[412];
+            block[0] = 1;
+            block[1] = 1;
+            block[2] = 1; // unit kind
+            var config = translator.binary_to_config(block);
+            config.Set("ipv4.dhcp.enable", false);
+            config.Set("ipv4.address", "192.0.2.10");
+            config.Set("eth.vlan.id", 1234);
+
+            var written = translator.binary_to_config(translator.config_to_binary(block, config));
+
+            Assert.Equal("192.0.2.10", written["ipv4.address"].String);
+            Assert.Equal(1234, written["eth.vlan.id"].Int32);
+            Assert.Null(translator.binary_to_config(new byte[20]));
+        }
+    
+        [Fact]
+        public void SerialFileAppendsARecordThatReadsBackAndGivesTheNextSerial()
+        {
+            var path = Path.GetTempFileName();
+            try
+            {
+                var file = new ClockRecords.SerialFile();
+                file.Open(path);
+                var record = new ClockRecords.InitialisationRecord { serial = "A199", deviceType = "TCG02G", productCode = "R1-LLPP", key = "k,1" };
+                Assert.True(file.Add(record));
+
+                var reread = new ClockRecords.SerialFile();
+                Assert.True(reread.Open(path));
+                Assert.Equal("A199", reread[0].serial);
+                Assert.Equal("k,1", reread[0].key);
+                Assert.Equal("R1-LLPP", reread.LastProduct("TCG02G"));
+                Assert.Equal("A200", reread.NextSerial("TCG02G"));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
     }
 }
