@@ -580,7 +580,10 @@ namespace Comms
                     /* Regardless of errors or mode switches, we should recieve a config from the clock.
                      * Read it back up to three times before failing.
                      */
-                    bool writeCheckFinal = translator.binary_to_config(configData)["rcm.write_check"].Bool;
+                    // The plain (legacy) layout has no security options byte, so no write-check bit:
+                    // there any config read back counts.
+                    bool hasWriteCheck = translator.binary_to_config(configData).ContainsKey("rcm.write_check");
+                    bool writeCheckFinal = hasWriteCheck && translator.binary_to_config(configData)["rcm.write_check"].Bool;
                     int retries = 3;
                     // An address change gets 10 s before the first read-back, then 1 s between
                     // tries.
@@ -623,7 +626,7 @@ namespace Comms
                             continue;
 
                         KAV.KavSet recievedConfig = translator.binary_to_config(readBack.Item2);
-                        bool writeCheckValue = recievedConfig["rcm.write_check"].Bool;
+                        bool writeCheckValue = hasWriteCheck ? recievedConfig["rcm.write_check"].Bool : !writeCheckFinal;
 
                         if (writeCheckFinal != writeCheckValue)
                         {

@@ -1093,6 +1093,9 @@ namespace Comms {
 				outputQueue.Enqueue(null);
 				outputReady.Set();
 				commsThread.Join();
+				// A closed connection holds no thread, so a later Close (from a finalizer) does
+				// not touch a thread object that may already be finalized.
+				commsThread = null;
 				return Result.SUCCESS;
 			});
 			return closing;

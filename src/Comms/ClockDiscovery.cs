@@ -1619,7 +1619,7 @@ namespace Comms
             ep.Address = new IPAddress(uniqueId);
 
             // decode it!
-            var trans = new RCMTranslator(msk == 7);
+            var trans = new RCMTranslator(protocol == PROTOCOL_LEGACY);
             // Command 3 replies carry status only and update an entry already in the list. With no
             // list or no prior entry they produce nothing.
             if (data[1] == 3)

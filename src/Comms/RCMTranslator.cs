@@ -996,7 +996,7 @@ namespace Comms
                         case "alt.function2":
                             function2 = Convert.ToByte(accessor.get(field));
                             ks.Set("host.options.fibre_slave", ((function2 & 0x80) == 0x80));
-                            ks.Set("host.options.dte_serial", ((function2 & 0x04) == 0x04));
+                            ks.Set("host.options.dte_serial", ((function1 & 0x04) == 0x04));
                             break;
                         case "alt.clock.sync_alarm_holdoff":
                             // The low byte is whole seconds.
@@ -1816,20 +1816,21 @@ namespace Comms
             var already_set = accessor.copy_to_binary(config);
 
             // The packed bytes are read after the plain copy. Each case below changes a local
-            // copy, and all of them are written back together once the loop ends.
+            // copy, and all of them are written back together once the loop ends. Bytes absent
+            // from the legacy layout read as 0.
             var ntp_flags_old = (byte)accessor.get("alt.ntp.flags");
             byte ptp_flags_old = (byte)accessor.get("alt.ptp.flags");
-            byte ptp2_flags_old = (byte)accessor.get("alt.ptp.flags_2");
+            byte ptp2_flags_old = (byte)(accessor.get("alt.ptp.flags_2") ?? (byte)0);
             byte func1_old = (byte)accessor.get("alt.function1");
             byte func2_old = (byte)accessor.get("alt.function2");
-            byte func3_old = (byte)accessor.get("alt.function3");
+            byte func3_old = (byte)(accessor.get("alt.function3") ?? (byte)0);
             ushort switch1_old = (ushort)accessor.get("alt.switch1");
             byte switch2_old = (byte)accessor.get("alt.switch2");
-            byte switch3_old = (byte)accessor.get("alt.switch3");
+            byte switch3_old = (byte)(accessor.get("alt.switch3") ?? (byte)0);
             byte serial_port_control_old = (byte)accessor.get("alt.serial.bpa.flag");
-            byte serial_port_config_old = (byte)accessor.get("alt.serial.config.flags");
+            byte serial_port_config_old = (byte)(accessor.get("alt.serial.config.flags") ?? (byte)0);
             byte output_ctrl_old = (byte)accessor.get("alt.output_config");
-            byte security_options_old = (byte)accessor.get("alt.security.options");
+            byte security_options_old = (byte)(accessor.get("alt.security.options") ?? (byte)0);
 
 
             int snmptraps = 1, syslogs = 1;
@@ -2468,11 +2469,11 @@ namespace Comms
 
             if(detectedUnitKind == UnitKind.TTM || detectedUnitKind == UnitKind.OTCCM300 || detectedUnitKind == UnitKind.N1)
             {
-                result.Set("alarms.active.satellties_low", false);
+                result.Set("alarms.active.satellites_low", false);
             }
             else
             {
-                result.Set("alarms.active.satellties_low", (antenna & 0x8) == 0x8);
+                result.Set("alarms.active.satellites_low", (antenna & 0x8) == 0x8);
             }
 
             switch (antenna >> 13)
@@ -2627,13 +2628,13 @@ namespace Comms
             {
                 status.Append(",antenna alarm");
             }
-            else if (result["alarms.active.satellties_low"].Bool)
+            else if (result["alarms.active.satellites_low"].Bool)
             {
                 status.Append(",low sats");
             }
-            if (result["alarms.active.power_fail_a"].Bool)
+            if (result.ContainsKey("alarms.active.power_fail_a") && result["alarms.active.power_fail_a"].Bool)
                 status.Append(",power A fail");
-            else if (result["alarms.active.power_fail_b"].Bool)
+            else if (result.ContainsKey("alarms.active.power_fail_b") && result["alarms.active.power_fail_b"].Bool)
                 status.Append(",power B fail");
             result.Set("system.status", status.ToString());
 

@@ -255,7 +255,9 @@ namespace ValvaVia
 				}
 				else
 				{
-					// Continue counts as activity and restarts the idle timer.
+					// Continue counts as activity and restarts the idle timer; the closed prompt
+					// is let go, so a later loss takes its normal path.
+					timeoutForm = null;
 					dispatcher.RegisterActivity(this);
 				}
 			}));
@@ -718,9 +720,10 @@ namespace ValvaVia
 					for (; i != numItems; i++)
 					{
 						IPAddress addr;
-						// The address column is parsed back to an IPAddress. The result is not
-						// checked, so addr is null when parsing fails.
-						IPAddress.TryParse(lvUnit.Items[i].SubItems[lvAddressIndex].Text, out addr);
+						// The address column is parsed back to an IPAddress; rows without one
+						// (the "add..." row) are not written.
+						if (!IPAddress.TryParse(lvUnit.Items[i].SubItems[lvAddressIndex].Text, out addr))
+							continue;
 						string name = lvUnit.Items[i].SubItems[lvNameIndex].Text;
 						StringBuilder line = new StringBuilder();
 						line.Append(addr.ToString());

@@ -1,5 +1,6 @@
 // Stand-in for a network time-server clock (a device), not the product: runs the stand-in clock until stopped.
 using System;
+using System.Linq;
 using System.Threading;
 
 namespace ClockStandIn
@@ -8,7 +9,12 @@ namespace ClockStandIn
 	{
 		static int Main(string[] args)
 		{
-			var clock = new StandInClock(args.Length > 0 ? args[0] : null);
+			// [objects file] [legacy | legacy-scrambled]: the second makes this process a legacy unit instead
+			string[] files = args.Where(a => !a.StartsWith("legacy")).ToArray();
+			var clock = new StandInClock(files.Length > 0 ? files[0] : null);
+			if (args.Contains("legacy") || args.Contains("legacy-scrambled")) {
+				clock.Legacy = new LegacyClock(args.Contains("legacy-scrambled"));
+			}
 			clock.Start();
 			Console.WriteLine("Stand-in clock listening on 127.0.0.1:{0} (engine id {1}). Ctrl+C stops it.", StandInClock.Port, StandInClock.EngineId);
 			var stop = new ManualResetEvent(false);

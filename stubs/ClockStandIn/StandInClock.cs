@@ -46,6 +46,8 @@ namespace ClockStandIn
 
 		/// <summary>Times the clock has started (engine boots).</summary>
 		public uint Boots { get; private set; }
+		/// <summary>When set, this process is that legacy unit instead: every datagram goes to it.</summary>
+		public LegacyClock Legacy { get; set; }
 		/// <summary>Size of the last firmware image put as "upgrade".</summary>
 		public int UpgradeSize { get; private set; }
 
@@ -112,7 +114,7 @@ namespace ClockStandIn
 				bool reboot = false;
 				lock (sync) {
 					try {
-						reply = Handle(dgram, from.ToString(), out reboot);
+						reply = Legacy != null ? Legacy.Handle(dgram) : Handle(dgram, from.ToString(), out reboot);
 					} catch (Exception e) {
 						Console.Error.WriteLine("stand-in clock: bad request ({0})", e.Message);
 					}

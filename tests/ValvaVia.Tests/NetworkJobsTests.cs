@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using ClockStandIn;
@@ -18,6 +19,9 @@ namespace ValvaVia.Tests
     public class NetworkJobsTests
     {
         const string Admin = "admin", AdminPassword = "Password";
+        // Every dispatcher stays referenced: under Mono, ~Dispatcher of a collected dispatcher closes
+        // its connection, whose thread object has been finalized with it, and that aborts the runtime.
+        static readonly List<Dispatcher> Opened = new List<Dispatcher>();
         readonly StandInClock clock;
 
         public NetworkJobsTests(StandInFixture fixture)
@@ -39,6 +43,7 @@ namespace ValvaVia.Tests
             ClockConnection conn = disco.GetClockConnection(info);
             Assert.Equal(Result.OK, conn.RefreshMetadata(CancellationToken.None).Result);
             var dispatcher = new Dispatcher(conn, new ObjectMetadata(), user);
+            Opened.Add(dispatcher);
             result = dispatcher.Login(false, user, password, password).Result;
             return dispatcher;
         }
@@ -200,7 +205,6 @@ namespace ValvaVia.Tests
                 changes.Set("user.own.auth_key_change", ClockConnectionTNC.GeneratePasswordChange(false, method, current, next));
                 Assert.Equal(Result.OK, dispatcher.Set(changes).Result);
                 Assert.True(dispatcher.CheckPassword(false, "NewPassword1"));
-                dispatcher.Disassociate(null);
 
                 Result result;
                 LogIn(Admin, "NewPassword1", out result).Disassociate(null);
@@ -210,8 +214,8 @@ namespace ValvaVia.Tests
             }
             finally
             {
-                clock.SetPassword(Admin, AdminPassword);
                 dispatcher.Disassociate(null);
+                clock.SetPassword(Admin, AdminPassword);
             }
         }
 

@@ -464,7 +464,7 @@ namespace Solrenor.UnitWindow
             {
                 ListViewItem item = lvSubscription.SelectedItems[i++];
                 int arrayIndex = (int)item.Tag;
-                lvSubscription.Items.Remove(lvSubscription.FocusedItem);
+                lvSubscription.Items.Remove(item);
 
                 var me = MyStaticElements[String.Format("Subscriptions{0}", arrayIndex)];
                 // A removal is reported with the text "Removal" as the new value, against the

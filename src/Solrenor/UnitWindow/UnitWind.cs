@@ -244,7 +244,8 @@ namespace Solrenor.UnitWindow
       {
         progress(++percentDone);
       }
-      AllTabControls.Add(new GpsTab("GPS", newConfig, gpsDataLogger, ChildChanged));
+      // Without WPF (Mono) the GPS tab's signal bars cannot load, and only that tab is left out.
+      try { AllTabControls.Add(new GpsTab("GPS", newConfig, gpsDataLogger, ChildChanged)); } catch (TypeLoadException) { }
       if (progress != null)
       {
         progress(++percentDone);
@@ -712,9 +713,10 @@ namespace Solrenor.UnitWindow
                                             InitialiseUnitSettings();
                                             InitialiseTabs();
 
+                                            // Under the modal dialog below a tab's Enabled reads false (Mono).
                                             foreach (var tab in AllTabControls)
                                             {
-                                                if (tab.Enabled)
+                                                if (tab.CanShow())
                                                 {
                                                     tab.SetDynamicValues(newConfig);
                                                     tab.SetStaticValues(newConfig, false);
@@ -791,7 +793,9 @@ namespace Solrenor.UnitWindow
                                 }
 
                                 // Invoke runs the rebuild on the UI thread, while the dialog shown
-                                // below stays modal until Hide or Result.
+                                // below stays modal until Hide or Result. Mono disables this window
+                                // meanwhile, so each tab's Enabled reads false: CanShow, which set it,
+                                // picks the tabs.
                                 this.Invoke((MethodInvoker)(() =>
                                 {
                                     if (res != null)
@@ -808,7 +812,7 @@ namespace Solrenor.UnitWindow
 
                                         foreach (var tab in AllTabControls)
                                         {
-                                            if (tab.Enabled)
+                                            if (tab.CanShow())
                                             {
                                                 tab.SetDynamicValues(newConfig);
                                                 tab.SetStaticValues(newConfig, false);

@@ -743,9 +743,7 @@ namespace Solrenor.UnitWindow {
                 foreach (TreeNode groupNode in tvUser.Nodes) {
                     foreach (TreeNode tn in groupNode.Nodes) {
                         if (tn.Tag != null && tn.Tag as string == currentUser) {
-                            // The removal goes through tvUser.Nodes, which holds only root nodes,
-                            // and not through groupNode.Nodes where the user node lives.
-                            tvUser.Nodes.Remove (tn);
+                            groupNode.Nodes.Remove (tn);
                             break;
                         }
                     }

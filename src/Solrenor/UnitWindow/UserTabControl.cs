@@ -122,7 +122,8 @@ namespace Solrenor.UnitWindow
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            if (MyDisposed)
+            // A tab whose constructor never ran (its type failed to load) has no sub-tab list.
+            if (MyDisposed || MySubTabs == null)
                 return;
 
             if (MyToolTip != null)
