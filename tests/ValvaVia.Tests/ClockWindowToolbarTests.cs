@@ -335,6 +335,40 @@ namespace ValvaVia.Tests
         }
 
         [Fact]
+        public void Store_OfALoadedSecurityModeChange_OffersTheResetAndTheClockRestarts()
+        {
+            uint boots = clock.Boots;
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xml");
+            try
+            {
+                WithWindow(editor =>
+                {
+                    var objects = new KavSet();
+                    objects.Set("system.security_policy.insecure", true);
+                    using (var dialogs = new Dialogs(Press("ConfigPassword", "Cancel")))
+                    using (Stream output = File.Create(file))
+                    {
+                        typeof(UnitWind).GetMethod("SaveObjects", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[] { objects, false, output });
+                    }
+                    var rows = new List<string>();
+                    using (var dialogs = new Dialogs(PickFile(file), ChangeWindow("Accept", rows), Press("MessageBoxForm", "OK"), Press("CustomMessageBox", "Reset Now")))
+                    {
+                        Click(editor, "pbLoad_Click");
+                        Click(editor, "pbStore_Click");
+                        Assert.Contains("power to the clock needs to be reset", dialogs.Seen[3]);
+                    }
+                });
+                Assert.Equal("true", clock.Value("system.security_policy.insecure"));
+                Assert.True(clock.Boots > boots);
+            }
+            finally
+            {
+                clock.SetValue("system.security_policy.insecure", "false");
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void CtrlStore_ShowsThePendingChangesAndWritesNothing()
         {
             WithWindow(editor =>
