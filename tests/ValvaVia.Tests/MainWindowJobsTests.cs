@@ -1,0 +1,446 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using ClockStandIn;
+using Comms;
+using KAV;
+using Solrenor.Config;
+using Solrenor.UnitWindow;
+using Xunit;
+
+namespace ValvaVia.Tests
+{
+    /// <summary>
+    /// The main window's jobs, through MainWind's own handlers and the dialogs they open, against
+    /// the stand-in clock. The dialogs are answered from a timer while the handler waits in them.
+    /// </summary>
+    [Collection("StandIn")]
+    public class MainWindowJobsTests : IDisposable
+    {
+        readonly StandInClock clock;
+        readonly MainWind main = new MainWind();
+
+        public MainWindowJobsTests(StandInFixture fixture)
+        {
+            clock = fixture.Clock;
+            main.Show();
+            Application.DoEvents();
+        }
+
+        public void Dispose()
+        {
+            foreach (UnitWind editor in Editors.ToList())
+            {
+                editor.Dispose();
+            }
+            // Shutting a session down may still raise its loss prompt; it is answered here.
+            Func<Form, bool> ok = form => Answer("frmSimpleMessage", "Ok")(form) || Answer("frmSimpleMessage", "Offline")(form);
+            using (new Answers(ok, ok, ok))
+            {
+                foreach (Dispatcher dispatcher in Field<List<Dispatcher>>("activeDispatchers").ToList())
+                {
+                    dispatcher.Disassociate(null);
+                }
+                PumpUntil(() => false, 1500);
+            }
+            main.Dispose();
+        }
+
+        T Field<T>(string name)
+        {
+            return (T)typeof(MainWind).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main);
+        }
+
+        List<UnitWind> Editors { get { return Field<List<UnitWind>>("activeEditors"); } }
+        ListView Clocks { get { return Field<ListView>("lvUnit"); } }
+        IEnumerable<ListViewItem> ClockRows { get { return Clocks.Items.Cast<ListViewItem>().Where(x => x.Tag is ClockConnectionInfo); } }
+
+        void Call(string handler)
+        {
+            typeof(MainWind).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, new object[] { main, EventArgs.Empty });
+        }
+
+        static bool PumpUntil(Func<bool> done, int ms = 20000)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(ms);
+            while (!done())
+            {
+                if (DateTime.Now > end)
+                {
+                    return false;
+                }
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            return true;
+        }
+
+        /// <summary>Answers the modal dialogs in order; each step returns true once it has dealt with one.</summary>
+        sealed class Answers : IDisposable
+        {
+            readonly System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
+            readonly Queue<Func<Form, bool>> steps;
+
+            public Answers(params Func<Form, bool>[] steps)
+            {
+                this.steps = new Queue<Func<Form, bool>>(steps);
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Reverse().ToList())
+                    {
+                        if (this.steps.Count > 0 && form.Visible && form.Modal && this.steps.Peek()(form))
+                        {
+                            this.steps.Dequeue();
+                            break;
+                        }
+                    }
+                };
+                timer.Start();
+            }
+
+            public bool Done { get { return steps.Count == 0; } }
+
+            public int Left { get { return steps.Count; } }
+
+            public void Dispose()
+            {
+                timer.Dispose();
+            }
+        }
+
+        static IEnumerable<Control> All(Control parent)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                yield return c;
+                foreach (Control d in All(c))
+                {
+                    yield return d;
+                }
+            }
+        }
+
+        /// <summary>On a form whose type name holds formType: sets the named fields, then presses the button.</summary>
+        static Func<Form, bool> Answer(string formType, string button, params string[] fieldsAndTexts)
+        {
+            return form =>
+            {
+                if (!form.GetType().Name.Contains(formType))
+                {
+                    return false;
+                }
+                Button b = All(form).OfType<Button>().FirstOrDefault(x => x.Text.Replace("&", "") == button && x.Enabled);
+                if (b == null)
+                {
+                    return false;
+                }
+                for (int i = 0; i < fieldsAndTexts.Length; i += 2)
+                {
+                    All(form).First(x => x.Name == fieldsAndTexts[i]).Text = fieldsAndTexts[i + 1];
+                }
+                b.PerformClick();
+                return true;
+            };
+        }
+
+        /// <summary>A file dialog: types the path into its name box and presses the button.</summary>
+        static Func<Form, bool> File(string button, string path)
+        {
+            return form =>
+            {
+                ComboBox name = All(form).OfType<ComboBox>().FirstOrDefault(x => x.DropDownStyle == ComboBoxStyle.DropDown);
+                Button b = All(form).OfType<Button>().FirstOrDefault(x => x.Text.Replace("&", "") == button);
+                if (name == null || b == null)
+                {
+                    return false;
+                }
+                name.Text = path;
+                b.PerformClick();
+                return true;
+            };
+        }
+
+        void AddByAddress(string address)
+        {
+            // Under Mono the add's progress window can miss the close that the reply sends when
+            // the reply comes before the window is up (a fast loopback reply): the row is there,
+            // the window stays, so it is closed here.
+            DateTime stuck = DateTime.MaxValue;
+            using (new Answers(Answer("IpAddressEntry", "Add", "tbAddress", address),
+                form => form.Text == "Add Clock" && ClockRows.Any() && DateTime.Now > (stuck = stuck == DateTime.MaxValue ? DateTime.Now.AddSeconds(2) : stuck) && Closed(form)))
+            {
+                Call("addClockToolStripMenuItem_Click");
+            }
+        }
+
+        static bool Closed(Form form)
+        {
+            form.Close();
+            return true;
+        }
+
+        ListViewItem AddStandIn()
+        {
+            AddByAddress("127.0.0.1");
+            Assert.True(PumpUntil(() => ClockRows.Any()));
+            ListViewItem row = ClockRows.First();
+            row.Selected = true;
+            return row;
+        }
+
+        /// <summary>Configure with the log-in answered; returns the log-in dialog's messages.</summary>
+        List<string> Configure(params string[] passwords)
+        {
+            var messages = new List<string>();
+            var steps = passwords.Select(p => (Func<Form, bool>)(form =>
+            {
+                if (form.GetType().Name != "frmLogin" || !All(form).First(x => x.Name == "bOK").Enabled)
+                {
+                    return false;
+                }
+                messages.Add(All(form).First(x => x.Name == "lStatus").Text);
+                return Answer("frmLogin", "Log in", "tbUser", "admin", "tbPassword", p)(form);
+            }));
+            using (var answers = new Answers(steps.ToArray()))
+            {
+                Call("pbConfigure_Click");
+                Assert.True(PumpUntil(() => answers.Done));
+                PumpUntil(() => Editors.Count > 0, 15000);
+                messages.AddRange(Application.OpenForms.OfType<Form>().Where(x => x.GetType().Name == "frmLogin")
+                    .Select(x => All(x).First(c => c.Name == "lStatus").Text));
+            }
+            return messages;
+        }
+
+        [Fact]
+        public void DiscoverListsTheStandInAndItsColumnsSort()
+        {
+            Field<Button>("pbDiscover").PerformClick();
+            Assert.True(PumpUntil(() => ClockRows.Any(x => x.SubItems.Cast<ListViewItem.ListViewSubItem>().Any(s => s.Text == clock.Value("snmp.sysDescr")))));
+            string row = string.Join("|", ClockRows.First().SubItems.Cast<ListViewItem.ListViewSubItem>().Select(x => x.Text));
+            Assert.Contains(clock.Value("system.unitname"), row);
+            Assert.Contains(clock.Value("system.status"), row);
+
+            var sorter = (ListViewSorter.ListViewColumnSorter)Clocks.ListViewItemSorter;
+            typeof(MainWind).GetMethod("lvUnit_ColumnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, new object[] { main, new ColumnClickEventArgs(2) });
+            Assert.Equal(SortOrder.Ascending, sorter.Order);
+            typeof(MainWind).GetMethod("lvUnit_ColumnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, new object[] { main, new ColumnClickEventArgs(2) });
+            Assert.Equal(SortOrder.Descending, sorter.Order);
+        }
+
+        [Fact]
+        public void AddByAddressAddsAndRemoveRemoves()
+        {
+            AddByAddress("");
+            AddByAddress("10.1");
+            AddByAddress("300.1.2.3");
+            Assert.Empty(ClockRows);
+
+            AddStandIn();
+            Assert.Equal(clock.Value("system.unitname"), ((ClockConnectionInfo)ClockRows.Single().Tag).Name);
+            Call("removeClockToolStripMenuItem_Click");
+            Assert.Empty(ClockRows);
+        }
+
+        [Fact]
+        public void ClockListsAreSavedAndLoadedBack()
+        {
+            string menuList = Path.GetTempFileName(), contextList = Path.GetTempFileName();
+            System.IO.File.Delete(menuList);
+            System.IO.File.Delete(contextList);
+            AddStandIn();
+            try
+            {
+                using (var answers = new Answers(File("Save", menuList)))
+                {
+                    Call("saveClockListToolStripMenuItem_Click");
+                }
+                using (var answers = new Answers(File("Save", contextList), Answer("MessageBox", "OK")))
+                {
+                    Call("saveClockListToolStripMenuItem1_Click");
+                }
+                Assert.Contains("127.0.0.1", System.IO.File.ReadAllText(menuList));
+                Assert.Contains("127.0.0.1", System.IO.File.ReadAllText(contextList));
+
+                Call("removeClockToolStripMenuItem_Click");
+                using (var answers = new Answers(File("Open", menuList)))
+                {
+                    Call("openClockListToolStripMenuItem_Click");
+                }
+                Assert.True(PumpUntil(() => ClockRows.Count() == 1));
+
+                ClockRows.First().Selected = true;
+                Call("removeClockToolStripMenuItem_Click");
+                using (var answers = new Answers(File("Open", contextList)))
+                {
+                    Call("loadClockListToolStripMenuItem_Click");
+                }
+                Assert.True(PumpUntil(() => ClockRows.Count() == 1));
+            }
+            finally
+            {
+                System.IO.File.Delete(menuList);
+                System.IO.File.Delete(contextList);
+            }
+        }
+
+        [Fact]
+        public void ConfigureRefusesAWrongPasswordThenOpensTheClockWindowWithItsTimeout()
+        {
+            AddStandIn();
+            List<string> messages = Configure("WrongPassword", "Password");
+            Assert.Contains("Incorrect user name or password.", messages);
+            UnitWind editor = Editors.Single();
+            Assert.Equal("admin", editor.MyDispatcher.Username);
+            Assert.Contains(clock.Value("system.unitname"), editor.Text);
+            Assert.Equal(300 * 1000, typeof(Dispatcher).GetField("sessionTimeout", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor.MyDispatcher));
+        }
+
+        void SetBanner(string text)
+        {
+            var disco = new ClockDiscovery();
+            ClockConnectionInfo info = disco.QueryClock((byte)ClockDiscovery.ProtocolMask.Unspecified, "127.0.0.1", 5000).Result;
+            info.update_login_info(disco.Ping(info, 5000).Result);
+            ClockConnection conn = disco.GetClockConnection(info);
+            conn.RefreshMetadata(CancellationToken.None).Wait();
+            var dispatcher = new Dispatcher(conn, new ObjectMetadata(), "admin");
+            Assert.Equal(Result.OK, dispatcher.Login(false, "admin", "Password", "Password").Result);
+            var change = new KavSet();
+            change.Set("system.login_banner", text);
+            Assert.Equal(Result.OK, dispatcher.Set(change).Result);
+            dispatcher.Disassociate(null);
+        }
+
+        [Fact]
+        public void TheLoginBannerIsShownAndCancelOpensNothing()
+        {
+            AddStandIn();
+            SetBanner("Authorised users only");
+            try
+            {
+                using (var banner = new Answers(form => form.Text == "Warning" && Answer("MessageBoxForm", "Cancel")(form)))
+                {
+                    Configure("Password");
+                    Assert.True(banner.Done);
+                }
+                Assert.Empty(Editors);
+            }
+            finally
+            {
+                SetBanner("");
+            }
+        }
+
+        [Fact]
+        public void SessionEventsPromptOnIdleAndOnLoss()
+        {
+            AddStandIn();
+            Configure("Password");
+            UnitWind editor = Editors.Single();
+            Dispatcher dispatcher = editor.MyDispatcher;
+
+            using (var idle = new Answers(Answer("frmSimpleMessage", "Continue")))
+            {
+                dispatcher.SetTimeout(editor, 1000);
+                Assert.True(PumpUntil(() => idle.Done));
+            }
+            dispatcher.SetTimeout(editor, 0);
+
+            using (var lost = new Answers(form => form.Text == "Connection Lost" && (Answer("frmSimpleMessage", "Offline")(form) || Answer("frmSimpleMessage", "Ok")(form))))
+            {
+                clock.Stop();
+                try
+                {
+                    Assert.True(PumpUntil(() => lost.Done, 60000));
+                    Assert.False(dispatcher.Online);
+                }
+                finally
+                {
+                    clock.Start();
+                }
+            }
+        }
+
+        [Fact]
+        public void OfflineOpensEachShippedDescriptorWithoutAClock()
+        {
+            if (Program.MyOfflineConfigs == null)
+            {
+                // As Main fills it.
+                Assembly program = typeof(MainWind).Assembly;
+                Program.MyOfflineConfigs = program.GetManifestResourceNames().Where(x => x.StartsWith("ValvaVia.Data.Offline."))
+                    .ToDictionary(x => x.Substring("ValvaVia.Data.Offline.".Length), x =>
+                    {
+                        var bytes = new MemoryStream();
+                        program.GetManifestResourceStream(x).CopyTo(bytes);
+                        return bytes.ToArray();
+                    });
+            }
+            var names = Program.MyOfflineConfigs.Keys.OrderBy(x => x).ToList();
+            Assert.Contains("TCG02G.csv", names);
+            Assert.Contains("NTS-100.xml", names);
+            foreach (string name in names)
+            {
+                using (new Answers(form => form.GetType().Name == "OfflineClocks" && (All(form).OfType<ListBox>().Single().SelectedItem = name) != null && Answer("OfflineClocks", "Open")(form)))
+                {
+                    Call("OffLine_Click");
+                }
+                UnitWind editor = Editors.Last();
+                Assert.Null(editor.MyDispatcher);
+                Assert.Contains("(offline)", editor.Text);
+            }
+            Assert.Equal(names.Count, Editors.Count);
+            Assert.NotEqual(Solrenor.ProductCodes.SpecificProduct.GetProductInfo(Program.LoadOfflineConfig(new MemoryStream(Program.MyOfflineConfigs["TCG02G.csv"]), null)).GetType(),
+                Solrenor.ProductCodes.SpecificProduct.GetProductInfo(Program.LoadOfflineConfig(new MemoryStream(Program.MyOfflineConfigs["NTS-100.xml"]), null)).GetType());
+        }
+
+        [Fact]
+        public void ADescriptorThatDoesNotParseOpensNothing()
+        {
+            Assert.Null(Program.LoadOfflineConfig(new MemoryStream(Encoding.UTF8.GetBytes("<ClockConfig><system/></ClockConfig>")), null));
+            Assert.Null(Program.LoadOfflineConfig(new MemoryStream(Encoding.UTF8.GetBytes("not a clock descriptor")), null));
+            var saved = Program.MyOfflineConfigs;
+            Program.MyOfflineConfigs = new Dictionary<string, byte[]> { { "broken.xml", Encoding.UTF8.GetBytes("<ClockConfig version=\"1.0\"><unterminated") } };
+            try
+            {
+                using (new Answers(Answer("OfflineClocks", "Open")))
+                {
+                    Call("OffLine_Click");
+                }
+                Assert.Empty(Editors);
+            }
+            finally
+            {
+                Program.MyOfflineConfigs = saved;
+            }
+        }
+
+        [Fact]
+        public void TheShippedDataParses()
+        {
+            Assembly program = typeof(MainWind).Assembly;
+            var metadata = new ObjectMetadata();
+            metadata.ParseInfo(program.GetManifestResourceStream("ValvaVia.Data.metadata.txt"));
+            Assert.Equal(KavElement.AccessType.ReadWrite, metadata.GetAccess("system.unitname"));
+            Assert.Equal(KavElement.Base.IPAddress, metadata.GetBaseType("ipv4.address"));
+            Assert.Equal("user.name.1", metadata.GetObjectName(116).Full);
+
+            var config = new KavSet();
+            config.Set("user.name.1", "admin");
+            config.Set("user.row_status.1", 1);
+            config.Set("group.session_timeout.1", 300);
+            var translator = new ConfigTranslator(metadata, Program.ObjectFormatters());
+            Assert.Equal("User (admin): Name", translator.print(config, "user.name.1", out string name, out string[] used, out bool valid, out ConfigObjectFormatter formatter) == "admin" ? name : null);
+            Assert.Equal("300 Seconds", translator.print(config, "group.session_timeout.1"));
+
+            var help = new HelpDictionary.HelpAccessor(HelpDictionary.FromStream(program.GetManifestResourceStream("ValvaVia.Data.help.txt")));
+            Assert.NotNull(help.GetHelpForControl("Discovery=pbDiscover"));
+            Assert.NotNull(help.GetHelpForControl("Toolbar=pbStore"));
+        }
+    }
+}
