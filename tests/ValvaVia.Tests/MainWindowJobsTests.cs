@@ -167,21 +167,10 @@ namespace ValvaVia.Tests
 
         void AddByAddress(string address)
         {
-            // Under Mono the add's progress window can miss the close that the reply sends when
-            // the reply comes before the window is up (a fast loopback reply): the row is there,
-            // the window stays, so it is closed here.
-            DateTime stuck = DateTime.MaxValue;
-            using (new Answers(Answer("IpAddressEntry", "Add", "tbAddress", address),
-                form => form.Text == "Add Clock" && ClockRows.Any() && DateTime.Now > (stuck = stuck == DateTime.MaxValue ? DateTime.Now.AddSeconds(2) : stuck) && Closed(form)))
+            using (new Answers(Answer("IpAddressEntry", "Add", "tbAddress", address)))
             {
                 Call("addClockToolStripMenuItem_Click");
             }
-        }
-
-        static bool Closed(Form form)
-        {
-            form.Close();
-            return true;
         }
 
         ListViewItem AddStandIn()
