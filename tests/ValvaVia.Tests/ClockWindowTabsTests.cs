@@ -378,6 +378,30 @@ namespace ValvaVia.Tests
         }
 
         [Fact]
+        public void NtpClient_ShowsTheLiveOffsetAndStoresANewPeer()
+        {
+            try
+            {
+                WithWindow(wind =>
+                {
+                    NtpPanelClient client = Tab<NtpPanelClient>(wind);
+                    Until(() => Find<Label>(client, "fOffsetFromServer").Text == "-1.5 uS (Synced)");
+                    Assert.Equal("12 / 11", Find<Label>(client, "fRequestsSent").Text);
+                    var peer = Find<IPAddressControlLib.IPAddressControl>(client, "ipServer");
+                    Assert.Equal("192.168.1.10", peer.Text);
+
+                    peer.SetAddressBytes(new byte[] { 10, 0, 0, 5 });
+                    Store(wind);
+                });
+                Assert.Equal("10.0.0.5", clock.Value("ntp.peer.ipv4.address"));
+            }
+            finally
+            {
+                clock.SetValue("ntp.peer.ipv4.address", "192.168.1.10");
+            }
+        }
+
+        [Fact]
         public void Ptp_ShowsThePortStatusAndStoresAProfile()
         {
             try
@@ -490,7 +514,7 @@ namespace ValvaVia.Tests
                 WithWindow(wind =>
                 {
                     PortsTab ports = Tab<PortsTab>(wind);
-                    Assert.Equal("SerialPort AMIRIGPortNoConfig AlarmNoConfigPort AlarmNoConfigPort AlarmNoConfigPort AlarmNoConfigPort AMIRIGPortNoConfig TelecomPort",
+                    Assert.Equal("PulsePort PulsePort SerialPort AMIRIGPortNoConfig AlarmNoConfigPort AlarmNoConfigPort AlarmNoConfigPort AlarmNoConfigPort PulsePort AMIRIGPortNoConfig TelecomPort",
                         string.Join(" ", Find<ListBox>(ports, "portlistBox").Items.Cast<object>().Select(x => x.GetType().Name)));
                     Assert.Equal(new[] { "IRIG-B", "DCF77" }, Find<TabControl>(ports, "tcIrig").TabPages.Cast<TabPage>().Select(x => x.Text));
                     CheckBox utc = Find<CheckBox>(Tab<IRIGB_SubTab>(wind), "cbUseUtcTime");
@@ -504,6 +528,32 @@ namespace ValvaVia.Tests
             finally
             {
                 clock.SetValue("output.irig.use_utc_time.1", "false");
+            }
+        }
+
+        [Fact]
+        public void IoTab_ShowsAPulsePortAndStoresItsPulseFrequency()
+        {
+            try
+            {
+                WithWindow(wind =>
+                {
+                    ListBox list = Find<ListBox>(Tab<PortsTab>(wind), "portlistBox");
+                    PulsePort port = list.Items.OfType<PulsePort>().First();
+                    list.SelectedItem = port;
+                    Show(port);
+                    Assert.True(port.Visible, "the pulse port page is not shown");
+                    ComboBox frequency = Find<ComboBox>(port, "cbFrequency");
+                    Assert.Equal("1", frequency.Text); // pulses a second, as the clock's base 3
+
+                    frequency.SelectedItem = "10";
+                    Store(wind);
+                });
+                Assert.Equal("10", clock.Value("output.pulse.frequency.1"));
+            }
+            finally
+            {
+                clock.SetValue("output.pulse.frequency.1", "1");
             }
         }
 
@@ -701,6 +751,49 @@ namespace ValvaVia.Tests
             }
             finally
             {
+                foreach (string[] x in new[] { new[] { "row_status", "1" }, new[] { "name", "operator" }, new[] { "group", "1" }, new[] { "must_change_password", "false" },
+                    new[] { "auth_protocol", "1.3.6.1.6.3.10.1.1.2" }, new[] { "priv_protocol", "1.3.6.1.6.3.10.1.2.1" } })
+                    clock.SetValue("user." + x[0] + ".2", x[1]);
+                clock.SetPassword("operator", "Operator1");
+            }
+        }
+
+        [Fact]
+        public void UserTab_RenamesAGroupAndDeletesItOnceEmptied()
+        {
+            try
+            {
+                WithWindow(wind =>
+                {
+                    UserTab tab = Tab<UserTab>(wind);
+                    TreeView tree = ShowUsers(tab);
+                    TreeNode group = tree.Nodes.Cast<TreeNode>().Single(x => x.Text == "readonly");
+                    group.BeginEdit();
+                    Call(tab, "tvUser_AfterLabelEdit", tree, new NodeLabelEditEventArgs(group, "viewers"));
+                    Thread.Sleep(200);
+                    Application.DoEvents();
+                    Store(wind);
+                    Assert.Equal("viewers", clock.Value("group.name.2"));
+
+                    group = tree.Nodes.Cast<TreeNode>().Single(x => x.Text == "viewers"); // the tree is built again from the clock
+                    Select(tab, group);
+                    Call(tab, "bDelGroup_Click", tab, EventArgs.Empty);
+                    Assert.Contains(group, tree.Nodes.Cast<TreeNode>()); // it still holds the operator
+                    Select(tab, group.Nodes[0]);
+                    Call(tab, "bDelUser_Click", tab, EventArgs.Empty);
+                    Select(tab, group);
+                    Call(tab, "bDelGroup_Click", tab, EventArgs.Empty);
+                    Assert.DoesNotContain(group, tree.Nodes.Cast<TreeNode>());
+                    Thread.Sleep(200);
+                    Application.DoEvents();
+                    Store(wind);
+                });
+                Assert.Equal("", clock.Value("group.name.2"));
+            }
+            finally
+            {
+                clock.SetValue("group.name.2", "readonly");
+                clock.SetValue("snmp.community_group.public", "1"); // moved off the deleted group
                 foreach (string[] x in new[] { new[] { "row_status", "1" }, new[] { "name", "operator" }, new[] { "group", "1" }, new[] { "must_change_password", "false" },
                     new[] { "auth_protocol", "1.3.6.1.6.3.10.1.1.2" }, new[] { "priv_protocol", "1.3.6.1.6.3.10.1.2.1" } })
                     clock.SetValue("user." + x[0] + ".2", x[1]);

@@ -598,7 +598,7 @@ namespace Solrenor.UnitWindow {
 
                 UserManager.Group group = userManager.group (currentGroup);
 
-                this.bDelGroup.Visible = userManager.canDeleteGroup (currentGroup);
+                this.bDelGroup.Visible = group != null && userManager.canDeleteGroup (currentGroup);
 
                 if (group != null) {
                     this.groupFieldInit = true;
