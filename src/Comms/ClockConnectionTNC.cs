@@ -904,7 +904,7 @@ namespace Comms {
 		}
 
 		public override bool IsOpen { get {
-			return commsThread.IsAlive;
+			return commsThread != null && commsThread.IsAlive;
 		} }
 		public override void Cancel() {
 			tasks.Cancel();

@@ -564,6 +564,8 @@ namespace ClockStandIn
 			case 0xa3: // set
 			case 0xae: // set default
 				return Set(op, slot, out reboot);
+			case 0xa1: // proxy set
+				return ProxySet(op, out reboot);
 			case 0xaa: // log out
 				sessions.Remove(session);
 				return Report(14);
@@ -605,6 +607,26 @@ namespace ClockStandIn
 				}
 			}
 			return Report(5); // notSupported
+		}
+
+		/// <summary>
+		/// A change signed earlier by another user (signer name, 12-byte HMAC, then id/value pairs):
+		/// the HMAC over the segment with the signature zeroed, keyed with the signer's key, must
+		/// match; the values are then set with the signer's rights.
+		/// </summary>
+		Ber ProxySet(Ber op, out bool reboot)
+		{
+			reboot = false;
+			if (op.Children.Count < 4) {
+				return Report(1);
+			}
+			int signer = SlotOf(op.Children[0].AsString());
+			Ber sig = op.Children[1];
+			byte[] segment = Zeroed(op.Encode(), sig).Skip(op.ValuePos).ToArray(); // Encode sets the offsets it uses
+			if (signer < 0 || !keys.ContainsKey(signer) || !Hmac(AuthMethod(signer), keys[signer], segment).SequenceEqual(sig.Data)) {
+				return Report(4); // authenticationFailure
+			}
+			return Set(Ber.Seq(0xa3, op.Children.Skip(2)), signer, out reboot);
 		}
 
 		Ber Set(Ber op, int slot, out bool reboot)

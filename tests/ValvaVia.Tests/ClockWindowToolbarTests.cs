@@ -204,7 +204,7 @@ namespace ValvaVia.Tests
         }
 
         /// <summary>Holds (or lets go of) the Control key as Mono's X11 driver keeps it, for Control.ModifierKeys.</summary>
-        static void HoldControl(bool down)
+        internal static void HoldControl(bool down)
         {
             Type x11 = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUIX11");
             FieldInfo keyboard = x11.GetField("Keyboard", BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance);
@@ -305,7 +305,7 @@ namespace ValvaVia.Tests
         }
 
         [Fact]
-        public void Store_UnderSupervisorMode_WritesASignedChangeFileInsteadOfTheClock()
+        public void Store_UnderSupervisorMode_WritesASignedFileThatTheSupervisorLoadsAndSends()
         {
             clock.SetValue("config.supervisor_mode", "true");
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xml");
@@ -326,10 +326,35 @@ namespace ValvaVia.Tests
                 Assert.Matches("<unitname proxy_set=\"0\" proxy_order=\"\\d+\">Name for the supervisor</unitname>", xml);
                 Assert.Matches("<proxy_set index=\"1\">\\s*<auth>[0-9A-F-]+</auth>\\s*<check>[0-9A-F-]+</check>", xml);
                 Assert.Contains("<user>" + Admin + "</user>", xml);
+
+                // The supervisor loads the file and accepts it: the change goes out as it was signed.
+                clock.SetValue("group.supervisor.1", "true");
+                WithWindow(editor =>
+                {
+                    var rows = new List<string>();
+                    using (var dialogs = new Dialogs(PickFile(file), ChangeWindow("Accept", rows)))
+                    {
+                        Click(editor, "pbLoad_Click");
+                        Assert.Equal(0, dialogs.Left);
+                    }
+                    Assert.Equal("Name for the supervisor", clock.Value("system.unitname"));
+                    Assert.Equal("Name for the supervisor", UnitName(editor).Text);
+
+                    // A value edited after signing fails the check: the window says so and leaves supervisor mode.
+                    File.WriteAllText(file, xml.Replace(">Name for the supervisor<", ">Edited after signing<"));
+                    string[] tags = null;
+                    using (var dialogs = new Dialogs(PickFile(file), Press("ChangeWindow", "Cancel", f => tags = AllControls(f).OfType<Label>().Select(x => x.Text).ToArray())))
+                    {
+                        Click(editor, "pbLoad_Click");
+                    }
+                    Assert.Contains("Bad proxy data.", tags);
+                    Assert.DoesNotContain("Supervisor Mode", tags);
+                });
             }
             finally
             {
                 clock.SetValue("config.supervisor_mode", "false");
+                clock.SetValue("group.supervisor.1", "false");
                 File.Delete(file);
             }
         }

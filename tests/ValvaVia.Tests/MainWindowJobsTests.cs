@@ -222,6 +222,42 @@ namespace ValvaVia.Tests
             Assert.Equal(SortOrder.Descending, sorter.Order);
         }
 
+        /// <summary>
+        /// The start and Quit, in an application domain of their own (Quit ends the application):
+        /// Main opens the main window, and its Quit button makes Main return.
+        /// </summary>
+        [Fact]
+        public void TheProgramStartsAndQuitQuits()
+        {
+            AppDomain domain = AppDomain.CreateDomain("program", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.DoCallBack(StartAndQuit);
+                Assert.Equal("MainWind", domain.GetData("opened"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        static void StartAndQuit()
+        {
+            EventHandler quit = null;
+            quit = (s, e) =>
+            {
+                Form main = Application.OpenForms.OfType<MainWind>().FirstOrDefault();
+                if (main != null && main.Visible)
+                {
+                    Application.Idle -= quit;
+                    AppDomain.CurrentDomain.SetData("opened", main.GetType().Name);
+                    All(main).OfType<Button>().Single(x => x.Name == "pbQuit").PerformClick();
+                }
+            };
+            Application.Idle += quit;
+            typeof(MainWind).Assembly.EntryPoint.Invoke(null, null);
+        }
+
         [Fact]
         public void AddByAddressAddsAndRemoveRemoves()
         {
@@ -340,6 +376,23 @@ namespace ValvaVia.Tests
             }
             dispatcher.SetTimeout(editor, 0);
 
+            // Left unanswered, the idle prompt gives way to the loss 15 s on; Reconnect logs in again.
+            using (var relogin = new Answers(
+                form =>
+                {
+                    if (form.Text != "Connection Lost")
+                    {
+                        return false;
+                    }
+                    dispatcher.SetTimeout(editor, 0);
+                    return Answer("frmSimpleMessage", "Reconnect")(form);
+                },
+                form => form.GetType().Name == "frmLogin" && All(form).First(x => x.Name == "bOK").Enabled && Answer("frmLogin", "Log in", "tbPassword", "Password")(form)))
+            {
+                dispatcher.SetTimeout(editor, 1000);
+                Assert.True(PumpUntil(() => relogin.Done && dispatcher.Online, 60000));
+            }
+
             using (var lost = new Answers(form => form.Text == "Connection Lost" && (Answer("frmSimpleMessage", "Offline")(form) || Answer("frmSimpleMessage", "Ok")(form))))
             {
                 clock.Stop();
@@ -384,6 +437,26 @@ namespace ValvaVia.Tests
                 Assert.Contains("(offline)", editor.Text);
             }
             Assert.Equal(names.Count, Editors.Count);
+
+            // With Ctrl held, a descriptor file is picked instead.
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
+            System.IO.File.WriteAllBytes(file, Program.MyOfflineConfigs["TCG02G.csv"]);
+            ClockWindowToolbarTests.HoldControl(true);
+            try
+            {
+                using (var pick = new Answers(File("Open", file)))
+                {
+                    Call("OffLine_Click");
+                    Assert.True(pick.Done);
+                }
+            }
+            finally
+            {
+                ClockWindowToolbarTests.HoldControl(false);
+                System.IO.File.Delete(file);
+            }
+            Assert.Equal(names.Count + 1, Editors.Count);
+            Assert.Null(Editors.Last().MyDispatcher);
             Assert.NotEqual(Solrenor.ProductCodes.SpecificProduct.GetProductInfo(Program.LoadOfflineConfig(new MemoryStream(Program.MyOfflineConfigs["TCG02G.csv"]), null)).GetType(),
                 Solrenor.ProductCodes.SpecificProduct.GetProductInfo(Program.LoadOfflineConfig(new MemoryStream(Program.MyOfflineConfigs["NTS-100.xml"]), null)).GetType());
         }
