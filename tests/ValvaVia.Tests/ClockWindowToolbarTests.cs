@@ -191,7 +191,7 @@ namespace ValvaVia.Tests
             };
         }
 
-        static IEnumerable<Control> AllControls(Control parent)
+        internal static IEnumerable<Control> AllControls(Control parent)
         {
             foreach (Control c in parent.Controls)
             {

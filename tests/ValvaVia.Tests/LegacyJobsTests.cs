@@ -10,6 +10,7 @@ using Comms;
 using KAV;
 using Solrenor.UnitWindow;
 using Xunit;
+using static ValvaVia.Tests.ClockWindowToolbarTests;
 using Timer = System.Windows.Forms.Timer;
 
 namespace ValvaVia.Tests
@@ -197,16 +198,6 @@ namespace ValvaVia.Tests
             };
             timer.Start();
             return timer;
-        }
-
-        static IEnumerable<Control> AllControls(Control parent)
-        {
-            foreach (Control c in parent.Controls)
-            {
-                yield return c;
-                foreach (Control d in AllControls(c))
-                    yield return d;
-            }
         }
 
         [Theory]

@@ -12,6 +12,7 @@ using KAV;
 using Solrenor.Config;
 using Solrenor.UnitWindow;
 using Xunit;
+using static ValvaVia.Tests.ClockWindowToolbarTests;
 
 namespace ValvaVia.Tests
 {
@@ -113,18 +114,6 @@ namespace ValvaVia.Tests
             }
         }
 
-        static IEnumerable<Control> All(Control parent)
-        {
-            foreach (Control c in parent.Controls)
-            {
-                yield return c;
-                foreach (Control d in All(c))
-                {
-                    yield return d;
-                }
-            }
-        }
-
         /// <summary>On a form whose type name holds formType: sets the named fields, then presses the button.</summary>
         static Func<Form, bool> Answer(string formType, string button, params string[] fieldsAndTexts)
         {
@@ -134,14 +123,14 @@ namespace ValvaVia.Tests
                 {
                     return false;
                 }
-                Button b = All(form).OfType<Button>().FirstOrDefault(x => x.Text.Replace("&", "") == button && x.Enabled);
+                Button b = AllControls(form).OfType<Button>().FirstOrDefault(x => x.Text.Replace("&", "") == button && x.Enabled);
                 if (b == null)
                 {
                     return false;
                 }
                 for (int i = 0; i < fieldsAndTexts.Length; i += 2)
                 {
-                    All(form).First(x => x.Name == fieldsAndTexts[i]).Text = fieldsAndTexts[i + 1];
+                    AllControls(form).First(x => x.Name == fieldsAndTexts[i]).Text = fieldsAndTexts[i + 1];
                 }
                 b.PerformClick();
                 return true;
@@ -153,8 +142,8 @@ namespace ValvaVia.Tests
         {
             return form =>
             {
-                ComboBox name = All(form).OfType<ComboBox>().FirstOrDefault(x => x.DropDownStyle == ComboBoxStyle.DropDown);
-                Button b = All(form).OfType<Button>().FirstOrDefault(x => x.Text.Replace("&", "") == button);
+                ComboBox name = AllControls(form).OfType<ComboBox>().FirstOrDefault(x => x.DropDownStyle == ComboBoxStyle.DropDown);
+                Button b = AllControls(form).OfType<Button>().FirstOrDefault(x => x.Text.Replace("&", "") == button);
                 if (name == null || b == null)
                 {
                     return false;
@@ -188,11 +177,11 @@ namespace ValvaVia.Tests
             var messages = new List<string>();
             var steps = passwords.Select(p => (Func<Form, bool>)(form =>
             {
-                if (form.GetType().Name != "frmLogin" || !All(form).First(x => x.Name == "bOK").Enabled)
+                if (form.GetType().Name != "frmLogin" || !AllControls(form).First(x => x.Name == "bOK").Enabled)
                 {
                     return false;
                 }
-                messages.Add(All(form).First(x => x.Name == "lStatus").Text);
+                messages.Add(AllControls(form).First(x => x.Name == "lStatus").Text);
                 return Answer("frmLogin", "Log in", "tbUser", "admin", "tbPassword", p)(form);
             }));
             using (var answers = new Answers(steps.ToArray()))
@@ -201,7 +190,7 @@ namespace ValvaVia.Tests
                 Assert.True(PumpUntil(() => answers.Done));
                 PumpUntil(() => Editors.Count > 0, 15000);
                 messages.AddRange(Application.OpenForms.OfType<Form>().Where(x => x.GetType().Name == "frmLogin")
-                    .Select(x => All(x).First(c => c.Name == "lStatus").Text));
+                    .Select(x => AllControls(x).First(c => c.Name == "lStatus").Text));
             }
             return messages;
         }
@@ -251,7 +240,7 @@ namespace ValvaVia.Tests
                 {
                     Application.Idle -= quit;
                     AppDomain.CurrentDomain.SetData("opened", main.GetType().Name);
-                    All(main).OfType<Button>().Single(x => x.Name == "pbQuit").PerformClick();
+                    AllControls(main).OfType<Button>().Single(x => x.Name == "pbQuit").PerformClick();
                 }
             };
             Application.Idle += quit;
@@ -387,7 +376,7 @@ namespace ValvaVia.Tests
                     dispatcher.SetTimeout(editor, 0);
                     return Answer("frmSimpleMessage", "Reconnect")(form);
                 },
-                form => form.GetType().Name == "frmLogin" && All(form).First(x => x.Name == "bOK").Enabled && Answer("frmLogin", "Log in", "tbPassword", "Password")(form)))
+                form => form.GetType().Name == "frmLogin" && AllControls(form).First(x => x.Name == "bOK").Enabled && Answer("frmLogin", "Log in", "tbPassword", "Password")(form)))
             {
                 dispatcher.SetTimeout(editor, 1000);
                 Assert.True(PumpUntil(() => relogin.Done && dispatcher.Online, 60000));
@@ -428,7 +417,7 @@ namespace ValvaVia.Tests
             Assert.Contains("NTS-100.xml", names);
             foreach (string name in names)
             {
-                using (new Answers(form => form.GetType().Name == "OfflineClocks" && (All(form).OfType<ListBox>().Single().SelectedItem = name) != null && Answer("OfflineClocks", "Open")(form)))
+                using (new Answers(form => form.GetType().Name == "OfflineClocks" && (AllControls(form).OfType<ListBox>().Single().SelectedItem = name) != null && Answer("OfflineClocks", "Open")(form)))
                 {
                     Call("OffLine_Click");
                 }
@@ -441,7 +430,7 @@ namespace ValvaVia.Tests
             // With Ctrl held, a descriptor file is picked instead.
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
             System.IO.File.WriteAllBytes(file, Program.MyOfflineConfigs["TCG02G.csv"]);
-            ClockWindowToolbarTests.HoldControl(true);
+            HoldControl(true);
             try
             {
                 using (var pick = new Answers(File("Open", file)))
@@ -452,7 +441,7 @@ namespace ValvaVia.Tests
             }
             finally
             {
-                ClockWindowToolbarTests.HoldControl(false);
+                HoldControl(false);
                 System.IO.File.Delete(file);
             }
             Assert.Equal(names.Count + 1, Editors.Count);

@@ -98,15 +98,6 @@ namespace Solrenor.UnitWindow
     }
 
     /// <summary>
-    /// A profile fills only fields the user may change.
-    /// </summary>
-    private bool CanSet(string element)
-    {
-      UserElement work;
-      return MyStaticElements.TryGetValue(element, out work) && configNew.Access(work.VariableNames.First()) == KavElement.AccessType.ReadWrite;
-    }
-
-    /// <summary>
     /// The masters section of the PTP page is shown while the port is a telecom slave.
     /// </summary>
     private void UpdateUnicastSlave()

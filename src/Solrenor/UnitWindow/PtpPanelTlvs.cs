@@ -42,15 +42,6 @@ namespace Solrenor.UnitWindow
         cbC37238Require.Checked = (profile == "power");
     }
 
-    /// <summary>
-    /// A profile fills only fields the user may change.
-    /// </summary>
-    private bool CanSet(string element)
-    {
-      UserElement work;
-      return MyStaticElements.TryGetValue(element, out work) && configNew.Access(work.VariableNames.First()) == KavElement.AccessType.ReadWrite;
-    }
-
     /// <summary> 
     /// Clean up any resources being used.
     /// </summary>

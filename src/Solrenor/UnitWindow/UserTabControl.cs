@@ -434,6 +434,15 @@ namespace Solrenor.UnitWindow
             return output;
         }
 
+        /// <summary>
+        /// Whether the user may change the named static element, as a PTP profile fills only those.
+        /// </summary>
+        protected bool CanSet(string element)
+        {
+            UserElement work;
+            return MyStaticElements.TryGetValue(element, out work) && configNew.Access(work.VariableNames.First()) == KavElement.AccessType.ReadWrite;
+        }
+
         public virtual bool CanShow()
         {
             foreach (KeyValuePair<string, UserElement> work in MyDynamicElements)
