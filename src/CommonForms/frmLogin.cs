@@ -3,6 +3,8 @@ using System.Drawing;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Comms;
+using KAV;
+using Solrenor.Config;
 
 namespace CommonForms
 {
@@ -153,6 +155,11 @@ namespace CommonForms
                 DialogResult = DialogResult.OK;
                 return;
             }
+            if (d != null && result == Result.PASSWORD_CHANGE)
+            {
+                ChangePassword(d);
+                return;
+            }
             if (usedStoredKeys)
             {
                 // The stored keys were refused: ask for the password.
@@ -176,6 +183,47 @@ namespace CommonForms
             lStatus.Text = message;
             tbPassword.SelectAll();
             tbPassword.Focus();
+        }
+
+        /// <summary>
+        /// The clock wants a new password before the user may work: it is asked for, checked
+        /// against the clock's policy and set, and the user logs in with it. Cancelled, the user
+        /// stays logged out.
+        /// </summary>
+        private void ChangePassword(Dispatcher d)
+        {
+            KavSet policy = new KavSet(PasswordPolicy.F.all());
+            d.Get(policy).Wait();
+            policy.Set("user.own.name", tbUser.Text);
+            Form change;
+            if (twoPasswords)
+            {
+                change = new frmDualPasswordChange(policy, false, true);
+            }
+            else
+            {
+                var single = new frmPasswordChange(policy, true, true);
+                single.NoCurrent();
+                change = single;
+            }
+            using (change)
+            {
+                if (change.ShowDialog(this) != DialogResult.OK)
+                {
+                    lStatus.Text = "A new password is needed: not logged in.";
+                    return;
+                }
+            }
+            string auth = policy.ContainsKey("password.auth.new") ? policy["password.auth.new"].String : tbPassword.Text;
+            string priv = policy.ContainsKey("password.priv.new") ? policy["password.priv.new"].String : twoPasswords ? tbPrivPassword.Text : auth;
+            if (d.ChangePassword(auth, priv).Result != Result.SUCCESS)
+            {
+                lStatus.Text = "The clock did not take the new password.";
+                return;
+            }
+            tbPassword.Text = auth;
+            tbPrivPassword.Text = priv;
+            StartLogin(false);
         }
 
         private void SetBusy(bool busy)

@@ -555,6 +555,14 @@ namespace Comms
 			return conn.CheckPassword(priv, password);
 		}
 
+		/// <summary>
+		/// Sets the logged-in user's own new passwords, as a log-in answered PASSWORD_CHANGE asks.
+		/// </summary>
+		public Task<Result> ChangePassword(string authPass, string privPass)
+		{
+			return conn.ChangePassword(authPass, privPass);
+		}
+
 		public Task<Result> GetAll(KavSet values)
 		{
 			return Task.Factory.StartNew(() =>

@@ -668,6 +668,9 @@ namespace ClockStandIn
 			foreach (var ch in changes) {
 				if (op.Tag == 0xae) {
 					ch.Item1.Default = ch.Item2;
+				} else if (ch.Item1.Name == "system.licenses.install") {
+					// Reads answer the outcome of the last key sent; no key is valid for this stand-in.
+					ch.Item1.Value = "failure";
 				} else if (!ch.Item1.Name.Contains("_key_change")) {
 					ch.Item1.Value = ch.Item2;
 				}
@@ -678,6 +681,9 @@ namespace ClockStandIn
 			}
 			foreach (var k in newKeys) {
 				keys[k.Key] = k.Value;
+			}
+			if (changes.Any(ch => ch.Item1.Name == "user.own.auth_key_change")) {
+				byName["user.must_change_password." + slot].Value = false; // the user has chosen a password
 			}
 			return Ber.Seq(0xa9, op.Children);
 		}

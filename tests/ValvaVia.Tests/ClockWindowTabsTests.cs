@@ -120,19 +120,28 @@ namespace ValvaVia.Tests
                 if (form.Text == "caution")
                     form.DialogResult = DialogResult.OK;
                 else if (form is CommsActionInProgress)
-                    return;
+                {
+                    // A refused store leaves the busy window open with its message and a Close button.
+                    var refused = new System.Windows.Forms.Timer { Interval = 100 };
+                    refused.Tick += (s, e) =>
+                    {
+                        if (form.IsDisposed || !form.Visible)
+                            refused.Dispose();
+                        else if (Find<Button>(form, "bCancel").Text == "Close")
+                        {
+                            refused.Dispose();
+                            failure = Find<Label>(form, "lText").Text;
+                            form.Close();
+                        }
+                    };
+                    refused.Start();
+                }
                 else
                 {
                     failure = form.Text;
                     form.Close();
                 }
             }, () => Call(wind, "pbStore_Click", wind, EventArgs.Empty));
-            // A refused store leaves the busy window open with its message.
-            foreach (var busy in Application.OpenForms.OfType<CommsActionInProgress>().ToList())
-            {
-                failure = Find<Label>(busy, "lText").Text;
-                busy.Close();
-            }
             Assert.Null(failure);
             Assert.False(wind.ChangesPending, "changes are still pending after Store");
         }
@@ -271,46 +280,70 @@ namespace ValvaVia.Tests
         }
 
         [Fact]
-        public void UserTab_AddsAUserWhoCanThenLogIn()
+        public void MaintenanceTab_AStoredLicenceShowsTheClocksAnswer()
         {
             try
             {
                 WithWindow(wind =>
                 {
-                    UserTab tab = Tab<UserTab>(wind);
-                    TreeView tree = Find<TreeView>(tab, "tvUser");
-                    Assert.Equal(new[] { "admin", "readonly" }, tree.Nodes.Cast<TreeNode>().Select(x => x.Text)); // no free group slot
-                    TreeNode admins = tree.Nodes.Cast<TreeNode>().Single(x => x.Text == "admin");
-                    Assert.Equal(new[] { "admin", "add.." }, admins.Nodes.Cast<TreeNode>().Select(x => x.Text));
+                    MaintenanceTab tab = Tab<MaintenanceTab>(wind);
+                    Show(tab);
+                    TextBox key = Find<TextBox>(tab, "tbLicenceInstall");
+                    key.Text = "ABCD-EFGH-1234";
+                    Store(wind);
+                    Label result = Find<Label>(tab, "lLicenceResult");
+                    Until(() => result.Text == "failure");
+                    Assert.Equal("", key.Text);
+                });
+            }
+            finally
+            {
+                clock.SetValue("system.licenses.install", "");
+            }
+        }
 
-                    Answering(form =>
+        [Fact]
+        public void UserTab_TwoUsersAddedInOneStoreAreBothStored()
+        {
+            try
+            {
+                WithWindow(wind =>
+                {
+                    TreeView tree = ShowUsers(Tab<UserTab>(wind));
+                    TreeNode admins = tree.Nodes.Cast<TreeNode>().Single(x => x.Text == "admin");
+                    foreach (string name in new[] { "fay", "gus" })
                     {
-                        Find<TextBox>(form, "tbName").Text = "carol";
-                        Find<TextBox>(form, "tbPassword").Text = "Carol-pass1";
-                        Find<TextBox>(form, "tbConfirm").Text = "Carol-pass1";
-                        Find<Button>(form, "bOK").PerformClick();
-                    }, () => Call(tab, "addClicked", admins.Nodes.Cast<TreeNode>().Last()));
+                        Answering(form =>
+                        {
+                            Find<TextBox>(form, "tbName").Text = name;
+                            Find<TextBox>(form, "tbPassword").Text = name + "-Pass1";
+                            Find<TextBox>(form, "tbConfirm").Text = name + "-Pass1";
+                            Find<Button>(form, "bOK").PerformClick();
+                        }, () => Call(Tab<UserTab>(wind), "addClicked", admins.Nodes.Cast<TreeNode>().Last()));
+                    }
                     Thread.Sleep(200);
                     Application.DoEvents(); // the tab reports its change from a timer
                     Store(wind);
                 });
-                Assert.Equal("carol", clock.Value("user.name.3"));
-                Assert.Equal("1", clock.Value("user.row_status.3"));
-                Assert.Equal("0", clock.Value("user.group.3"));
                 var disco = new ClockDiscovery();
                 ClockConnectionInfo info = disco.QueryClock((byte)ClockDiscovery.ProtocolMask.Unspecified, "127.0.0.1", 5000).Result;
                 info.update_login_info(disco.Ping(info, 5000).Result);
-                var dispatcher = new Dispatcher(disco.GetClockConnection(info), new ObjectMetadata(), "carol");
-                // In, and asked to change the password as a new user must.
-                Assert.Equal(Result.PASSWORD_CHANGE, dispatcher.Login(false, "carol", "Carol-pass1", "Carol-pass1").Result);
-                Assert.Equal("true", clock.Value("user.must_change_password.3"));
-                dispatcher.Disassociate(null);
+                foreach (string name in new[] { "fay", "gus" })
+                {
+                    var dispatcher = new Dispatcher(disco.GetClockConnection(info), new ObjectMetadata(), name);
+                    // In with the password given, and asked to change it as a new user must.
+                    Assert.Equal(Result.PASSWORD_CHANGE, dispatcher.Login(false, name, name + "-Pass1", name + "-Pass1").Result);
+                    dispatcher.Disassociate(null);
+                }
             }
             finally
             {
-                clock.SetValue("user.row_status.3", "2");
-                clock.SetValue("user.name.3", "");
-                clock.SetValue("user.must_change_password.3", "false");
+                foreach (string slot in new[] { "3", "4" })
+                {
+                    clock.SetValue("user.row_status." + slot, "2");
+                    clock.SetValue("user.name." + slot, "");
+                    clock.SetValue("user.must_change_password." + slot, "false");
+                }
             }
         }
 
@@ -342,7 +375,7 @@ namespace ValvaVia.Tests
         }
     
         /// <summary>Runs the window's events until the condition holds (the poll answers from another thread).</summary>
-        static void Until(Func<bool> condition)
+        internal static void Until(Func<bool> condition)
         {
             for (DateTime end = DateTime.Now.AddSeconds(10); !condition() && DateTime.Now < end; Thread.Sleep(50))
                 Application.DoEvents();
@@ -655,7 +688,7 @@ namespace ValvaVia.Tests
         }
 
         /// <summary>The tab brought to the front, as clicks on its page (and the pages around it) do.</summary>
-        static void Show(Control tab)
+        internal static void Show(Control tab)
         {
             for (Control page = tab; page != null; page = page.Parent)
                 if (page is TabPage)

@@ -92,7 +92,7 @@ namespace ValvaVia.Tests
         /// unanswered for 30 s is closed, and what it showed is kept in Seen, so the test fails
         /// rather than hangs.
         /// </summary>
-        sealed class Dialogs : IDisposable
+        internal sealed class Dialogs : IDisposable
         {
             readonly System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
             readonly Queue<Func<Form, bool>> steps;
@@ -274,18 +274,25 @@ namespace ValvaVia.Tests
         [Fact]
         public void Refresh_ReadsTheSettingsAgainAndRebuildsTheTabs()
         {
-            WithWindow(editor =>
+            using (var main = new MainWind())
             {
-                clock.SetValue("system.unitname", "Renamed on the clock");
-                using (var dialogs = new Dialogs())
+                main.Show();
+                WithWindow(editor =>
                 {
-                    Click(editor, "pbRefresh_Click");
-                    Assert.Empty(dialogs.Seen);
-                }
-                Assert.Equal("Renamed on the clock", Field<KavSet>(editor, "currentConfig")["system.unitname"].String);
-                Assert.Equal("Renamed on the clock", UnitName(editor).Text);
-                Assert.Contains("Renamed on the clock", editor.Text);
-            });
+                    clock.SetValue("system.unitname", "Renamed on the clock");
+                    using (var dialogs = new Dialogs())
+                    {
+                        Click(editor, "pbRefresh_Click");
+                        Assert.Empty(dialogs.Seen);
+                    }
+                    Assert.Equal("Renamed on the clock", Field<KavSet>(editor, "currentConfig")["system.unitname"].String);
+                    Assert.Equal("Renamed on the clock", UnitName(editor).Text);
+                    Assert.Contains("Renamed on the clock", editor.Text);
+                    // The busy window has gone: both windows take input again.
+                    Assert.True(editor.Enabled);
+                    Assert.True(main.Enabled);
+                });
+            }
         }
 
         [Fact]

@@ -10,6 +10,7 @@ using Comms;
 using KAV;
 using Solrenor.UnitWindow;
 using Xunit;
+using static ValvaVia.Tests.ClockWindowTabsTests;
 using static ValvaVia.Tests.ClockWindowToolbarTests;
 using Timer = System.Windows.Forms.Timer;
 
@@ -213,6 +214,57 @@ namespace ValvaVia.Tests
                     // Named by the unit name, or the model where the plain block carries none.
                     Assert.Contains(scrambled ? "Legacy stand-in" : "TCG01E", editor.Text);
                     Assert.Contains("S.N. 20511", editor.Text);
+                }
+                finally
+                {
+                    editor.Close();
+                }
+            });
+        }
+
+        [Fact]
+        public void StoreOnAPlainUnitSendsTheChangedSettings()
+        {
+            WithUnit(false, (unit, conn, dispatcher) =>
+            {
+                UnitWind editor = Open(dispatcher);
+                try
+                {
+                    AllControls(editor).OfType<TextBox>().Single(x => x.Name == "tbSNMPCommunityName").Text = "stored";
+                    AllControls(editor).OfType<NumericUpDown>().Single(x => x.Name == "nudReportLowSats").Value = 6;
+                    using (Press("MessageBoxForm", "OK"))
+                    {
+                        typeof(UnitWind).GetMethod("pbStore_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[] { editor, EventArgs.Empty });
+                    }
+                    KavSet config = ReadAll(dispatcher);
+                    Assert.Equal("stored", config["snmp.community.public"].String);
+                    Assert.Equal(6, config["notifications.sat_count.warning"].Int32);
+                }
+                finally
+                {
+                    editor.Dispose(); // unprompted, if the changes stayed pending
+                }
+            });
+        }
+
+        [Fact]
+        public void AStoredLicenceKeyShowsTheUnitsAnswer()
+        {
+            WithUnit(true, (unit, conn, dispatcher) =>
+            {
+                UnitWind editor = Open(dispatcher);
+                try
+                {
+                    TextBox key = AllControls(editor).OfType<TextBox>().Single(x => x.Name == "tbLicenceInstall");
+                    Show(key);
+                    key.Text = "ABCD-9999";
+                    using (Press("MessageBoxForm", "OK"))
+                    {
+                        typeof(UnitWind).GetMethod("pbStore_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[] { editor, EventArgs.Empty });
+                    }
+                    Label result = AllControls(editor).OfType<Label>().Single(x => x.Name == "lLicenceResult");
+                    Until(() => result.Text == "failure");
+                    Assert.Equal("", key.Text);
                 }
                 finally
                 {

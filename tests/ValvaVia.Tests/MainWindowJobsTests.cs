@@ -315,6 +315,51 @@ namespace ValvaVia.Tests
             Assert.Equal(300 * 1000, typeof(Dispatcher).GetField("sessionTimeout", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor.MyDispatcher));
         }
 
+        [Fact]
+        public void AUserAddedThroughTheUserTabChangesThePasswordAtLogInAndWorks()
+        {
+            AddStandIn();
+            Configure("Password");
+            try
+            {
+                UnitWind editor = Editors.Single();
+                UserTab tab = editor.FindTabs<UserTab>(null).Single();
+                TreeNode admins = ((TreeView)tab.Controls.Find("tvUser", true).Single()).Nodes.Cast<TreeNode>().Single(x => x.Text == "admin");
+                using (new Answers(Answer("UserAdd", "Add", "tbName", "dora", "tbPassword", "Dora-pass1", "tbConfirm", "Dora-pass1")))
+                {
+                    typeof(UserTab).GetMethod("addClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tab, new object[] { admins.Nodes.Cast<TreeNode>().Last() });
+                }
+                PumpUntil(() => false, 300); // the tab reports its change from a timer
+                using (new Answers(Answer("MessageBoxForm", "OK")))
+                {
+                    typeof(UnitWind).GetMethod("pbStore_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[] { editor, EventArgs.Empty });
+                }
+                Assert.Equal("dora", clock.Value("user.name.3"));
+                editor.Close();
+
+                // Dora logs in, is asked for a new password (the policy refuses a short one), and then works.
+                string refused = null;
+                using (var answers = new Dialogs(
+                    form => form.GetType().Name == "frmLogin" && AllControls(form).First(x => x.Name == "bOK").Enabled && Answer("frmLogin", "Log in", "tbUser", "dora", "tbPassword", "Dora-pass1")(form),
+                    Answer("frmPasswordChange", "OK", "tbNew", "short", "tbConfirm", "short"),
+                    form => form.GetType().Name == "frmPasswordChange" && (refused = AllControls(form).First(x => x.Name == "lStatus").Text) != "" && Answer("frmPasswordChange", "OK", "tbNew", "Dora-pass2", "tbConfirm", "Dora-pass2")(form)))
+                {
+                    Call("pbConfigure_Click");
+                    Assert.True(PumpUntil(() => answers.Left == 0, 40000));
+                    Assert.True(PumpUntil(() => Editors.Any(x => x.MyDispatcher != null && x.MyDispatcher.Username == "dora")));
+                }
+                Assert.Contains("at least 8", refused);
+                Assert.True(Editors.Single(x => x.MyDispatcher.Username == "dora").MyDispatcher.Online);
+                Assert.Equal("false", clock.Value("user.must_change_password.3"));
+            }
+            finally
+            {
+                clock.SetValue("user.row_status.3", "2");
+                clock.SetValue("user.name.3", "");
+                clock.SetValue("user.must_change_password.3", "false");
+            }
+        }
+
         void SetBanner(string text)
         {
             var disco = new ClockDiscovery();

@@ -27,6 +27,7 @@ namespace Solrenor.UnitWindow
             MyStaticElements.Add("tbLicenceAdvancedConfig", new UserElement(SetLicence, null, new string[] { "system.licenses.advanced_config" }, new string[] { "Advanced Config Licence" }, tbLicenceAdvancedConfig, lLicenceAdvancedConfig));
             MyStaticElements.Add("tbLicenceBlockInsecure", new UserElement(SetLicence, null, new string[] { "system.licenses.block_insecure" }, new string[] { "Block Insecure Licence" }, tbLicenceBlockInsecure, lLicenceBlockInsecure));
             MyStaticElements.Add("tbLicenceInstall", new UserElement(SetLicenceInstall, GetLicenceInstall, new string[] { "system.licenses.install" }, new string[] { "Install Licence" }, tbLicenceInstall, lLicenceInstall, lLicenceResult));
+            MyDynamicElements.Add("lLicenceResult", new UserElement(SetLicenceResult, UserElement.pollSpeed.Slow, new string[] { "system.licenses.install" }, lLicenceResult));
 
             SetAccessRights();
             CheckFieldAvailability(false);
@@ -67,15 +68,23 @@ namespace Solrenor.UnitWindow
         /// </summary>
         private void SetLicenceInstall(UserElement me, KavSet NewData, bool UpdateOnly)
         {
-            KavElement work;
-            if (NewData.TryGetValue(me.VariableNames.First(), out work))
+            if (NewData.ContainsKey(me.VariableNames.First()))
             {
                 if (!UpdateOnly)
                     me.OldValue = "";
                 tbLicenceInstall.Text = "";
-                lLicenceResult.Text = work.String;
                 MyChangeFunct(me.GetVariableNames, me.OldValue, tbLicenceInstall.Text);
             }
+        }
+
+        /// <summary>
+        /// The outcome of the last licence sent, as the clock reports it when polled.
+        /// </summary>
+        private void SetLicenceResult(UserElement me, KavSet NewData, bool UpdateOnly)
+        {
+            KavElement work;
+            if (NewData.TryGetValue(me.VariableNames.First(), out work) && work.IsValid)
+                lLicenceResult.Text = work.String;
         }
 
         /// <summary>

@@ -723,7 +723,7 @@ namespace Solrenor.UnitWindow
                                                 }
                                             }
                                         }
-                                        store.Hide();
+                                        store.Close();
                                     }
                                     else
                                     {
@@ -793,7 +793,7 @@ namespace Solrenor.UnitWindow
                                 }
 
                                 // Invoke runs the rebuild on the UI thread, while the dialog shown
-                                // below stays modal until Hide or Result. Mono disables this window
+                                // below stays modal until Close or Result. Mono disables this window
                                 // meanwhile, so each tab's Enabled reads false: CanShow, which set it,
                                 // picks the tabs.
                                 this.Invoke((MethodInvoker)(() =>
@@ -818,7 +818,7 @@ namespace Solrenor.UnitWindow
                                                 tab.SetStaticValues(newConfig, false);
                                             }
                                         }
-                                        store.Hide();
+                                        store.Close();
                                     }
                                     else
                                     {
@@ -926,7 +926,8 @@ namespace Solrenor.UnitWindow
         qspst = MessageBoxEx.Show(this, "Are you sure you want to store the configuration to the unit?", "caution", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning);
         if (is_rcm)
         {
-          bool password_enabled = currentConfig["rcm.security.enable"].Bool;
+          // A plain legacy unit has no security options, so no password.
+          bool password_enabled = currentConfig.TryGetValue("rcm.security.enable", out KavElement security) && security.Bool;
           if (password_enabled)
           {
             //see if password changed trigger
