@@ -76,7 +76,7 @@ namespace ValvaVia.Tests
             return editor;
         }
 
-        static void Click(UnitWind editor, string handler)
+        internal static void Click(UnitWind editor, string handler)
         {
             typeof(UnitWind).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[] { editor, EventArgs.Empty });
         }

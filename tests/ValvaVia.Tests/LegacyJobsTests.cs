@@ -230,11 +230,11 @@ namespace ValvaVia.Tests
                 UnitWind editor = Open(dispatcher);
                 try
                 {
-                    AllControls(editor).OfType<TextBox>().Single(x => x.Name == "tbSNMPCommunityName").Text = "stored";
-                    AllControls(editor).OfType<NumericUpDown>().Single(x => x.Name == "nudReportLowSats").Value = 6;
+                    Find<TextBox>(editor, "tbSNMPCommunityName").Text = "stored";
+                    Find<NumericUpDown>(editor, "nudReportLowSats").Value = 6;
                     using (Press("MessageBoxForm", "OK"))
                     {
-                        typeof(UnitWind).GetMethod("pbStore_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[] { editor, EventArgs.Empty });
+                        Click(editor, "pbStore_Click");
                     }
                     KavSet config = ReadAll(dispatcher);
                     Assert.Equal("stored", config["snmp.community.public"].String);
@@ -255,14 +255,14 @@ namespace ValvaVia.Tests
                 UnitWind editor = Open(dispatcher);
                 try
                 {
-                    TextBox key = AllControls(editor).OfType<TextBox>().Single(x => x.Name == "tbLicenceInstall");
+                    TextBox key = Find<TextBox>(editor, "tbLicenceInstall");
                     Show(key);
                     key.Text = "ABCD-9999";
                     using (Press("MessageBoxForm", "OK"))
                     {
-                        typeof(UnitWind).GetMethod("pbStore_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[] { editor, EventArgs.Empty });
+                        Click(editor, "pbStore_Click");
                     }
-                    Label result = AllControls(editor).OfType<Label>().Single(x => x.Name == "lLicenceResult");
+                    Label result = Find<Label>(editor, "lLicenceResult");
                     Until(() => result.Text == "failure");
                     Assert.Equal("", key.Text);
                 }
@@ -290,7 +290,7 @@ namespace ValvaVia.Tests
                     }))
                     using (Press("MessageBoxForm", "OK", f => said = (string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f)))
                     {
-                        typeof(UnitWind).GetMethod("pbPassword_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[] { editor, EventArgs.Empty });
+                        Click(editor, "pbPassword_Click");
                     }
                     Assert.Equal("Password change successful.", said);
                     // The window now holds the password as on (so its next write asks for it).

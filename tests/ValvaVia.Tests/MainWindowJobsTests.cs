@@ -332,7 +332,7 @@ namespace ValvaVia.Tests
                 PumpUntil(() => false, 300); // the tab reports its change from a timer
                 using (new Answers(Answer("MessageBoxForm", "OK")))
                 {
-                    typeof(UnitWind).GetMethod("pbStore_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[] { editor, EventArgs.Empty });
+                    Click(editor, "pbStore_Click");
                 }
                 Assert.Equal("dora", clock.Value("user.name.3"));
                 editor.Close();
