@@ -97,6 +97,12 @@ namespace ValvaVia
 			{
 				e.Cancel = true;
 			} 
+			else
+			{
+				// Closing, the main window lets go of the log-ins' dispatchers that no clock window took.
+				foreach (Dispatcher dispatcher in activeDispatchers.ToList())
+					dispatcher.Disassociate(this);
+			}
 		}
 
 		private void MainWindowLoad(object sender, EventArgs e)

@@ -316,6 +316,23 @@ namespace ValvaVia.Tests
         }
 
         [Fact]
+        public void ClosingTheMainWindowEndsTheDispatcherOfARefusedLogIn()
+        {
+            AddStandIn();
+            using (var answers = new Answers(
+                form => form.GetType().Name == "frmLogin" && AllControls(form).First(x => x.Name == "bOK").Enabled && Answer("frmLogin", "Log in", "tbUser", "admin", "tbPassword", "WrongPassword")(form),
+                form => form.GetType().Name == "frmLogin" && AllControls(form).First(x => x.Name == "lStatus").Text.StartsWith("Incorrect") && Answer("frmLogin", "Cancel")(form),
+                Answer("frmSimpleMessage", "Ok")))
+            {
+                Call("pbConfigure_Click");
+                Assert.True(PumpUntil(() => answers.Done));
+            }
+            Thread manager = (Thread)typeof(Dispatcher).GetField("managerThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Field<List<Dispatcher>>("activeDispatchers").Single());
+            main.Close();
+            Assert.True(manager.Join(10000));
+        }
+
+        [Fact]
         public void AUserAddedThroughTheUserTabChangesThePasswordAtLogInAndWorks()
         {
             AddStandIn();
