@@ -137,6 +137,12 @@ namespace ValvaVia.Tests
             };
         }
 
+        /// <summary>The log-in dialog, once it takes input: logs the user in with the password.</summary>
+        static Func<Form, bool> LogIn(string user, string password)
+        {
+            return form => form.GetType().Name == "frmLogin" && AllControls(form).First(x => x.Name == "bOK").Enabled && Answer("frmLogin", "Log in", "tbUser", user, "tbPassword", password)(form);
+        }
+
         /// <summary>A file dialog: types the path into its name box and presses the button.</summary>
         static Func<Form, bool> File(string button, string path)
         {
@@ -320,7 +326,7 @@ namespace ValvaVia.Tests
         {
             AddStandIn();
             using (var answers = new Answers(
-                form => form.GetType().Name == "frmLogin" && AllControls(form).First(x => x.Name == "bOK").Enabled && Answer("frmLogin", "Log in", "tbUser", "admin", "tbPassword", "WrongPassword")(form),
+                LogIn("admin", "WrongPassword"),
                 form => form.GetType().Name == "frmLogin" && AllControls(form).First(x => x.Name == "lStatus").Text.StartsWith("Incorrect") && Answer("frmLogin", "Cancel")(form),
                 Answer("frmSimpleMessage", "Ok")))
             {
@@ -357,7 +363,7 @@ namespace ValvaVia.Tests
                 // Dora logs in, is asked for a new password (the policy refuses a short one), and then works.
                 string refused = null;
                 using (var answers = new Dialogs(
-                    form => form.GetType().Name == "frmLogin" && AllControls(form).First(x => x.Name == "bOK").Enabled && Answer("frmLogin", "Log in", "tbUser", "dora", "tbPassword", "Dora-pass1")(form),
+                    LogIn("dora", "Dora-pass1"),
                     Answer("frmPasswordChange", "OK", "tbNew", "short", "tbConfirm", "short"),
                     form => form.GetType().Name == "frmPasswordChange" && (refused = AllControls(form).First(x => x.Name == "lStatus").Text) != "" && Answer("frmPasswordChange", "OK", "tbNew", "Dora-pass2", "tbConfirm", "Dora-pass2")(form)))
                 {
