@@ -992,13 +992,13 @@ namespace Asn1Ber
                             // opened constructed element.
                             stack.First().elt.AddChild(elt);
 
-                            if (stack.First().length > 0 && (stack.First().elt.Length >= stack.First().length)) {
+                            while (stack.Count() > 0 && stack.First().length > 0 && (stack.First().elt.Length >= stack.First().length)) {
                                 stack.Pop();
                             }
                         }
                     }
 
-                    if ((elt.Tag & 0x20) != 0) {
+                    if ((elt.Tag & 0x20) != 0 && lastDecodedLength != 0) {
                         stack.Push(new StackVal(elt, lastDecodedLength));
                     }
                 }
@@ -1132,9 +1132,15 @@ namespace Asn1Ber
                 if (current_length > 0)
                 {
                     data = new byte[current_length];
-                    // A short Read leaves zeros at the end of data, and the element keeps the full
-                    // declared length.
-                    current = (uint)reader.Read(data, 0, (int)current_length);
+                    // If the stream ends early, zeros are left at the end of data, and the element
+                    // keeps the full declared length.
+                    uint got = 0;
+                    int n;
+                    while (got < current_length && (n = reader.Read(data, (int)got, (int)(current_length - got))) > 0)
+                    {
+                        got += (uint)n;
+                    }
+                    current = got;
                     if (current > 0)
                     {
                         totalRead += current;
