@@ -391,8 +391,8 @@ namespace ClockRecords
         public List<string> product_codes(string device)
         {
             string device_tidy = device;
-            if (device_tidy.Contains("TCG02E")) { device_tidy = "RCMv2"; }
-            if (device_tidy.Contains("TCG02G")) { device_tidy = "RCMv2"; }
+            if (device_tidy.Contains("TCG02E")) { device_tidy = "TCG02E"; }
+            if (device_tidy.Contains("TCG02G")) { device_tidy = "TCG02G"; }
 
             if (productCodes.ContainsKey(device_tidy))
             {
@@ -410,8 +410,8 @@ namespace ClockRecords
             }
 
             string device_tidy = rec.deviceType;
-            // These names are only used by product_codes after mapping TCG02E and TCG02G to
-            // "RCMv2", so codes stored here under these keys are not found through it.
+            // These names match the keys that product_codes looks up for TCG02E and TCG02G
+            // devices.
             if (device_tidy.Contains("TCG02E")) { device_tidy = "TCG02E"; }
             if (device_tidy.Contains("TCG02G")) { device_tidy = "TCG02G"; }
 
