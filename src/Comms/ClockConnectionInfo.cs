@@ -735,7 +735,8 @@ class ClockConnectionInfo : System.IComparable<ClockConnectionInfo>, System.IEqu
         }
         // Pads short versions on the right so they compare as prefixes. For example, "1.2" gives
         // 0x01020000.
-        result <<= (4 - dignum) * 8;
+        if (dignum < 4)
+          result <<= (4 - dignum) * 8;
         return result;
       }
 
@@ -895,7 +896,7 @@ class ClockConnectionInfo : System.IComparable<ClockConnectionInfo>, System.IEqu
 
     /// <summary>
     /// Built from the normalised protocol, clock id bytes and RemoteAddress, which must not be
-    /// null. Module serial is not included, so entries equal by serial alone may hash differently.
+    /// null. Module serial is not included, so entries equal by serial alone may give different strings.
     /// </summary>
     public string HashString
     {
@@ -910,7 +911,8 @@ class ClockConnectionInfo : System.IComparable<ClockConnectionInfo>, System.IEqu
 
     public override Int32 GetHashCode()
     {
-      return HashString.GetHashCode();
+      // Equality may rest on serial, clock id or address, so only the normalised protocol is hashed.
+      return normalise_protocol(protocol).GetHashCode();
     }
 
 
