@@ -725,6 +725,7 @@ namespace Comms
         {
             if(commsThread == null)
             {
+                stopRequested = false;
                 commsThread = new Thread(CommunicationsThread);
                 commsThread.Name = "RCM Communications Thread";
                 commsThread.Start();
@@ -735,9 +736,9 @@ namespace Comms
         {
             if (commsThread != null)
             {
-                // A null in the queue tells the thread to close its socket and exit; the join
+                // The stop flag tells the thread to close its socket and exit; the join
                 // waits at most 2 s.
-                outputQueue.Enqueue(null);
+                stopRequested = true;
                 outputReady.Set();
                 commsThread.Join(2000);
                 commsThread = null;
@@ -2198,10 +2199,11 @@ namespace Comms
          * to handle the overlapped communications.
          */
         private Thread commsThread;
+        private volatile bool stopRequested;
         /// <summary>
         /// Single owner of the UDP socket for request/response traffic: only one Interaction is in
-        /// flight at a time, queued requests wait on outputReady, and a null dequeued from
-        /// outputQueue closes the socket and ends the thread.
+        /// flight at a time, queued requests wait on outputReady, and stop_thread's stop flag closes
+        /// the socket and ends the thread.
         /// </summary>
         private void CommunicationsThread()
         {
@@ -2247,9 +2249,8 @@ namespace Comms
                     }
                     else
                     {
-                        // A timer of zero marks an interaction whose retries are spent; it stays
-                        // as outgoingMessage, so the thread keeps waiting for its reply and stops
-                        // taking new requests until a matching response arrives.
+                        // Once the retries are spent the interaction is dropped, so the thread
+                        // takes new requests again; its requester has already stopped waiting.
                         if (outgoingMessage.timer > 0)
                         {
                             outgoingMessage.timer = 0;
@@ -2266,6 +2267,11 @@ namespace Comms
                                 outgoingMessage.retries--;
                                 conn.Send(outgoingMessage.request.payload, outgoingMessage.request.payload.Length, outgoingMessage.request.talker);
                             }
+                            else
+                            {
+                                outgoingMessage = null;
+                                inputObjects.Add(outputReady);
+                            }
                         }
                     }
                 }
@@ -2278,6 +2284,11 @@ namespace Comms
                 lastTickCount = currentTickCount;
 
                 int handle = WaitHandle.WaitAny(inputObjects.ToArray(), (int)iterationTimeout);
+                if (stopRequested)
+                {
+                    conn.Close();
+                    return;
+                }
                 switch (handle)
                 {
                     case WaitHandle.WaitTimeout:
@@ -2292,7 +2303,13 @@ namespace Comms
                         // at once, so one receive is always pending and case 0 always refers to
                         // it.
                         incomingMessage.AsyncWaitHandle.Close();
-                        data = conn.EndReceive(incomingMessage, ref remote);
+                        try
+                        {
+                            data = conn.EndReceive(incomingMessage, ref remote);
+                        }
+                        catch (SocketException)
+                        {
+                        }
                         incomingMessage = conn.BeginReceive(null, null);
 
                         // Replies that arrive when no request is outstanding are dropped.
@@ -2302,7 +2319,7 @@ namespace Comms
 
                         // 32 bytes is the shortest reply accepted; set_time and license replies
                         // read their result from offset 32, or 33 when scrambled.
-                        if (data.Length < 32)
+                        if (data == null || data.Length < 32)
                         {
                             /* Too Short - Need preamble, mac, opcode and some space for a result (or error) */
                             break;

@@ -170,6 +170,22 @@ namespace ValvaVia.Tests
             });
         }
 
+        /// <summary>A request that the unit leaves unanswered through all its resends no longer holds up the ones after it.</summary>
+        [Fact]
+        public void AfterTheUnitWasAwayItsSettingsAreReadAgain()
+        {
+            WithUnit(false, (unit, conn, dispatcher) =>
+            {
+                ReadAll(dispatcher);
+                clock.Legacy = null;
+                Assert.False(conn.send_set_time(new DateTime(2031, 2, 3, 4, 5, 6)));
+                Thread.Sleep(11000); // sent once, then resent three times 3 s apart
+                clock.Legacy = unit;
+                Thread.Sleep(3500); // a poll still being resent is answered
+                Assert.Equal("public", ReadAll(dispatcher)["snmp.community.public"].String);
+            });
+        }
+
         /// <summary>MainWind.pbConfigure_Click for an insecure unit after the log-in: the banner, GetAll, the window.</summary>
         static UnitWind Open(Dispatcher dispatcher)
         {
