@@ -2141,10 +2141,11 @@ namespace Comms {
 			if (!objNames.ContainsKey(k.WithIndex)) {
 				return false;
 			}
+			int accessIndex = k.SubDeviceIndex < 0 ? 0 : k.SubDeviceIndex;
 			if (write) {
-				return objNames[k.WithIndex].access[k.SubDeviceIndex] == KavElement.AccessType.ReadWrite;
+				return objNames[k.WithIndex].access[accessIndex] == KavElement.AccessType.ReadWrite;
 			}
-			return objNames[k.WithIndex].access[k.SubDeviceIndex] > KavElement.AccessType.None;
+			return objNames[k.WithIndex].access[accessIndex] > KavElement.AccessType.None;
 		}
 		public override Task<Tuple<Result, byte[]>> GetFile(string filename, Func<string, int, int, bool> progress, CancellationToken ct = default(CancellationToken)) {
 			if (!ct.CanBeCanceled) {
@@ -2243,9 +2244,9 @@ namespace Comms {
 				switch (op.Children[i].Tag) {
 				case (uint)BerType.Boolean:
 					if (op.Children[i].RawData[0] == 0) {
-						status = true;
-					} else {
 						status = false;
+					} else {
+						status = true;
 					}
 					res.Set(name.Full, status);
 					break;
@@ -2751,12 +2752,13 @@ namespace Comms {
 				if (username != null && username == this.username) {
 					if (authHash != null && authHash.Length != 0) {
 						for (int i = 0; i < authHash.Length; i++) {
-							msg[i + (int)umsg.Children[8].PayloadPos] = 0;
+							msg[i + (int)res.eltAuthHash.PayloadPos] = 0;
 						}
 						if (Authenticate(authMethod, authKey, msg, authHash)) {
 							res.authenticated = true;
 						} else {
 							OnDebug(CommsDebugLevel.DECODE_DEBUG, String.Format("Authentication Failed {0}", BitConverter.ToString(authHash)));
+							return null;
 						}
 					}
 				}

@@ -415,6 +415,10 @@ namespace ClockStandIn
 			int slot = authenticated ? SlotOf(user) : -1;
 
 			bool signs = authenticated && slot >= 0 && keys.ContainsKey(slot) && auth.Length == 12 && Hmac(AuthMethod(slot), keys[slot], Zeroed(dgram, c[8])).SequenceEqual(auth);
+			// The reply is signed with the key that the request was checked with, also when the
+			// request changes that key: the program takes its new key once the reply is in.
+			int signMethod = signs ? AuthMethod(slot) : 0;
+			byte[] signKey = signs ? keys[slot] : null;
 			string replyKey = from + "/" + requestId + "/" + Convert.ToBase64String(op.Encode());
 			byte[] earlier;
 			if (signs && replies.TryGetValue(replyKey, out earlier)) {
@@ -449,7 +453,7 @@ namespace ClockStandIn
 			Ber reply = Ber.Seq(0xf0, head);
 			byte[] bytes = reply.Encode();
 			if (signs) {
-				Array.Copy(Hmac(AuthMethod(slot), keys[slot], bytes), 0, bytes, head[8].ValuePos, 12);
+				Array.Copy(Hmac(signMethod, signKey, bytes), 0, bytes, head[8].ValuePos, 12);
 			}
 			if (signs) {
 				if (replies.Count > 256) {
