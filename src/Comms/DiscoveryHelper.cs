@@ -398,7 +398,7 @@ namespace Comms
 							w.WriteLine ("{0} protocol:3 uniqueID:{1} name:{2}",
 								addr.ToString (),
 								BitConverter.ToString(b.ToArray() ),
-								(i.Name.Length>0 ? i.Name : i.ClockSerial.ToString() )
+								(!String.IsNullOrEmpty(i.Name) ? i.Name : i.ClockSerial.ToString() )
 						);
 					} else {
 						// Otherwise the chars after the first are packed big-endian into a 32-bit
@@ -414,7 +414,7 @@ namespace Comms
 						w.WriteLine ("{0} uniqueID:{1} name:{2}",
 							addr.ToString (),
 							ix,
-							(i.Name.Length>0 ? i.Name : i.ClockSerial.ToString() )
+							(!String.IsNullOrEmpty(i.Name) ? i.Name : i.ClockSerial.ToString() )
 						);
 					}
 				}
