@@ -213,6 +213,7 @@ namespace Comms
             dataSeen = new bool[maxChannels];
             usage = new uint[maxChannels+1];
             syncStateHistory = new List<StatusPeriod>();
+            statePeriodStarted = DateTime.MinValue;
             dataComplete = false;
             sampleCount = 0;
             signalToNoiseAccumulator = 0;
@@ -328,7 +329,7 @@ namespace Comms
                 sb.Append(", ");
                 sb.AppendFormat("{0}, {1}, {2:F1}, {3}",
                     ToDegMin(locationLatitude, "North", "South"),
-                    ToDegMin(locationLongitude, "West", "East"),
+                    ToDegMin(locationLongitude, "East", "West"),
                     Math.Round(locationHeight, 2),
                     gpsStatusString);
 
@@ -828,6 +829,8 @@ namespace Comms
         public GPSSatellite.Constellation constellation;
 
         private DateTime lastUpdate = DateTime.MinValue;
+        private float lastAz;
+        private float lastEl;
         public DateTime FirstSample { get { return firstSample; } }
         private DateTime firstSample = DateTime.MinValue;
         private int head = 0;
@@ -864,22 +867,27 @@ namespace Comms
             {
                 float angleDeltaAz = Math.Abs(az - trail.Last().azimuth);
                 float angleDeltaEl = Math.Abs(el - trail.Last().elevation);
+                float stepAz = Math.Abs(az - lastAz);
+                float stepEl = Math.Abs(el - lastEl);
 
-                // A gap of more than 60 seconds, or a jump of more than 2 degrees on either axis,
-                // starts a new segment, so the sky plot does not draw a line across the jump.
+                // A gap of more than 60 seconds, or a jump of more than 2 degrees on either axis
+                // since the previous reading, starts a new segment, so the sky plot does not draw
+                // a line across the jump.
                 if (timeDelta > (60) ||
-                    angleDeltaEl > (2.0) ||
-                    angleDeltaAz > (2.0))
+                    stepEl > (2.0) ||
+                    stepAz > (2.0))
                 {
                     discontinuity = true;
                 }
-                else if ((angleDeltaEl < 2.0) == (angleDeltaAz < 2.0))
+                else if ((angleDeltaEl < 2.0) && (angleDeltaAz < 2.0))
                 {
                     sampleUpdate = false;
                 }
             }
 
             lastUpdate = now;
+            lastAz = az;
+            lastEl = el;
             constellation = sat.constellation;
 
             if (!sampleUpdate)
@@ -1010,19 +1018,20 @@ namespace Comms
                 {
                     // The walk ends when it returns to head. Before the buffer wraps, head equals
                     // Count, so reading stops at the last stored entry.
-                    if (marker == head)
+                    if (marker == -2)
                     {
                         return false;
                     }
                     ++marker;
 
-                    if (marker == head)
-                    {
-                        return false;
-                    }
-                    else if (marker == max)
+                    if (marker == max)
                     {
                         marker = 0;
+                    }
+                    if (marker == head)
+                    {
+                        marker = -2;
+                        return false;
                     }
                 }
 
@@ -1087,10 +1096,10 @@ namespace Comms
         public SatCord(int tDelta)
         {
             // A marker record: all eight elevation bits set means "discontinuity", and the
-            // remaining bits carry the time delta shifted by eShift (0), so they overlap the
+            // remaining bits carry the time delta shifted by aShift (8), so they overlap the
             // azimuth and time fields. A normal sample always has an elevation no higher than 90
             // degrees (180 half degrees), so it can never hit the 255 sentinel.
-            raw = ((uint)(tDelta << eShift)) | eMask;
+            raw = ((uint)(tDelta << aShift)) | eMask;
         }
 
         public bool active
@@ -1155,11 +1164,11 @@ namespace Comms
 
             get
             {
-                // Marker records keep their delta unshifted in the whole word, so the field layout
-                // used for samples does not apply to them.
+                // Marker records keep their delta above the sentinel bits in the whole word, so the
+                // field layout used for samples does not apply to them.
                 if ((raw & eMask) == eMask)
                 {
-                    return (int)(raw >> eShift);
+                    return (int)(raw >> aShift);
                 }
                 else
                 {
@@ -1190,10 +1199,9 @@ namespace Comms
         public double x(double width)
         {
             double hw = width / 2;
-            // azimuth and elevation are halved here even though the getters already return
-            // degrees. Because of that, the radius comes out at (90 - el/2)/91 of the half width,
-            // so the zenith is not at the centre and the horizon falls just inside the edge.
-            return Math.Sin(deg_rad(azimuth / 2)) * ((90D - elevation / 2) / 91) * hw + hw;
+            // The getters already return degrees. The radius comes out at (90 - el)/91 of the
+            // half width, so the zenith is at the centre and the horizon falls just inside the edge.
+            return Math.Sin(deg_rad(azimuth)) * ((90D - elevation) / 91) * hw + hw;
         }
 
         public double y(double height)
@@ -1201,7 +1209,7 @@ namespace Comms
             double hh = height / 2;
             // The cosine is negated so that north (azimuth 0) plots at the top, since screen y
             // grows downward.
-            return -Math.Cos(deg_rad(azimuth / 2)) * ((90D - elevation / 2) / 91) * hh + hh;
+            return -Math.Cos(deg_rad(azimuth)) * ((90D - elevation) / 91) * hh + hh;
         }
     }
 
