@@ -123,11 +123,13 @@ namespace Comms
 				{
                     // Each user gets two consecutive ordering slots above 0x000F0000; for i = 1
                     // these are 0x000F0004 and 0x000F0005.
-                    info.Ordering = 0x000F0000u + 1 + (i*2);
-                    Add(String.Format("user.admin.auth_password.{0}", i), info);
+                    var auth = new ObjectInfo(info);
+                    auth.Ordering = 0x000F0000u + 1 + (i*2);
+                    Add(String.Format("user.admin.auth_password.{0}", i), auth);
 
-                    info.Ordering = 0x000F0000u + 2 + (i*2);
-					Add(String.Format("user.admin.priv_password.{0}", i), info);
+                    var priv = new ObjectInfo(info);
+                    priv.Ordering = 0x000F0000u + 2 + (i*2);
+					Add(String.Format("user.admin.priv_password.{0}", i), priv);
 				}
 			}
 
@@ -136,8 +138,9 @@ namespace Comms
 			{
 				// The 0x000F0000 high bits keep these added objects out of SortKAVSet, which only
 				// keeps orderings with zero high 16 bits.
-				info.Ordering = 0x000F0000u + 1;
-				Add("system.login_banner", info);
+				var banner = new ObjectInfo(info);
+				banner.Ordering = 0x000F0000u + 1;
+				Add("system.login_banner", banner);
 			}
 		}
 
