@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -222,7 +223,7 @@ namespace Comms
         {
             double freq;
 
-            if (double.TryParse(val.Split(new char[] { ' ' })[0], out freq))
+            if (double.TryParse(val.Split(new char[] { ' ' })[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out freq))
             {
 
                 if (freq < 2)
