@@ -97,7 +97,7 @@ namespace KAV
             foreach (var val in elements)
             {
                 int i;
-                for (i = 0; i < val.Key.Count && i < prevKey.Count; i++)
+                for (i = 0; prevDevice == val.Key.SubDeviceIndex && i < val.Key.Count && i < prevKey.Count; i++)
                     if (val.Key[i].CompareTo(prevKey[i]) != 0) break;
                 while (i < prevKey.Count)
                 {
@@ -397,8 +397,8 @@ namespace KAV
                         }
                     if (!resolved)
                     {
-                        k[k.Count - 1].SetAttribute("index", k.Last().name);
-                        k.Insert(k.Count - 1, new KeySeg(String.Format("{0}s", k[k.Count - 1].name), null));
+                        k[k.Count - 2].SetAttribute("index", k.Last().name);
+                        k.Insert(k.Count - 2, new KeySeg(String.Format("{0}s", k[k.Count - 2].name), null));
                         k.RemoveAt(k.Count - 1);
                     }
                 }
