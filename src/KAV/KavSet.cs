@@ -139,9 +139,12 @@ namespace KAV
                 {
                     if (pair.Value.Access != KavElement.AccessType.None)
                     {
-                        // Unlike GetKeyList, Tag is used as-is: two accessible entries sharing a
-                        // Tag, including two with Tag 0, make SortedList.Add throw.
-                        work.Add(pair.Value.Tag, new Tuple<string, KavElement>(pair.Key, pair.Value));
+                        // An entry whose Tag is already taken, including a second Tag 0 entry, is
+                        // placed after the current maximum.
+                        uint ordering = pair.Value.Tag;
+                        if (work.ContainsKey(ordering))
+                            ordering = work.Keys.Max() + 1;
+                        work.Add(ordering, new Tuple<string, KavElement>(pair.Key, pair.Value));
                     }
                 }
             }
