@@ -40,7 +40,7 @@ namespace Solrenor.Config
     /// </summary>
     private static int month_to_num(string input)
     {
-      string[] mnames = { "j", "f", "mar", "ap", "may", "jun", "jul", "au", "s", "o", "n", "d" };
+      string[] mnames = { "ja", "f", "mar", "ap", "may", "jun", "jul", "au", "s", "o", "n", "d" };
       for(int mi=0; mi<mnames.Length;mi++)
       {
         if (input.Length >= mnames[mi].Length && input.Substring(0, mnames[mi].Length).ToLower() == mnames[mi])
@@ -422,9 +422,9 @@ namespace Solrenor.Config
           var itypen = i_type.ToLower().Trim();
           if ((itypen.Substring(0, 3)) == "dcf")
             res.Set($"output.type.{i + 1}", 3);
-          else if ((itypen.Substring(0, 8)) == "irig-b00")
+          else if (itypen.StartsWith("irig-b00", StringComparison.Ordinal))
             res.Set($"output.type.{i + 1}", 1);
-          else if ((itypen.Substring(0, 8)) == "irig-b22")
+          else if (itypen.StartsWith("irig-b22", StringComparison.Ordinal))
             res.Set($"output.type.{i + 1}", 2);
           else if ((itypen.Substring(0, 4)) == "user")
             res.Set($"output.type.{i + 1}", 0);
