@@ -195,7 +195,7 @@ namespace ValvaVia.Tests
         }
 
         [Fact]
-        public void EmptiedGroupIsRemovedAndItsNameGetsItsSlotBack()
+        public void EmptiedGroupIsRemovedAndItsNameTakesAFreeSlotOnceItsOwnIsTaken()
         {
             UserManager manager = Users();
             Assert.Equal(UserManager.Result.OK, manager.deleteUser("alice"));
@@ -205,7 +205,8 @@ namespace ValvaVia.Tests
 
             Assert.Equal(UserManager.Result.OK, manager.addGroup("ops"));
 
-            Assert.Equal(1, manager.group("ops").id);
+            Assert.Equal(1, manager.group("support").id);
+            Assert.Equal(2, manager.group("ops").id);
             Assert.Equal(new[] { "admin", "ops", "support" }, manager.getNames().Keys.ToArray());
         }
 

@@ -31,7 +31,7 @@ namespace Solrenor.Config
         private int maxGroups;
         /// <summary>
         /// Name-to-slot maps taken when fromConfig runs with init set, so a name that is re-added
-        /// gets its old slot back instead of the first free one.
+        /// gets its old slot back, if still free, instead of the first free one.
         /// </summary>
         private Dictionary<string, int> baseIDsUser;
         private Dictionary<string, int> baseIDsGroup;
@@ -234,9 +234,9 @@ namespace Solrenor.Config
             {
                 return Result.NO_SPACE;
             }
-            // Reuses the slot the name had when loaded, or else takes the lowest free id. First()
-            // cannot fail here because the count check above leaves a free slot.
-            if (!baseIDsGroup.TryGetValue(groupName, out int num))
+            // Reuses the slot the name had when loaded if it is still free, or else takes the
+            // lowest free id. First() cannot fail here because the count check above leaves a free slot.
+            if (!baseIDsGroup.TryGetValue(groupName, out int num) || groups.Any((Group x) => x.id == num))
             {
                 num = Enumerable.Range(0, maxGroups)
                                 .Except(from x in groups
@@ -298,7 +298,7 @@ namespace Solrenor.Config
             }
             // Same slot choice as addGroup: the loaded slot for this name if there is one,
             // otherwise the lowest free id.
-            if (!baseIDsUser.TryGetValue(userName, out int num))
+            if (!baseIDsUser.TryGetValue(userName, out int num) || users.Any((User x) => x.id == num))
             {
                 num = Enumerable.Range(0, maxUsers)
                                 .Except(from x in users
