@@ -92,9 +92,8 @@ namespace Solrenor.Controls
             uint sum = 0;
             // Slots are grouped by channel count: slot 0 alone, slots 1 to 3, slots 4 to 8, and 9
             // up to MaxChannels. The last bucket is only written when i reaches MaxChannels + 1,
-            // so usage must hold MaxChannels + 1 entries; with exactly MaxChannels entries the
-            // last bucket keeps its previous value.
-            for (int i = 0; i < dataLogger.MaxChannels; )
+            // so usage must hold MaxChannels + 1 entries.
+            for (int i = 0; i <= dataLogger.MaxChannels; )
             {
                 sum += dataLogger.usage[i];
                 if (++i == 1)
