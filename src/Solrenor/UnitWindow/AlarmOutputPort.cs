@@ -177,7 +177,8 @@ namespace Solrenor.UnitWindow
             {
                 // Without FetchAll, a value is written only when the box differs from the value
                 // last read, and never before a value has been read.
-                if (FetchAll || (me.OldValue != null && me.OldValue != item.Checked.ToString()))
+                UserElement shown = item.Tag as UserElement ?? me;
+                if (FetchAll || (shown.OldValue != null && shown.OldValue != item.Checked.ToString()))
                 {
                     data.Set(me.VariableNames.First(), item.Checked);
                 }
