@@ -238,9 +238,9 @@ namespace Solrenor.UnitWindow
         private void GetExtensions(UserElement me, KAV.KavSet data, bool FetchAll)
         {
             ComboBox currentbox = (ComboBox)me.Controls.First();
-            // Writes only when fetching all or when the shown text differs from the value last
-            // loaded.
-            if (FetchAll || ((me.OldValue != null) && (me.OldValue != currentbox.Text)))
+            // Writes only when an item is selected and either fetching all or the shown text
+            // differs from the value last loaded.
+            if ((currentbox.SelectedIndex != -1) && (FetchAll || ((me.OldValue != null) && (me.OldValue != currentbox.Text))))
             {
 				//construct the flags from Number of Variables/extensions we need to set
 				int flags = currentbox.SelectedIndex;
