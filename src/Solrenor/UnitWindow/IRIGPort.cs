@@ -95,9 +95,9 @@ namespace Solrenor.UnitWindow
         {
             OutputKind ok;
             if (radioStreamB.Checked)
-                ok = OutputKind.IRIGB_ALT_AM;
+                ok = isAM ? OutputKind.IRIGB_ALT_AM : OutputKind.IRIGB_ALT_DCLS;
             else
-                ok = OutputKind.IRIGB_AM;
+                ok = isAM ? OutputKind.IRIGB_AM : OutputKind.IRIGB_DCLS;
             if (FetchAll || me.OldValue != null && me.OldValue != radioStreamA.Checked.ToString())
                 data.Set(me.VariableNames.First(), (int)ok);
         }
