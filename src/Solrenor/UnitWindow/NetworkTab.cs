@@ -529,10 +529,10 @@ namespace Solrenor.UnitWindow
         {
             foreach (UserTabGroup group in AllTabGroups)
             {
-                // Looks up the pages of the current group, not of the group being iterated, so
-                // every group follows the current group's NTP and PTP state.
-                UserTabControl PTPControl = CurrentGroup.Find("PTP");
-                UserTabControl NTPControl = CurrentGroup.Find("NTP");
+                // Looks up the pages of the group being iterated, so each group follows its own
+                // NTP and PTP state.
+                UserTabControl PTPControl = group.Find("PTP");
+                UserTabControl NTPControl = group.Find("NTP");
 
 
                 foreach (UserTabControl panel in group.Controls)
@@ -553,7 +553,7 @@ namespace Solrenor.UnitWindow
                             //Tie sntp with ntp status
                             case "SNTP Client":
 
-                                // Depends on an NTP page existing in the current group whenever a
+                                // Depends on an NTP page existing in the same group whenever a
                                 // PTP page does.
                                 panel.Enabled = (cbAdvanced.Checked ? (NTPControl.Enabled ? NTPControl.isEnabled : false) : false);
 
@@ -713,7 +713,10 @@ namespace Solrenor.UnitWindow
             }
 
 
-            display();
+            if (CurrentGroup != null)
+            {
+                display();
+            }
         }
 
         private void tvSummary_AfterSelect(object sender, TreeViewEventArgs e)
