@@ -790,7 +790,8 @@ namespace Solrenor.UnitWindow
         {
             // The flag is set here on KeyDown and read in KeyPress to block keys other than digits
             // and Backspace. Red text marks an edit that has not been committed yet.
-            if ((e.KeyCode < Keys.D0 || e.KeyCode > Keys.D9) &&
+            if ((e.Shift && e.KeyCode != Keys.Back) ||
+                (e.KeyCode < Keys.D0 || e.KeyCode > Keys.D9) &&
                 (e.KeyCode < Keys.NumPad0 || e.KeyCode > Keys.NumPad9) &&
                 (e.KeyCode != Keys.Back))
             {
