@@ -120,7 +120,7 @@ namespace Solrenor.UnitWindow
                             if (FetchAll)
                             { 
                                 // Set a value, so it can be validated (even it means 0)
-                                data.Set(cb.Name, 0);
+                                data.Set(me.VariableNames.First(), 0);
                             }
                         }
                         else
