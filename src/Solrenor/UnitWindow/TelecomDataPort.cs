@@ -193,7 +193,7 @@ namespace Solrenor.UnitWindow
             // J1 offers a single waveform entry, value 5 (0-655 ft).
             cbWaveform_J1.Items.AddRange(new ListItem[] { Waveform5 });
             //Add impedance items to impedance comboboxes
-            cbImpedance_T1J1.Items.AddRange(new ListItem[] { impedance0, impedance1, impedance2, impedance3 });
+            cbImpedance_T1J1.Items.AddRange(new ListItem[] { impedance1, impedance2, impedance4 });
             cbImpedance_E1.Items.AddRange(new ListItem[] { impedance0, impedance1, impedance2, impedance3, impedance4 });
             //Add Fill pattern items toTestPattern comboboxes
             cbTestPattern_T1E1J1.Items.AddRange(new ListItem[] { test0, test1, test2 });
