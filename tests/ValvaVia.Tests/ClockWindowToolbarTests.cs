@@ -81,7 +81,7 @@ namespace ValvaVia.Tests
             typeof(UnitWind).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[] { editor, EventArgs.Empty });
         }
 
-        static T Field<T>(UnitWind editor, string name)
+        internal static T Field<T>(UnitWind editor, string name)
         {
             return (T)typeof(UnitWind).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(editor);
         }

@@ -186,6 +186,35 @@ namespace ValvaVia.Tests
             });
         }
 
+        /// <summary>Refresh while the unit does not answer says so and keeps the settings that were read.</summary>
+        [Fact]
+        public void RefreshWithTheUnitAwayKeepsTheSettings()
+        {
+            WithUnit(false, (unit, conn, dispatcher) =>
+            {
+                UnitWind editor = Open(dispatcher);
+                try
+                {
+                    clock.Legacy = null;
+                    using (var dialogs = new Dialogs(form =>
+                    {
+                        Button close = AllControls(form).OfType<Button>().FirstOrDefault(x => x.Text == "Close");
+                        close?.PerformClick();
+                        return close != null;
+                    }))
+                    {
+                        Click(editor, "pbRefresh_Click");
+                        Assert.Equal("CommsActionInProgress: Refresh: Refresh Settings: Failed.", dialogs.Seen.Single());
+                    }
+                    Assert.Equal("public", Field<KavSet>(editor, "currentConfig")["snmp.community.public"].String);
+                }
+                finally
+                {
+                    editor.Close();
+                }
+            });
+        }
+
         /// <summary>MainWind.pbConfigure_Click for an insecure unit after the log-in: the banner, GetAll, the window.</summary>
         static UnitWind Open(Dispatcher dispatcher)
         {

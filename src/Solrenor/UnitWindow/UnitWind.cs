@@ -676,6 +676,11 @@ namespace Solrenor.UnitWindow
                             RequireRefresh = false;
                             MyDispatcher.GetAll(res).ContinueWith(get_res =>
                             {
+                                if (get_res.Result != Result.SUCCESS)
+                                {
+                                    store.Result("Refresh Settings: Failed.");
+                                    return;
+                                }
                                 //get banner
                                 if (currentConfig.ContainsKey("system.login_banner"))
                                 {
@@ -773,6 +778,11 @@ namespace Solrenor.UnitWindow
                             RequireRefresh = false;
                             MyDispatcher.GetAll(res).ContinueWith(get_res =>
                             {
+                                if (get_res.Result != Result.SUCCESS)
+                                {
+                                    store.Result("Refresh Settings: Failed.");
+                                    return;
+                                }
                                 if (currentConfig.ContainsKey("system.login_banner"))
                                 {
                                     //get banner
