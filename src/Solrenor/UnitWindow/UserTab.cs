@@ -710,7 +710,7 @@ namespace Solrenor.UnitWindow {
             if (e.KeyChar == '\r' && tvUser.SelectedNode != null && !tvUser.SelectedNode.IsEditing) {
                 if (tvUser.SelectedNode.Tag == null)
                     addClicked (tvUser.SelectedNode);
-                else
+                else if (tvUser.LabelEdit)
                     tvUser.SelectedNode.BeginEdit ();
                 e.Handled = true;
             }
