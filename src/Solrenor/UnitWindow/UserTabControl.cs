@@ -806,7 +806,7 @@ namespace Solrenor.UnitWindow
             if (control.SelectedIndex == -1)
             {
                 if (FetchAll) // Only when fetching current configuration
-                    data.Set(control.Name, 0);  // None
+                    data.Set(me.VariableNames.First(), 0);  // None
                 return;
             }
             if (FetchAll ? true : me.OldValue == null ? false : me.OldValue != control.Text)
@@ -847,7 +847,7 @@ namespace Solrenor.UnitWindow
             if (control.SelectedIndex == -1)
             {
                 if (FetchAll)
-                    data.Set(control.Name, 0);
+                    data.Set(me.VariableNames.First(), 0);
                 return;
             }
             if (FetchAll ? true : me.OldValue == null ? false : me.OldValue != control.Text)
