@@ -41,6 +41,7 @@ namespace Solrenor.Windows {
             MyEndTime = end;
             MyUtcOsffset = utcOffset;
             MyDaylightDelta = daylightDelta;
+            MySupportsDaylightSavingTime = daylightDelta != 0;
             MySummary = String.Format("ON: {0}{1}OFF: {2}", AdjustmentRuleString(start), Environment.NewLine, AdjustmentRuleString(end));
 
         }
