@@ -60,19 +60,11 @@ namespace ValvaVia
                             if (curr == null && line[starttag] != '/')
                             {
                                 // Only the first section for a key is kept. Later sections with
-                                // the same key are skipped.
+                                // the same key are read and then skipped when stored.
                                 curr = uw + "=" + line.Substring(starttag, i - starttag);
-                                if (dict.helpDict.ContainsKey(curr))
-                                {
-                                    curr = null;
-                                    continue;
-                                }
-                                else
-                                {
-                                    starttag = -1;
-                                    startsection = i + 1;
-                                    builder.Clear();
-                                }
+                                starttag = -1;
+                                startsection = i + 1;
+                                builder.Clear();
                             }
                             else if (curr != null && uw + "=" + line.Substring(starttag+1, i - starttag-1) == curr)
                             {
@@ -81,7 +73,7 @@ namespace ValvaVia
                                 builder.AppendLine(line.Substring(startsection, starttag - 1 - startsection).Trim());
                                 String s = builder.ToString();
                                 // Sections with no text are not stored.
-                                if (s.Length > 0) dict.helpDict.Add(curr, builder.ToString());
+                                if (s.Length > 0 && !dict.helpDict.ContainsKey(curr)) dict.helpDict.Add(curr, builder.ToString());
                                 curr = null;
                                 starttag = -1;
                                 startsection = -1;
