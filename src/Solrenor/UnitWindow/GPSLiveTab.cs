@@ -356,13 +356,12 @@ namespace Solrenor.UnitWindow
 		{
 			ComboBox Box = (ComboBox)me.Controls.First();
 
-			// With no selection, only a full fetch writes a value, and that value goes under the
-			// control name rather than the variable name.
+			// With no selection, only a full fetch writes a value.
 			if (Box.SelectedIndex == -1)
 			{
 				if (FetchAll)
 				{
-					data.Set(Box.Name, 0);
+					data.Set(me.VariableNames.First(), 0);
 				}
 			}
 			else

@@ -550,7 +550,7 @@ namespace Solrenor.UnitWindow
             if (cb.SelectedIndex == -1)
             {
                 if (FetchAll)
-                    data.Set(cb.Name, 0);
+                    data.Set(me.VariableNames.First(), 0);
             }
             else if (FetchAll && NewKey != "None" || (me.OldValue != null && me.OldValue != NewKey))             // Included "None" allows setting to be pushed to device on all pages (or all settings page close)
             {

@@ -131,10 +131,8 @@ namespace Solrenor.UnitWindow
             ComboBox Temp = (ComboBox)me.Controls.First();
             if (Temp.SelectedIndex == -1)
             {
-                // With no selection, 0 is written under the control's Name rather than the
-                // configured variable name.
                 if (FetchAll == true)
-                    data.Set(Temp.Name, 0);
+                    data.Set(me.VariableNames.First(), 0);
             }
             else if ((FetchAll == true || (me.OldValue != null && me.OldValue != Temp.Text)))
             {
@@ -194,7 +192,7 @@ namespace Solrenor.UnitWindow
                 if (ThisEntry.SelectedIndex == -1)
                 {
                     if (FetchAll == true)
-                        data.Set(ThisEntry.Name, 0);
+                        data.Set(me.VariableNames.First(), 0);
                 }
                 else if ((FetchAll == true || (me.OldValue != null && me.OldValue != ThisEntry.Text)))
                 {

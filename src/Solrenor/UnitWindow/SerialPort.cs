@@ -391,7 +391,7 @@ namespace Solrenor.UnitWindow
             {
                 if (FetchAll)
                 {
-                    data.Set(cbBox.Name, 0);
+                    data.Set(me.VariableNames.First(), 0);
                 }
             }
             else if (
