@@ -144,9 +144,7 @@ namespace Comms
                 bytes[i] = (byte)input.ReadByte();
             }
 
-            float res = BitConverter.ToSingle(bytes, 0);
-
-            return res;
+            return BitConverter.ToSingle(bytes, 0);
         }
 
         /// <summary>

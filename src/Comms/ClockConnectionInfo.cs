@@ -54,7 +54,7 @@ class ClockConnectionInfo : System.IComparable<ClockConnectionInfo>, System.IEqu
 		private string		model;
 		private string		status;
 		private bool		insecure;
-    private bool peg;
+    private bool seen;
     private string fnversion;
     /// <summary>
     /// Starts at 1 and is overwritten by update and update_login_info.
@@ -79,11 +79,11 @@ class ClockConnectionInfo : System.IComparable<ClockConnectionInfo>, System.IEqu
 		{
 			get
 			{
-				return this.peg;
+				return this.seen;
 			}
 			set
 			{
-				this.peg = value;
+				this.seen = value;
 			}
 		}
 
@@ -889,9 +889,7 @@ class ClockConnectionInfo : System.IComparable<ClockConnectionInfo>, System.IEqu
 		/// </summary>
 		public bool Equals(ClockConnectionInfo obj)
 		{
-			int diff;
-			diff = CompareTo(obj);
-			return (0 == diff);
+			return CompareTo(obj) == 0;
 		}
 
     /// <summary>

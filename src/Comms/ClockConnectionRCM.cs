@@ -1095,7 +1095,7 @@ namespace Comms
 
                             payload[2] = (byte)(currentBlock >> 8);
                             payload[3] = (byte)(currentBlock & 0xFF);
-                            if ((op_tftp_new(payload, (int)4 + 2, ct)) == false)
+                            if ((op_tftp_new(payload, 4 + 2, ct)) == false)
                                 break;
 
                         }
@@ -1199,7 +1199,7 @@ namespace Comms
                             payload[11] = 0x40;
                             payload[12] = 0x40;
 
-                            if ((op_tftp_old(payload, (int)1 + 12, ct)) == false)
+                            if ((op_tftp_old(payload, 1 + 12, ct)) == false)
                                 break;
                         }
                     }
@@ -1302,12 +1302,12 @@ namespace Comms
                     if (recieved.Wait(870, ct))
                     {
                         byte[] response = recieved.Result;
-                        IPEndPoint responseEvent = new IPEndPoint(state.e.Address, 0);
+                        IPEndPoint responseEndPoint = new IPEndPoint(state.e.Address, 0);
 
                         ObmeLix.Logger.debug.dprint("rediscover: response from {1}", state.e.ToString());
 
                         ClockConnectionInfo info = ClockDiscovery.ProcessDiscoveryResult(null
-                                    , null, response, 0x08, responseEvent, null);
+                                    , null, response, 0x08, responseEndPoint, null);
 
 
                         /* Set msgKind so that unexpected replies can be dropped */
@@ -1339,23 +1339,23 @@ namespace Comms
                             }
 
                             IPAddress nextAddress;
-                            UInt32 top = (UInt32)responseEvent.Address.GetAddressBytes()[0] << 24 |
-                                        (UInt32)responseEvent.Address.GetAddressBytes()[1] << 16 |
-                                        (UInt32)responseEvent.Address.GetAddressBytes()[2] << 8 |
-                                        (UInt32)responseEvent.Address.GetAddressBytes()[3];
+                            UInt32 top = (UInt32)responseEndPoint.Address.GetAddressBytes()[0] << 24 |
+                                        (UInt32)responseEndPoint.Address.GetAddressBytes()[1] << 16 |
+                                        (UInt32)responseEndPoint.Address.GetAddressBytes()[2] << 8 |
+                                        (UInt32)responseEndPoint.Address.GetAddressBytes()[3];
                             bool askedToConnectAnother = false;
 
-                            if (responseEvent.Address.Equals (IPAddress.Broadcast) || ((top & 0xFFFF0000) == 0xA9FE0000))
+                            if (responseEndPoint.Address.Equals (IPAddress.Broadcast) || ((top & 0xFFFF0000) == 0xA9FE0000))
                             {
                                 /* reponse from broadcast or link local: don't change working address */
-                                nextAddress = responseEvent.Address;
+                                nextAddress = responseEndPoint.Address;
                             }
                             else
                             {
                                 askedToConnectAnother = true;
                                 // A clock off the local subnet can only be reached by broadcast.
-                                if (ClockDiscovery.is_on_local_network(responseEvent.Address, localEndPoint.Address))
-                                    nextAddress = responseEvent.Address;
+                                if (ClockDiscovery.is_on_local_network(responseEndPoint.Address, localEndPoint.Address))
+                                    nextAddress = responseEndPoint.Address;
                                 else
                                     nextAddress = Helpers.BroadcastAddress;
                             }
@@ -1503,7 +1503,7 @@ namespace Comms
                         // Same layout BuildRequest uses for opcode 7 (reset) but without the
                         // 25-byte reset vector; protocol 0x08 clocks get it scrambled with key
                         // byte 1.
-                        payload[1] = 7;
+                        payload[1] = OPCODE_REQUEST_RESET;
                         payload[3] = (byte)((uniqueId >> 24) & 0xFF);
                         payload[4] = (byte)((uniqueId >> 16) & 0xFF);
                         payload[5] = (byte)((uniqueId >> 8) & 0xFF);
@@ -2000,7 +2000,7 @@ namespace Comms
 
             // Every opcode except 1, 2 and 3 gets 25 zero bytes after the preamble before its
             // data.
-            needsResetVector = opcode != 0x02 && opcode != 0x03 && opcode != 0x01;
+            needsResetVector = opcode != OPCODE_WRITE_CONFIG && opcode != OPCODE_REQUEST_STATUS && opcode != OPCODE_REQUEST_CONFIG;
 
             payloadLen = preambleLen;
 
@@ -2238,7 +2238,7 @@ namespace Comms
 
                 if (outgoingMessage != null)
                 {
-                    // The in-flight timer counts down by the elapved ticks, and the wait below is
+                    // The in-flight timer counts down by the elapsed ticks, and the wait below is
                     // shortened so the thread wakes when it expires.
                     if (outgoingMessage.timer > tickCountDelta)
                     {

@@ -534,7 +534,7 @@ namespace Comms {
 						break;
 					case State.LENGTH_CONT:
 						length <<= 8;
-						length |= (byte)b;
+						length |= b;
 						if (--lengthLength == 0) {
 							state = State.PAYLOAD;
 						}
@@ -670,7 +670,7 @@ namespace Comms {
 								if (pollOp == null) {
 									pollOp = MessageOpen(0xa0);
 								}
-								pollOp.eltOp.AddPair((uint)objNames[subs.Key].id);
+								pollOp.eltOp.AddPair(objNames[subs.Key].id);
 								subs.Value.lastQueried = now;
 								sampleAt = subs.Value.rate;
 							} else {
@@ -860,24 +860,24 @@ namespace Comms {
 			} else if (msg.eltOp.Tag == (uint)0xa7) { // background
 				return Result.SUCCESS;
 			} else if (msg.eltOp.Tag == (uint)0xad) { // getNextResult
-				uint responsePort;
-				uint responseSize;
+				uint responseType;
+				uint responseValue;
 				if (msg.eltOp.ChildCount < 3) {
 					return Result.PROTOCOL_ERROR;
 				}
-				if (!msg.eltOp.Children[0].Get(out responsePort) || !msg.eltOp.Children[1].Get(out responseSize)) {
+				if (!msg.eltOp.Children[0].Get(out responseType) || !msg.eltOp.Children[1].Get(out responseValue)) {
 					return Result.PROTOCOL_ERROR;
 				}
-				switch (responsePort) {
+				switch (responseType) {
 				case 3:
 					res = new KavSet();
 					res.Set("file_res.payload", msg.eltOp.Children[2].RawData);
-					res.Set("file_res.blocknum", responseSize);
+					res.Set("file_res.blocknum", responseValue);
 					break;
 				case 4:
 					break;
 				case 5:
-					switch (responseSize) {
+					switch (responseValue) {
 					case 0: // hardwareError
 						return Result.HARDWARE_ERROR;
 					case 1: // badVersion
@@ -1246,11 +1246,11 @@ namespace Comms {
 				KavSet res;
 				Interaction commsInfo = new Interaction();
 				ClockConnectionInfo.NewVersionBreakdown versions = new ClockConnectionInfo.NewVersionBreakdown(connectionInfo.Model);
-				string sername = username;
+				string savedUsername = username;
 				username = "";
 
 				commsInfo.request = MessageOpen(0xa0, "", true);
-				username = sername;
+				username = savedUsername;
 				commsInfo.request.eltOp.AddPair(objNames["system.serial_number"].id);
 				commsInfo.request.eltOp.AddPair(objNames["system.unitname"].id);
 				commsInfo.request.eltOp.AddPair(objNames["snmp.sysDescr"].id);
@@ -1756,13 +1756,13 @@ namespace Comms {
 							setNewAddress = IPAddress.Broadcast;
 						}
 					} else if (k.WithIndex == "user.own.auth_key_change") {
-						setAuthChange = ((KavElement)kv.Value).ByteArray.ToArray();
+						setAuthChange = kv.Value.ByteArray.ToArray();
 					} else if (k.WithIndex == "user.own.priv_key_change") {
-						setPrivChange = ((KavElement)kv.Value).ByteArray.ToArray();
+						setPrivChange = kv.Value.ByteArray.ToArray();
 					} else if (userIndex != -1 && k.WithIndex == String.Format("user.admin.auth_key_change.{0}", userIndex)) {
-						setAuthChange = ((KavElement)kv.Value).ByteArray.ToArray();
+						setAuthChange = kv.Value.ByteArray.ToArray();
 					} else if (userIndex != -1 && k.WithIndex == String.Format("user.admin.priv_key_change.{0}", userIndex)) {
-						setPrivChange = ((KavElement)kv.Value).ByteArray.ToArray();
+						setPrivChange = kv.Value.ByteArray.ToArray();
 					} else if (userIndex != -1 && k.WithIndex == String.Format("user.auth_protocol.{0}", userIndex)) {
 						setNewAuth = ObjectMetadata.OIDToAuthMethod(kv.Value.OID);
 						setAuthChanged = true;
@@ -2071,7 +2071,7 @@ namespace Comms {
 			values.Set(key = "user.own.priv_method", (int)privMethod);
 			values.SetAccess(key, KavElement.AccessType.ReadOnly, objNames[key].id);
 			if (sessionTimeout != -1) {
-				values.Set(key = "user.own.session_timeout", (int)sessionTimeout);
+				values.Set(key = "user.own.session_timeout", sessionTimeout);
 				values.SetAccess(key, KavElement.AccessType.ReadOnly, objNames[key].id);
 			}
 		}
@@ -2222,21 +2222,21 @@ namespace Comms {
 				}
 				KavElement.Base hint = KavElement.Base.Null;
 				ObjectName name;
-				KavElement.AccessType badAccess = KavElement.AccessType.None;
+				KavElement.AccessType access = KavElement.AccessType.None;
 				uint objID = tag & 8191;
 				uint subDevID = (tag & 0xe000) >> 13;
 				if (objIds.ContainsKey(objID)) {
 					name = new ObjectName(objIds[objID].name);
 					hint = objIds[objID].typeHint;
 					if (subDevID < objIds[objID].access.Length) {
-						badAccess = objIds[objID].access[subDevID];
+						access = objIds[objID].access[subDevID];
 					} else {
-						badAccess = KavElement.AccessType.None;
+						access = KavElement.AccessType.None;
 					}
 				} else {
 					name = new ObjectName($"obj_{objID}");
 					hint = KavElement.Base.String;
-					badAccess = KavElement.AccessType.None;
+					access = KavElement.AccessType.None;
 				}
 				name.Prefix = prefix;
 				name.SubDeviceIndex = (int)subDevID;
@@ -2343,7 +2343,7 @@ namespace Comms {
 					if (objIds.ContainsKey(objID)) {
 						res[name.Full].Constraints = objIds[objID].constraints;
 					}
-					res.SetAccess(name.Full, badAccess, tag);
+					res.SetAccess(name.Full, access, tag);
 				}
 			}
 			return rc;
@@ -2711,17 +2711,17 @@ namespace Comms {
 				}
 				res.eltTime = umsg.Children[pos];
 				umsg.Children[pos++].Get(out res.engineTime);
-				bool swapped = true;
+				bool engineIdMatches = true;
 				if (engineId.Length != clockId.Length) {
-					swapped = false;
+					engineIdMatches = false;
 				} else {
-					for (int i = 0; i < engineId.Length && swapped != false; i++) {
+					for (int i = 0; i < engineId.Length && engineIdMatches != false; i++) {
 						if (engineId[i] != clockId[i]) {
-							swapped = false;
+							engineIdMatches = false;
 						}
 					}
 				}
-				if (swapped) {
+				if (engineIdMatches) {
 					lock (lockEngineTime) {
 						engineBoots = boot;
 						engineTimeOffset = res.engineTime - Helpers.Seconds;
@@ -2888,12 +2888,10 @@ namespace Comms {
 		}
 		public override KavSet GetAvailableObjectList() {
 			var ret = new KavSet();
-			KavElement.AccessType waste;
 
 			foreach (KeyValuePair<uint, ObjInfo> o in this.objIds) {
-				waste = o.Value.baseAccess;
 				ret.Set(o.Value.name, null);
-				ret.SetAccess(o.Value.name, waste, o.Value.id);
+				ret.SetAccess(o.Value.name, o.Value.baseAccess, o.Value.id);
 			}
 			return ret;
 		}
@@ -2940,9 +2938,9 @@ namespace Comms {
 					string[] bits = line.Split(',');
 					names[outerIndex] = bits[0];
 					if (bits.Length < 4) continue;
-					uint should = 0;
+					uint objectId = 0;
 					try {
-						should = Convert.ToUInt32(bits[1]);
+						objectId = Convert.ToUInt32(bits[1]);
 					} catch (FormatException) {
 						continue;
 					}
@@ -3031,9 +3029,9 @@ namespace Comms {
 					}
 
 					if (nom.ToString() == "minimum_object_id") {
-						minimumObjectId = should;
+						minimumObjectId = objectId;
 					} else {
-						ObjInfo next = new ObjInfo(should, nom.ToString(), baseKavType, baseAccess);
+						ObjInfo next = new ObjInfo(objectId, nom.ToString(), baseKavType, baseAccess);
 
 						next.parent = parent;
 						next.bit = bit;

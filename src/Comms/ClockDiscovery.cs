@@ -126,7 +126,7 @@ namespace Comms
                 if (nic.OperationalStatus == OperationalStatus.Up)
                     {
                     IPInterfaceProperties p = nic.GetIPProperties();
-                    foreach (UnicastIPAddressInformation ipInfo in (p as IPInterfaceProperties).UnicastAddresses)
+                    foreach (UnicastIPAddressInformation ipInfo in p.UnicastAddresses)
                         {
                         if (localA == null ||
                             localA.Equals(IPAddress.Any) ||
@@ -165,7 +165,7 @@ namespace Comms
                     if (nic.OperationalStatus == OperationalStatus.Up)
                         {
                         var p = nic.GetIPProperties();
-                        foreach (var ipInfo in (p as IPInterfaceProperties).UnicastAddresses)
+                        foreach (var ipInfo in p.UnicastAddresses)
                             {
                             if (ipInfo.Address.AddressFamily == AddressFamily.InterNetwork)
                                 {
@@ -332,8 +332,7 @@ namespace Comms
                 // EndReceive writes the sender into the state's endpoint, which callers read
                 // afterwards. A failed or closed socket returns null, which parsing treats as no
                 // data.
-                Byte[] rhost = u.EndReceive(a, ref ((DiscoveryState)(a.AsyncState)).e);
-                return rhost;
+                return u.EndReceive(a, ref ((DiscoveryState)(a.AsyncState)).e);
                 }
             catch (Exception e) { return null; }
             }
@@ -570,7 +569,7 @@ namespace Comms
                             {
                             if ((protocolMask & PROTOCOL_TLV) == 0)
                                 continue;
-                            port = new SerialProbe(portName.Substring(1), 2);
+                            port = new SerialProbe(portName.Substring(1), PROTOCOL_TLV);
                             if (port.open_or_dispose())
                                 {
                                 serialPorts.Add(port);
@@ -750,9 +749,9 @@ namespace Comms
                                         // unknown. A targeted reply from there is marked
                                         // non-local, and one found by broadcast is marked
                                         // reachable only by broadcast.
-                                        var localNet = is_on_remote_network(epc, ((IPEndPoint)client.Client.LocalEndPoint).Address, st.mask);
+                                        var onRemoteNetwork = is_on_remote_network(epc, ((IPEndPoint)client.Client.LocalEndPoint).Address, st.mask);
                                         info.LocalNetwork = true;
-                                        if (localNet)
+                                        if (onRemoteNetwork)
                                             {
                                             if (targeting)
                                                 info.LocalNetwork = false;
@@ -1350,10 +1349,9 @@ namespace Comms
                 foreach (ManagementBaseObject mo in moCollection)
                     {
                     bool isClock = false;
-                    // isBLE is set for any USB device, not just Bluetooth ones. Non-clock USB
-                    // ports get the '!' marker and everything else '#'.
-                    bool isBLE = false;
-                    bool isBusy = false;
+                    // Non-clock USB ports get the '!' marker and everything else '#'.
+                    bool isUsb = false;
+                    bool isBluetooth = false;
                     string portNm = null;
                     foreach (PropertyData pr in mo.Properties)
                         {
@@ -1369,14 +1367,14 @@ namespace Comms
                                     if (pr.Value.ToString().StartsWith("BTHENUM\\") && pr.Value.ToString().Contains("VID&00010047_PID&F000"))
                                         {
                                         isClock = true;
-                                        isBusy = true;
+                                        isBluetooth = true;
                                         }
                                     else if (pr.Value.ToString().Substring(0, 22) == @"USB\VID_0483&PID_5740\")
                                         isClock = true;
                                     else if (pr.Value.ToString().Substring(0, 22) == @"USB\VID_28D7&PID_0001\")
                                         isClock = true;
                                     if (pr.Value.ToString().Substring(0, 4) == @"USB\")
-                                        isBLE = true;
+                                        isUsb = true;
                                     }
                                 catch (Exception e) { }
                                 }
@@ -1386,19 +1384,18 @@ namespace Comms
                                 // friendly name. For example "USB Serial Device (COM7)" gives
                                 // "COM7".
                                 var portarr = pr.Value.ToString().Split('(');
-                                var z = portarr.Last();
-                                portNm = z.Trim('(', ')');
+                                portNm = portarr.Last().Trim('(', ')');
                                 }
                             }
                         }
                     if (isClock && portNm != null)
                         {
-                        if (isBusy)
+                        if (isBluetooth)
                             s.Add('%' + portNm);
                         else
                             s.Add('*' + portNm);
                         }
-                    else if (isBLE)
+                    else if (isUsb)
                         s.Add('!' + portNm);
                     else
                         s.Add('#' + portNm);
@@ -1561,14 +1558,14 @@ namespace Comms
         public static ClockConnectionInfo ProcessLegacyDiscoMessage(ClockConnectionInfoList res, byte[] data, IPEndPoint ep)
             {
             byte protocol = 0xFF;
-            UInt32 msk = 0;
+            UInt32 idOffset = 0;
 
 
             if (data.Length < 8)
                 return null;
 
             // The first pass tests the plain layout. If that fails, the buffer is descrambled with
-            // data[7] as key and tested again. So msk ends up 7 for plain and 8 for scrambled, and
+            // data[7] as key and tested again. So idOffset ends up 7 for plain and 8 for scrambled, and
             // stays 0 if neither matches.
             for (int c = 0; c < 2; c++)
                 {
@@ -1578,11 +1575,11 @@ namespace Comms
                         {
                         case 0:
                             protocol = PROTOCOL_LEGACY;
-                            msk = 7;
+                            idOffset = 7;
                             break;
                         case 1:
                             protocol = PROTOCOL_LEGACY_ENC;
-                            msk = 8;
+                            idOffset = 8;
                             break;
                         }
                     break;
@@ -1591,16 +1588,16 @@ namespace Comms
                 data = scramble.DeScramble(data, data[7]);
                 }
 
-            if (msk == 0)
+            if (idOffset == 0)
                 return null;
             UInt32 uniqueId = 0;
-            // The four unique-id bytes sit at msk+13. For plain that is offsets 20..23 and for
-            // scrambled 21..24, so the buffer must be longer than msk+17 to hold them.
-            if (data.Length <= msk + 17)
+            // The four unique-id bytes sit at idOffset+13. For plain that is offsets 20..23 and for
+            // scrambled 21..24, so the buffer must be longer than idOffset+17 to hold them.
+            if (data.Length <= idOffset + 17)
                 return null;
-            msk += 13;
+            idOffset += 13;
             for (Int32 j = 0; j < 4; j++)
-                uniqueId = (uniqueId >> 8) | ((UInt32)data[j + (Int32)msk] << 24);
+                uniqueId = (uniqueId >> 8) | ((UInt32)data[j + (Int32)idOffset] << 24);
             char[] c2 = new char[5];
             Array.Copy(data, 3, c2, 1, 4);
             // The id is the command byte-2 character followed by bytes 3..6, which mirrors how

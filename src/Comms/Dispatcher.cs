@@ -746,7 +746,7 @@ namespace Comms
 					// read as seconds since 1970-01-01.
 					time -= local_offset;
 					// fit into UNIX epoch
-					DateTime epoch = (new DateTime(1970, 1, 1) + new TimeSpan(time * (long)TimeSpan.TicksPerSecond));
+					DateTime epoch = (new DateTime(1970, 1, 1) + new TimeSpan(time * TimeSpan.TicksPerSecond));
 					if (conn_rcm.send_set_time(epoch) == false)
 					{
 						tact.result = transactionResult = Result.PROTOCOL_ERROR;
@@ -1157,8 +1157,8 @@ namespace Comms
 			if (ConnectionLost != null)
 				Task.Factory.StartNew(() =>
 				{
-					// The existing comment explains the sleep. The offlineRequested flag is
-					// reported with the event and then cleared, so a restart is flagged only once.
+					// The offlineRequested flag is reported with the event and then cleared, so a
+					// restart is flagged only once.
 					Thread.Sleep(10);		// IMPORTANT! Allow thread to relinquish control for other tasks, otherwise switch hopping occurs and another connection is formed with dispatcher destroyed, thus sequential crashes
 					Logger.debug.dprint("NotifyError({0})", reason.ToString());
 					ConnectionLost(this, new ConnectionLostEventArgs(conn.connectionInfo, reason, offlineRequested));
@@ -1170,7 +1170,7 @@ namespace Comms
 		{
 			// set up timeouts
 			int currTime = Environment.TickCount;
-			int queryStatic = TimeAdvance(currTime, 100);
+			int queryFast = TimeAdvance(currTime, 100);
 			// Both first polls are deferred 100 ms after the thread starts.
 			int querySlow = TimeAdvance(currTime, 100);	// IMPORTANT!: Don't get comms crashing on first open, so delay by 100 ms
 			// With sessionTimeout 0 this is just the current time. Expiry checks are skipped while
@@ -1202,17 +1202,17 @@ namespace Comms
 				// find next timeout 
 				if (online)
 				{
-					if (TimeTill(currTime, queryStatic) < timeout)
-						timeout = TimeTill(currTime, queryStatic);
+					if (TimeTill(currTime, queryFast) < timeout)
+						timeout = TimeTill(currTime, queryFast);
 					if (TimeTill(currTime, querySlow) < timeout)
 						timeout = TimeTill(currTime, querySlow);
 					if (sessionTimeout != 0 && TimeTill(currTime, ticksAtSessionTimeout) < timeout)
 						timeout = TimeTill(currTime, ticksAtSessionTimeout);
 				}
-				Transaction foo;
+				Transaction next;
 				// Work already queued means no waiting, so requests are not delayed by poll
 				// timing.
-				if (pendingTransactions.TryPeek(out foo))
+				if (pendingTransactions.TryPeek(out next))
 					timeout = 0;
 
 				// Set by CommsNotify on a special.notification. The connection is reported as
@@ -1334,16 +1334,16 @@ namespace Comms
 					if (pauseUntil == 0 || TimeTill(currTime, pauseUntil) < 0)
 					{
 						pauseUntil = 0;
-						// Static ticks every 1000 ms and slow every 4000 ms. When both are due in
+						// Fast ticks every 1000 ms and slow every 4000 ms. When both are due in
 						// the same pass, one query is sent at Rate.STATIC and both deadlines
 						// advance. Otherwise the slow or the fast group is queried alone.
-						if (TimeTill(currTime, queryStatic) < 0 && TimeTill(currTime, querySlow) < 0)
+						if (TimeTill(currTime, queryFast) < 0 && TimeTill(currTime, querySlow) < 0)
 						{
 							// Deadlines advance from their previous value rather than from now,
 							// keeping a steady cadence. If the loop falls behind, several passes
 							// in a row can find them due.
 							querySlow = TimeAdvance(querySlow, 4000);
-							queryStatic = TimeAdvance(queryStatic, 1000);
+							queryFast = TimeAdvance(queryFast, 1000);
 							if (QueryClock(Subscription.Rate.STATIC) == false)
 							{
 								// comms lost! Close connection if not already closed, then alert anyone listening
@@ -1363,9 +1363,9 @@ namespace Comms
 								}
 							}
 							else
-								if (TimeTill(currTime, queryStatic) < 0)
+								if (TimeTill(currTime, queryFast) < 0)
 								{
-									queryStatic = TimeAdvance(queryStatic, 1000);
+									queryFast = TimeAdvance(queryFast, 1000);
 									if (QueryClock(Subscription.Rate.FAST) == false)
 									{
 										// comms lost! Close connection if not already closed, then alert anyone listening

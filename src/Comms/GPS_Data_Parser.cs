@@ -55,7 +55,7 @@ namespace Comms
         public bool gpsSolutionSeen;
         public string gpsStatusString;
         public string gpsSurveyString;
-        public string gpsAntennnaString;
+        public string gpsAntennaString;
 
         public uint[] usage;
         bool testInProgress = true;
@@ -504,15 +504,15 @@ namespace Comms
 
             if (alarmAntennaLow)
             {
-                gpsAntennnaString = "Antenna current low";
+                gpsAntennaString = "Antenna current low";
             }
             else if (alarmAntennaHigh)
             {
-                gpsAntennnaString = "Antenna current high";
+                gpsAntennaString = "Antenna current high";
             }
             else
             {
-                gpsAntennnaString = "Antenna OK";
+                gpsAntennaString = "Antenna OK";
             }
 
             if (testInProgress)
@@ -1087,10 +1087,10 @@ namespace Comms
             // half degrees (0-1023, so up to 511.5), bits 0-7 elevation in half degrees (0-255, so
             // up to 127.5). For example, azimuth 123.4 and elevation 45.6 are stored as 247 and 91
             // and read back as 123.5 and 45.5.
-            raw = (uint)(active ? uMask : 0) |
+            raw = (active ? uMask : 0) |
                 ((uint)(tDelta << tShift) & tMask) |
-                ((uint)(azimuthRounded << aShift) & aMask) |
-                ((uint)(elevationRounded << eShift) & eMask);
+                ((azimuthRounded << aShift) & aMask) |
+                ((elevationRounded << eShift) & eMask);
         }
 
         public SatCord(int tDelta)

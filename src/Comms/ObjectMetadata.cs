@@ -122,7 +122,7 @@ namespace Comms
 				for (uint i = 1; i <= users; i++)
 				{
                     // Each user gets two consecutive ordering slots above 0x000F0000; for i = 1
-                    // these are 0x000F0004 and 0x000F0005.
+                    // these are 0x000F0003 and 0x000F0004.
                     var auth = new ObjectInfo(info);
                     auth.Ordering = 0x000F0000u + 1 + (i*2);
                     Add(String.Format("user.admin.auth_password.{0}", i), auth);
@@ -241,10 +241,10 @@ namespace Comms
 				// get info/make info
 				var info = new ObjectInfo();
 
-                uint seed = 0;
+                uint ordering = 0;
 				// An unparsable ordering leaves it at zero, which SortKAVSet then leaves out.
-				if (UInt32.TryParse(metadata[5], out seed)) {
-					info.Ordering = seed;
+				if (UInt32.TryParse(metadata[5], out ordering)) {
+					info.Ordering = ordering;
 				}
 
 				if (metadata.Length > 6 && metadata[6].StartsWith("F("))

@@ -323,7 +323,7 @@ namespace Comms
             /// <summary>
             /// Writes a value at the field's offset for the active layout. Returns false for an
             /// unknown key, for a field absent from this layout, or for an offset outside the
-            /// buffer.
+            /// buffer, and also after writing an IPv4 or Int32 field.
             /// </summary>
             public bool set(string key, object value)
             {
@@ -790,7 +790,7 @@ namespace Comms
 
             byte unitKind = 0, unitIndex, first = 0, second = 0;
 
-            string model = "", version = "", serial = null;
+            string model = "", version = "", gps_version = null;
             byte function1 = 0, function2 = 0, function3 = 0;
             ushort switch1 = 0;
             byte switch2 = 0;
@@ -799,9 +799,9 @@ namespace Comms
             byte gnss_firmware = 0;
             byte out_ctrl = 0;
             byte serial_config = 8;
-            byte expired = 0;
+            byte release_code = 0;
             byte gps_variant = 0;
-            byte gps_vswh_a = 0;
+            byte host_version = 0;
             bool host_ver_83_changed = false;
             ushort gps_major = 0;
             byte host_major = 0;
@@ -882,9 +882,9 @@ namespace Comms
                             break;
                         case "alt.security.options":
                             first = Convert.ToByte(accessor.get(field));
-                            ks.Set("rcm.security.enable", ((first & 1) == 1));
-                            ks.Set("rcm.security.change", ((first & 2) == 2));
-                            ks.Set("rcm.write_check", ((first & 4) == 4));
+                            ks.Set("rcm.security.enable", ((first & RCM_SECURITY_ENABLE) == RCM_SECURITY_ENABLE));
+                            ks.Set("rcm.security.change", ((first & RCM_SECURITY_PASSWORD_CHANGE) == RCM_SECURITY_PASSWORD_CHANGE));
+                            ks.Set("rcm.write_check", ((first & RCM_SECURITY_WRITE_CHECK) == RCM_SECURITY_WRITE_CHECK));
                             break;
                         case "alt.eth.mac_tail":
                             // Only the trailing octets come from the block; the first three octets
@@ -919,9 +919,9 @@ namespace Comms
                             first = Convert.ToByte(accessor.get(field));
                             // A licence bit is shown as an unlimited count. These flags also
                             // decide below whether the ntp. and ptp. keys are removed.
-                            ks.Set("system.licenses.ntp", (has_ntp = ((first & RCM_LICENSE_NTP) != 0)) ? int.MaxValue : (int)0);
-                            ks.Set("system.licenses.ptp", (has_ptp = ((first & RCM_LICENSE_PTP) != 0)) ? int.MaxValue : (int)0);
-                            ks.Set("system.licenses.block_insecure", (int)0);
+                            ks.Set("system.licenses.ntp", (has_ntp = ((first & RCM_LICENSE_NTP) != 0)) ? int.MaxValue : 0);
+                            ks.Set("system.licenses.ptp", (has_ptp = ((first & RCM_LICENSE_PTP) != 0)) ? int.MaxValue : 0);
+                            ks.Set("system.licenses.block_insecure", 0);
                             ks.Set("system.licenses.install", "");
                             break;
                         case "alt.syslog.destination.ipv4.1":
@@ -963,7 +963,7 @@ namespace Comms
                             break;
                         case "alt.ptp.flags":
                             first = Convert.ToByte(accessor.get(field));
-                            ks.Set("ptp.enable", ((first & 8) != 0));
+                            ks.Set("ptp.enable", ((first & RCM_PTP_ACTIVE) != 0));
                             ks.Set("ptp.default.two_step", ((first & RCM_PTP_TWO_STEP) != 0));
                             ks.Set("ptp.default.slave_only", ((first & RCM_PTP_SLAVE_ONLY) != 0));
                             // Peer-to-peer bit set gives delay mechanism 2, clear gives 1. Layer-2
@@ -1131,7 +1131,7 @@ namespace Comms
                             ks.Set("alarms.suppress.power", ((switch2 & 0x10) == 0x10));
                             break;
                         case "alt.host.version":
-                            gps_vswh_a = Convert.ToByte(accessor.get(field));
+                            host_version = Convert.ToByte(accessor.get(field));
                             break;
                         case "alt.host.eversion":
                             host_major = Convert.ToByte(accessor.get(field));
@@ -1169,7 +1169,7 @@ namespace Comms
                             firmware_lsw = Convert.ToByte(accessor.get(field));
                             break;
                         case "alt.release":
-                            expired = Convert.ToByte(accessor.get(field));
+                            release_code = Convert.ToByte(accessor.get(field));
                             break;
                         case "alt.gps_variant":
                             gps_variant = Convert.ToByte(accessor.get(field));
@@ -1214,7 +1214,7 @@ namespace Comms
                         char release = 'r';
 
                         // send the alpha/beta/pre/rc release data
-                        switch (expired & 0xc0)
+                        switch (release_code & 0xc0)
                         {
                             case 0x80:
                                 release = 'b';
@@ -1227,9 +1227,9 @@ namespace Comms
                                 break;
                         }
                         version = String.Format("{0:X2}.{1:D2}{2}", host_major, firmware_lsw, release);
-                        if ((expired & 0x3f) > 0)
+                        if ((release_code & 0x3f) > 0)
                         {
-                            version += String.Format("{0}", (expired & 0x3f));
+                            version += String.Format("{0}", (release_code & 0x3f));
                         }
                         switch (gps_variant)
                         {
@@ -1240,7 +1240,7 @@ namespace Comms
                             default:
                                 // Variant character, then the major and minor bytes of gps_major.
                                 // Example: 0x0203 becomes "2.03" after the character.
-                                serial = String.Format("{0}{1}.{2:D2}", (char)gps_variant, gps_major >> 8, gps_major & 0xff);
+                                gps_version = String.Format("{0}{1}.{2:D2}", (char)gps_variant, gps_major >> 8, gps_major & 0xff);
                                 break;
                         }
                     }
@@ -1251,9 +1251,9 @@ namespace Comms
                 }
                 else
                 {
-                    if (gps_vswh_a == 'D' || gps_vswh_a == 'E')
+                    if (host_version == 'D' || host_version == 'E')
                     {
-                        version = String.Format("{0}.unknown", (char)gps_vswh_a, firmware_lsw);
+                        version = String.Format("{0}.unknown", (char)host_version, firmware_lsw);
                     }
                 }
             }
@@ -1265,9 +1265,9 @@ namespace Comms
                 }
                 else
                 {
-                    if (gps_vswh_a == 'D' || gps_vswh_a == 'E')
+                    if (host_version == 'D' || host_version == 'E')
                     {
-                        version = String.Format("{0}{1:X2}.00", (char)gps_vswh_a, host_major);
+                        version = String.Format("{0}{1:X2}.00", (char)host_version, host_major);
                     }
                 }
             }
@@ -1341,8 +1341,8 @@ namespace Comms
                     ks.Remove(ptp_key);
 
             if (!has_ntp)
-                foreach (var ptp_key in ks.Keys.Where(x => x.StartsWith("ntp.")).ToList())
-                    ks.Remove(ptp_key);
+                foreach (var ntp_key in ks.Keys.Where(x => x.StartsWith("ntp.")).ToList())
+                    ks.Remove(ntp_key);
 
             // The constellation setting is kept only for this GPS variant.
             if (gps_variant != 99)
@@ -1365,7 +1365,7 @@ namespace Comms
             // Decode the pulses
             for (int i = 1; i <= 3; ++i)
             {
-                byte freqBase = 0;
+                byte outputType = 0;
                 int index = i;
                 if (isTTM)
                 {
@@ -1385,17 +1385,17 @@ namespace Comms
                 else  // all other pulses are noninverting if high while low byte of pulse is set
                     ks.Set(String.Format("output.invert.{0}", index), !((pulses[j].day & 0x80) == 0x80));
 
-                freqBase = 0;
+                outputType = 0;
                 // Finds the output type whose bit pattern matches this output's mask. If none
                 // matches, it is reported as type 0.
-                for (; freqBase < 4; freqBase++)
+                for (; outputType < 4; outputType++)
                 {
-                    if ((out_ctrl & outputConfigMask[j]) == outputConfigType[j, freqBase])
+                    if ((out_ctrl & outputConfigMask[j]) == outputConfigType[j, outputType])
                         break;
                 }
-                if (freqBase == 4)
-                    freqBase = 0;
-                ks.Set(String.Format("output.type.{0}", index), freqBase);
+                if (outputType == 4)
+                    outputType = 0;
+                ks.Set(String.Format("output.type.{0}", index), outputType);
                 // Bit 6 marks a unit byte as not holding the frequency, and the first unit with
                 // bit 6 clear gives the frequency base. Finer units become an offset in hundredths
                 // of a second. Example: hour 1, minute 2, second 3, hundredth 4 gives 372304.
@@ -1461,8 +1461,8 @@ namespace Comms
             else
             {
                 ks.Set("host.version", version);
-                if (serial != null)
-                    ks.Set("gps.version", serial);
+                if (gps_version != null)
+                    ks.Set("gps.version", gps_version);
 
                 // make consistent the two serial number fields
                 ks.Set("system.clock_serial_number", ks.Get("host.serial_number").String);
@@ -1539,10 +1539,10 @@ namespace Comms
             string build = (string)accessor.get("system.version");
             if (version != null && !isTTM)
             {
-                if (serial != null)
+                if (gps_version != null)
                 {
-                    ks.Set("snmp.sysDescr", String.Format("{0} [{1}, {2}, {3}]", model, version, build, serial));
-                    ks.Set("gps.version", serial);
+                    ks.Set("snmp.sysDescr", String.Format("{0} [{1}, {2}, {3}]", model, version, build, gps_version));
+                    ks.Set("gps.version", gps_version);
                 }
                 else
                 {
@@ -1567,11 +1567,11 @@ namespace Comms
             // When the function2 bit tested here is set, MaxSats is 0. Otherwise a reported
             // maximum is used, or 14 if none is reported.
             if ((function2 & 128) == 128)
-                ks.Set("MaxSats", (int)0);
+                ks.Set("MaxSats", 0);
             else if (ks.ContainsKey("gps.sat_count.max"))
                 ks.Set("MaxSats", ks["gps.sat_count.max"].Int32);
             else
-                ks.Set("MaxSats", (int)14);
+                ks.Set("MaxSats", 14);
             ks.SetAccess("MaxSats", KavElement.AccessType.ReadOnly);
 
             if (isTTM)
@@ -1627,8 +1627,8 @@ namespace Comms
         /// hundredths. The count is clamped: 1..24 per day, 1..60 per hour or minute, 1..50 per
         /// second. Frequency 1000 on the per-second base means 255 in the second byte. The offset
         /// is capped at one period minus one hundredth, then split into hundredths, seconds,
-        /// minutes and hours. Example: base 1, count 4, offset 1500 gives hour 4, second 15, and
-        /// every other byte 0.
+        /// minutes and hours. Example: base 1, count 4, offset 1500 gives day 255, hour 4,
+        /// second 15, and every other byte 0.
         /// </summary>
         private OldPulseSpec convert_pulse_spec(byte freqBase, uint freq, uint off)
         {
@@ -1947,15 +1947,15 @@ namespace Comms
                                 bool enabled = starter_set["rcm.security.enable"].Bool;
                                 bool change = starter_set["rcm.security.change"].Bool;
                                 // Clears the enable and change bits; bit 2, the write check, is
-                                // kept. Turning on change also turns on enable and writes the new
+                                // kept. With enable on, change also sets its bit and writes the new
                                 // password.
                                 security_options_old &= 0xfc;
                                 if (enabled)
                                 {
-                                    security_options_old |= 0x01;
+                                    security_options_old |= RCM_SECURITY_ENABLE;
                                     if (change)
                                     {
-                                        security_options_old |= 0x02 + 0x01;
+                                        security_options_old |= RCM_SECURITY_PASSWORD_CHANGE | RCM_SECURITY_ENABLE;
                                         accessor.set("alt.security.password.new", starter_set["rcm.security.password.new"].ByteArray);
                                     }
                                 }
@@ -2378,7 +2378,7 @@ namespace Comms
             // Any second-byte PTP option needs the extended bit in the first byte, or
             // binary_to_config will ignore the second byte.
             if (ptp2_flags_old != 0)
-                ptp_flags_old |= 0x01; // ensure RCM_PTP_MORE
+                ptp_flags_old |= RCM_PTP_MORE;
 
             accessor.set("alt.ntp.flags", ntp_flags_old);
             accessor.set("alt.ptp.flags", ptp_flags_old);

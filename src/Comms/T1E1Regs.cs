@@ -672,12 +672,12 @@ namespace Comms
             if ((regs[T1E1_CONFIG_122] & T1E1_CONFIG_X22_ENCODING_MASK) == T1E1_CONFIG_X22_ENCODING_AMI)
                 p15Encoding = Encoding.AMI;
             else
-                p15Encoding = (Encoding)((mode != Mode.E1) ? Encoding.B8ZF : Encoding.HDB3);
+                p15Encoding = ((mode != Mode.E1) ? Encoding.B8ZF : Encoding.HDB3);
 
             if ((regs[T1E1_CONFIG_022] & T1E1_CONFIG_X22_ENCODING_MASK) == T1E1_CONFIG_X22_ENCODING_AMI)
                 p16Encoding = Encoding.AMI;
             else
-                p16Encoding = (Encoding)((mode != Mode.E1) ? Encoding.B8ZF : Encoding.HDB3);
+                p16Encoding = ((mode != Mode.E1) ? Encoding.B8ZF : Encoding.HDB3);
 
             // The x62 register decides None in every mode, and only then does the T1/J1 path look
             // at x20. So a T1 port whose x62 reads NONE is None, whatever x20 holds.
@@ -857,49 +857,49 @@ namespace Comms
             {
                 regs[i] = registers[i];
             }
-            // Despite its name, true means nothing was changed, and any correction clears it. The
+            // True means nothing was changed, and any correction clears it. The
             // validates all run even after a failure, so every field is corrected in one pass.
-            bool errorMaybe = true;
+            bool allValid = true;
 
             if (!validate(ref p13Frequency))
             {
-                errorMaybe = false;
+                allValid = false;
             }
             if (!validate(ref p14Frequency))
             {
-                errorMaybe = false;
+                allValid = false;
             }
             if (!validate(ref p15Framing))
             {
-                errorMaybe = false;
+                allValid = false;
             }
             if (!validate(ref p16Framing))
             {
-                errorMaybe = false;
+                allValid = false;
             }
             if (!validate(ref p15Encoding))
             {
-                errorMaybe = false;
+                allValid = false;
             }
             if (!validate(ref p16Encoding))
             {
-                errorMaybe = false;
+                allValid = false;
             }
             if (!validate(ref p15WaveformShaper, p15LongHaul))
             {
-                errorMaybe = false;
+                allValid = false;
             }
             if (!validate(ref p16WaveformShaper, p16LongHaul))
             {
-                errorMaybe = false;
+                allValid = false;
             }
             if (!validate(ref p15ImpedanceMatching))
             {
-                errorMaybe = false;
+                allValid = false;
             }
             if (!validate(ref p16ImpedanceMatching))
             {
-                errorMaybe = false;
+                allValid = false;
             }
 
             // The mode field is cleared on both port registers before being set. E1 is 0, so
@@ -1101,14 +1101,14 @@ namespace Comms
             // In E1, 120Ω internal and 9.4Ω external set bit 0 of the x23 register. That bit is
             // SHAPER_120_OHM / SHAPER_EXTERNAL (both 1), while the other impedances leave it at
             // 75_OHM (0).
-            var overrideExternalImpedanceCode = (UInt32)0x00000000;
+            var overrideExternalImpedanceCode = T1E1_CONFIG_X23_W_SHAPER_75_OHM;
             switch (p15ImpedanceMatching)
             {
                 case Impedance.Internal75: regs[T1E1_CONFIG_132] |= T1E1_CONFIG_X32_IMPEDANCE_75_INT; break;
                 case Impedance.Internal100: regs[T1E1_CONFIG_132] |= T1E1_CONFIG_X32_IMPEDANCE_100_INT; break;
                 case Impedance.Internal110: regs[T1E1_CONFIG_132] |= T1E1_CONFIG_X32_IMPEDANCE_110_INT; break;
-                case Impedance.Internal120: regs[T1E1_CONFIG_132] |= T1E1_CONFIG_X32_IMPEDANCE_120_INT; overrideExternalImpedanceCode = 0x00000001; break;
-                case Impedance.External9_4: regs[T1E1_CONFIG_132] |= T1E1_CONFIG_X32_IMPEDANCE_9_4_EXT; overrideExternalImpedanceCode = 0x00000001; break;
+                case Impedance.Internal120: regs[T1E1_CONFIG_132] |= T1E1_CONFIG_X32_IMPEDANCE_120_INT; overrideExternalImpedanceCode = T1E1_CONFIG_X23_W_SHAPER_120_OHM; break;
+                case Impedance.External9_4: regs[T1E1_CONFIG_132] |= T1E1_CONFIG_X32_IMPEDANCE_9_4_EXT; overrideExternalImpedanceCode = T1E1_CONFIG_X23_W_SHAPER_EXTERNAL; break;
             }
             if (mode == Mode.E1)
             {
@@ -1116,13 +1116,13 @@ namespace Comms
             }
 
             // Reset here so that port 15's choice does not carry over to port 16.
-            overrideExternalImpedanceCode = 0x00000000;
+            overrideExternalImpedanceCode = T1E1_CONFIG_X23_W_SHAPER_75_OHM;
             switch (p16ImpedanceMatching) {
                 case Impedance.Internal75: regs[T1E1_CONFIG_032] |= T1E1_CONFIG_X32_IMPEDANCE_75_INT; break;
                 case Impedance.Internal100: regs[T1E1_CONFIG_032] |= T1E1_CONFIG_X32_IMPEDANCE_100_INT; break;
                 case Impedance.Internal110: regs[T1E1_CONFIG_032] |= T1E1_CONFIG_X32_IMPEDANCE_110_INT; break;
-                case Impedance.Internal120: regs[T1E1_CONFIG_032] |= T1E1_CONFIG_X32_IMPEDANCE_120_INT; overrideExternalImpedanceCode = 0x00000001; break;
-                case Impedance.External9_4: regs[T1E1_CONFIG_032] |= T1E1_CONFIG_X32_IMPEDANCE_9_4_EXT; overrideExternalImpedanceCode = 0x00000001; break;
+                case Impedance.Internal120: regs[T1E1_CONFIG_032] |= T1E1_CONFIG_X32_IMPEDANCE_120_INT; overrideExternalImpedanceCode = T1E1_CONFIG_X23_W_SHAPER_120_OHM; break;
+                case Impedance.External9_4: regs[T1E1_CONFIG_032] |= T1E1_CONFIG_X32_IMPEDANCE_9_4_EXT; overrideExternalImpedanceCode = T1E1_CONFIG_X23_W_SHAPER_EXTERNAL; break;
             }
             if (mode == Mode.E1)
             {
@@ -1169,7 +1169,7 @@ namespace Comms
             }
             
 
-            return errorMaybe;
+            return allValid;
         }
         #endregion
     }

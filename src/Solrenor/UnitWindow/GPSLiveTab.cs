@@ -53,7 +53,7 @@ namespace Solrenor.UnitWindow
 
 			if (configNew.ContainsKey("MaxSats"))
 			{
-				maxChannels = (int)configNew["MaxSats"].Int32;
+				maxChannels = configNew["MaxSats"].Int32;
 			}
 			else
 			{
@@ -451,7 +451,7 @@ namespace Solrenor.UnitWindow
             lAlmanac.Text      = dataLogger.gpsSurveyString == null ?
 				string.Format( "{0} {1}", GNSS, dataLogger.gpsStatusString ) :
 				string.Format( "{0} {1} ({2})", GNSS, dataLogger.gpsStatusString, dataLogger.gpsSurveyString );
-            lAntennaStatus.Text = dataLogger.gpsAntennnaString;
+            lAntennaStatus.Text = dataLogger.gpsAntennaString;
         }
 
         public void SetGpsLocation(UserElement me, KavSet DynamicData, bool UpdateOnly)
