@@ -43,14 +43,13 @@ namespace Solrenor.Config
             processed = new string[] { key };
 
             byte[] PSKByteArray = null;
-            string PSKString;
 
             KavElement kv;
             // Only a present, valid element is read; otherwise the key falls through to the "No
             // Value" branch.
             if (data.TryGetValueNP(key, out kv) && (kv != null) && kv.IsValid)
             {
-                PSKByteArray = (byte[])kv.ByteArray;
+                PSKByteArray = kv.ByteArray;
             }
 
             if(PSKByteArray != null && PSKByteArray.Length > 0)
@@ -68,14 +67,12 @@ namespace Solrenor.Config
                     //Print it out in hex value. (Error)
                     if (Char.IsControl(c))
                     {
-                        PSKString = BitConverter.ToString(PSKByteArray);
-                        return PSKString;
+                        return BitConverter.ToString(PSKByteArray);
                     }
                 }
 
                 //Nothing bad found, so pass as a string.
-                PSKString = new string(PSKCharArray);
-                return PSKString;
+                return new string(PSKCharArray);
             }
             else
             {

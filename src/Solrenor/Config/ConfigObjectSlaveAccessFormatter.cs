@@ -39,7 +39,7 @@ namespace Solrenor.Config
         {
           // Two bits per port, port i in bits 2i and 2i+1; e.g. 0x9 gives ETH1/ADMIN rw and ETH2
           // ro.
-          uint v = (uint)((uval >> (i << 1)) & 0x3);
+          uint v = (uval >> (i << 1)) & 0x3;
           String name_ = (i == 0) ? "ETH1/ADMIN" : string.Format("ETH{0}", i + 1);
           switch (v)
           {

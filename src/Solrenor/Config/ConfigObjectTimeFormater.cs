@@ -72,8 +72,7 @@ namespace Solrenor.Config
             {
               // Non-numeric text is passed to the base describe unchanged, as is numeric text
               // below.
-              string r = base.describe(translation, data, key, out processed, out valid);
-              return r;
+              return base.describe(translation, data, key, out processed, out valid);
             }
             #endregion
             break;

@@ -359,7 +359,7 @@ namespace Solrenor.Config {
 						if(closing != -1) {
 							// The sub name runs from just after ':' through ')' inclusive. "Port:
 							// (A) Speed" gives " (A)".
-							subname = itm.friendlyName.Substring(split + 1, (int)(closing - split));
+							subname = itm.friendlyName.Substring(split + 1, closing - split);
 						}
 					}
 					string Name = itm.friendlyName.Substring(0, split).Trim();
@@ -419,7 +419,7 @@ namespace Solrenor.Config {
 					if(itm.Key.Substring(split + 1).TrimStart().StartsWith("(")) {
 						int closing = itm.Key.IndexOf(')', split + 1);
 						if(closing != -1) {
-							subname = itm.Key.Substring(split + 1, (int)(closing - split));
+							subname = itm.Key.Substring(split + 1, closing - split);
 						}
 					}
 					string Name = itm.Key.Substring(0, split).Trim();
@@ -524,7 +524,7 @@ namespace Solrenor.Config {
 		/// empty or when no change was found. changeKAVList receives the elements that should be
 		/// written.
 		/// </summary>
-		public List<ChangeDescription> interperet_changes(KAV.KavSet baseSettings, KAV.KavSet changes, out KAV.KavSet changeKAVList, bool supervisor) {
+		public List<ChangeDescription> interpret_changes(KAV.KavSet baseSettings, KAV.KavSet changes, out KAV.KavSet changeKAVList, bool supervisor) {
 
 			SortedSet<string> processed = new SortedSet<string>();
 			List<Tuple<uint, ChangeDescription>> res = null;

@@ -60,8 +60,8 @@ namespace Solrenor.Config
         public bool fromConfig(KavSet config, bool init, bool localTrack)
         {
             KavElement element;
-            int num = -1;
-            string text = "";
+            int ownGroup = -1;
+            string ownName = "";
 
             if (init)
             {
@@ -80,14 +80,14 @@ namespace Solrenor.Config
                     return false;
                 }
 
-                text = element.String;
+                ownName = element.String;
 
                 if (!config.TryGetValue("user.own.group", out element))
                 {
                     return false;
                 }
 
-                num = element.Int32;
+                ownGroup = element.Int32;
                 // Access is the lowest level over the user fields and all group fields, so a
                 // single read-only field makes the whole manager read-only.
                 access = config.MinimumAccess(UF.rw(maxUsers).Concat(GF.all(maxGroups)));
@@ -97,8 +97,8 @@ namespace Solrenor.Config
 
             // Built before the lists are replaced, so the old objects can be reused. ToDictionary
             // throws if two current names differ only in case.
-            Dictionary<string, Group> dictionary = (groups == null) ? null : groups.ToDictionary(x => x.Name, StringComparer.OrdinalIgnoreCase);
-            Dictionary<string, User> dictionary2 = (users == null) ? null : users.ToDictionary(x => x.Name, StringComparer.OrdinalIgnoreCase);
+            Dictionary<string, Group> groupsByName = (groups == null) ? null : groups.ToDictionary(x => x.Name, StringComparer.OrdinalIgnoreCase);
+            Dictionary<string, User> usersByName = (users == null) ? null : users.ToDictionary(x => x.Name, StringComparer.OrdinalIgnoreCase);
 
             groups = new List<Group>();
             users = new List<User>();
@@ -106,20 +106,20 @@ namespace Solrenor.Config
 
             for (int i = 0; i < maxGroups; i++)
             {
-                string text2 = null;
+                string groupName = null;
                 // A slot with a missing or empty name is a free group slot.
                 if (config.TryGetValue(GF.name(i), out element) && element.String.Length > 0)
                 {
-                    text2 = element.String;
+                    groupName = element.String;
                 }
 
-                if (text2 != null)
+                if (groupName != null)
                 {
                     if (init)
                     {
-                        baseIDsGroup[text2] = i;
+                        baseIDsGroup[groupName] = i;
                     }
-                    if (dictionary == null || !dictionary.TryGetValue(text2, out Group @group))
+                    if (groupsByName == null || !groupsByName.TryGetValue(groupName, out Group @group))
                     {
                         @group = new Group(config, i);
                     }
@@ -128,33 +128,33 @@ namespace Solrenor.Config
                         @group.update(init, config, i);
                     }
                     groups.Add(@group);
-                    // num is -1 unless init is set, so editingGroup only changes on an init load.
-                    if (i == num)
+                    // ownGroup is -1 unless init is set, so editingGroup only changes on an init load.
+                    if (i == ownGroup)
                     {
                         editingGroup = @group;
                     }
                 }
             }
 
-            dictionary = null;
+            groupsByName = null;
 
             for (int j = 0; j < maxUsers; j++)
             {
-                string text3 = null;
+                string userName = null;
                 // A user slot counts only when its row status is 1 and its name is not empty;
                 // other slots are free.
                 if (config.TryGetValue(UF.rowStatus(j), out element) && element.Int32 == 1 && config.TryGetValue(UF.name(j), out element) && element.String.Length > 0)
                 {
-                    text3 = element.String;
+                    userName = element.String;
                 }
 
-                if (text3 != null)
+                if (userName != null)
                 {
                     if (init)
                     {
-                        baseIDsUser[text3] = j;
+                        baseIDsUser[userName] = j;
                     }
-                    if (dictionary2 == null || !dictionary2.TryGetValue(text3, out User user))
+                    if (usersByName == null || !usersByName.TryGetValue(userName, out User user))
                     {
                         user = new User(config, j);
                     }
@@ -173,16 +173,16 @@ namespace Solrenor.Config
                     {
                         user.PrivPassword = null;
                     }
-                    // text is empty unless init is set, so editingUser is only picked on an init
+                    // ownName is empty unless init is set, so editingUser is only picked on an init
                     // load. Names are compared ignoring case.
-                    if (text3.Equals(text, UserManager.nameCompare))
+                    if (userName.Equals(ownName, UserManager.nameCompare))
                     {
                         editingUser = user;
                     }
                 }
             }
 
-            dictionary2 = null;
+            usersByName = null;
 
             return true;
         }
@@ -236,14 +236,14 @@ namespace Solrenor.Config
             }
             // Reuses the slot the name had when loaded if it is still free, or else takes the
             // lowest free id. First() cannot fail here because the count check above leaves a free slot.
-            if (!baseIDsGroup.TryGetValue(groupName, out int num) || groups.Any((Group x) => x.id == num))
+            if (!baseIDsGroup.TryGetValue(groupName, out int slot) || groups.Any((Group x) => x.id == slot))
             {
-                num = Enumerable.Range(0, maxGroups)
+                slot = Enumerable.Range(0, maxGroups)
                                 .Except(from x in groups
                                         select x.id)
                                 .First();
             }
-            Group item = new Group(newConfig, num);
+            Group item = new Group(newConfig, slot);
             // Added to the list before activate writes the name. Both write into newConfig, the
             // set last passed to fromConfig.
             groups.Add(item);
@@ -298,14 +298,14 @@ namespace Solrenor.Config
             }
             // Same slot choice as addGroup: the loaded slot for this name if there is one,
             // otherwise the lowest free id.
-            if (!baseIDsUser.TryGetValue(userName, out int num) || users.Any((User x) => x.id == num))
+            if (!baseIDsUser.TryGetValue(userName, out int slot) || users.Any((User x) => x.id == slot))
             {
-                num = Enumerable.Range(0, maxUsers)
+                slot = Enumerable.Range(0, maxUsers)
                                 .Except(from x in users
                                         select x.id)
                                 .First();
             }
-            User item = new User(newConfig, num);
+            User item = new User(newConfig, slot);
             users.Add(item);
             item.activate(userName, @group.id);
             return Result.OK;
@@ -654,13 +654,13 @@ namespace Solrenor.Config
             {
                 get
                 {
-                    bool flag = false;
+                    bool twoPasswords = false;
                     KavElement kavElement;
                     if (data.TryGetValue(PasswordPolicy.F.passwordCount, out kavElement))
                     {
-                        flag = (kavElement.Int32 == 2);
+                        twoPasswords = (kavElement.Int32 == 2);
                     }
-                    return baseAuthentication != AuthMethod && (AuthPassword == null || (flag && PrivPassword == null));
+                    return baseAuthentication != AuthMethod && (AuthPassword == null || (twoPasswords && PrivPassword == null));
                 }
             }
 

@@ -28,10 +28,10 @@ namespace Solrenor.Controls
             pieChart.colours.Add(Gradient(ApplicationBranding.Branding.ColorBrandVLight, ApplicationBranding.Branding.ColorBrand, 1));
             // Brush order must match the value and label order; the lighter hatches mark the
             // buckets with fewer satellites.
-            pieChart.brushes.Add((Brush)new HatchBrush(HatchStyle.Percent20, pieChart.colours[0], Color.Transparent));
-            pieChart.brushes.Add((Brush)new HatchBrush(HatchStyle.Percent40, pieChart.colours[1], Color.Transparent));
-            pieChart.brushes.Add((Brush)new HatchBrush(HatchStyle.Percent80, pieChart.colours[2], Color.Transparent));
-            pieChart.brushes.Add((Brush)new SolidBrush(pieChart.colours[3]));
+            pieChart.brushes.Add(new HatchBrush(HatchStyle.Percent20, pieChart.colours[0], Color.Transparent));
+            pieChart.brushes.Add(new HatchBrush(HatchStyle.Percent40, pieChart.colours[1], Color.Transparent));
+            pieChart.brushes.Add(new HatchBrush(HatchStyle.Percent80, pieChart.colours[2], Color.Transparent));
+            pieChart.brushes.Add(new SolidBrush(pieChart.colours[3]));
             pieChart.values = new List<double>();
             // These values are placeholders so the chart draws before setFromDataLogger is called.
             pieChart.values.Add(1);

@@ -558,7 +558,7 @@ public class SkyChart : UserControl, IPrintableControl
 		double age = (DateTime.Now - info.lastUpdate).TotalSeconds;
 		if (!(age > 30.0))
 		{
-			PointF position = new PointF((float)x(info.azimuth, info.elevation), (float)y(info.azimuth, info.elevation));
+			PointF position = new PointF(x(info.azimuth, info.elevation), y(info.azimuth, info.elevation));
 			bool glonass = number > 32;
 			if (glonass && (constellation & CONSTELLATION_GLONASS) == 0)
 			{

@@ -130,11 +130,11 @@ namespace Solrenor.ProductCodes
 					{
 						idx = value.Int32;
 					}
-					foreach (var IDX in PortString)
+					foreach (var portName in PortString)
 					{
 						// The index comes back from the name's last character. "ETH4" gives 3 and
 						// "ADMIN/ETH1" gives 0. It only works for single-digit port numbers.
-						int newidx = (IDX.Last() - '1');
+						int newidx = (portName.Last() - '1');
 						if (newidx == 0)
 						{
 							//admin na is special

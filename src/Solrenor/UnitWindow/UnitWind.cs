@@ -172,7 +172,7 @@ namespace Solrenor.UnitWindow
 
       if (username != "???" && !insecure)
       {
-        // and user logged in so were are not in secure mode.
+        // A user is logged in and the unit is in secure mode.
         this.Text = string.Format("{0} Config {1} - User {2} Editing {3} (S.N. {4}).", ApplicationBranding.Branding.Name, Application.ProductVersion, username, name, host_serial == "???" ? serial : host_serial);
       }
       else
@@ -920,20 +920,20 @@ namespace Solrenor.UnitWindow
       // password is packed into a 20-byte array before it is added to the changes.
       bool is_rcm = currentConfig["system.protocol_version"].Int32 == 1;
       bool super_enabled = false;
-      DialogResult qspst;
+      DialogResult answer;
       if (CheckIsSupervisor() == IS_SUPER.SuperEnabled)
       {
-        qspst = MessageBoxEx.Show(this, "Supervisor mode enabled.\r\nYou will need to send the changes to the supervisor for verification!", "attention", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning);
+        answer = MessageBoxEx.Show(this, "Supervisor mode enabled.\r\nYou will need to send the changes to the supervisor for verification!", "attention", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning);
         super_enabled = true;
       }
       else if (MyDispatcher == null)
       {
-        qspst = MessageBoxEx.Show(this, "Not currently connected, Ubable to store changes to clock.", "warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-        qspst = DialogResult.Cancel;
+        answer = MessageBoxEx.Show(this, "Not currently connected, Ubable to store changes to clock.", "warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+        answer = DialogResult.Cancel;
       }
       else
       {
-        qspst = MessageBoxEx.Show(this, "Are you sure you want to store the configuration to the unit?", "caution", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning);
+        answer = MessageBoxEx.Show(this, "Are you sure you want to store the configuration to the unit?", "caution", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning);
         if (is_rcm)
         {
           // A plain legacy unit has no security options, so no password.
@@ -942,8 +942,8 @@ namespace Solrenor.UnitWindow
           {
             //see if password changed trigger
             ConfigPassword pw = new ConfigPassword();
-            qspst = pw.ShowDialog();
-            if (qspst != DialogResult.Cancel)
+            answer = pw.ShowDialog();
+            if (answer != DialogResult.Cancel)
             {
               changes.Item3.Set("rcm.security.password.current", ClockConnectionRCM.string_to_byte_array(pw.Password, 20));
             }
@@ -954,7 +954,7 @@ namespace Solrenor.UnitWindow
       // Pre-store processing runs only after confirmation. Password entries are converted to key
       // changes here, so both the saved file and the sent set carry key changes rather than plain
       // passwords.
-      if (qspst == DialogResult.OK)
+      if (answer == DialogResult.OK)
       {
         PreStoreProcessing(changes.Item3);
         // In SuperEnabled mode nothing is sent to the clock. The change set is written to a signed
@@ -1045,7 +1045,7 @@ namespace Solrenor.UnitWindow
         {
 
           int user_index;
-          //convert to unlocalised password
+          //localise the password
           if (int.TryParse(user_pass.Key.Split('.').Last(), out user_index))
           {
             var method = ObjectMetadata.OIDToAuthMethod(newConfig[string.Format("user.auth_protocol.{0}", user_index)].OID);
@@ -1053,21 +1053,21 @@ namespace Solrenor.UnitWindow
             // other users get it rewritten into a key-change object.
             if (method != AuthenticationMethod.NONE)
             {
-              var unlocalised_pass = ClockConnectionTNC.LocalisePassword(method, user_pass.Value.String, engine_id);
+              var localised_pass = ClockConnectionTNC.LocalisePassword(method, user_pass.Value.String, engine_id);
               byte[] signed = null;
               // "auth" and "priv" are told apart by substring. The priv branch uses priv_secret
               // and passes true to GeneratePasswordChange, while auth passes false with
               // auth_secret.
               if (user_pass.Key.Contains("auth"))
               {
-                signed = ClockConnectionTNC.GeneratePasswordChange(false, method, auth_secret, unlocalised_pass);
+                signed = ClockConnectionTNC.GeneratePasswordChange(false, method, auth_secret, localised_pass);
                 //convert from auth_password+index to auth_key_change + index
                 ChangeList.Remove(user_pass.Key);
                 ChangeList.Set(string.Format("user.admin.auth_key_change.{0}", user_index), signed, MyMetadata);
               }
               else
               {
-                signed = ClockConnectionTNC.GeneratePasswordChange(true, method, priv_secret, unlocalised_pass);
+                signed = ClockConnectionTNC.GeneratePasswordChange(true, method, priv_secret, localised_pass);
                 //convert from priv_password+index to priv_key_change + index
                 ChangeList.Remove(user_pass.Key);
                 ChangeList.Set(string.Format("user.admin.priv_key_change.{0}", user_index), signed, MyMetadata);
@@ -1089,7 +1089,7 @@ namespace Solrenor.UnitWindow
     private void AgeConfig(KavSet ChangeList)
     {
       //current password change list is cleared
-      Func<string, bool> traceForward = (x) =>
+      Func<string, bool> isPasswordKey = (x) =>
       {
         return x.StartsWith("user.admin.auth_password.")
             || x.StartsWith("user.admin.priv_password.")
@@ -1103,7 +1103,7 @@ namespace Solrenor.UnitWindow
 
       // ToList snapshots the matching keys before removal, because Remove would otherwise alter
       // the collection being enumerated.
-      foreach (var to_remove in (from x in currentConfig.Keys where traceForward(x) select x).ToList())
+      foreach (var to_remove in (from x in currentConfig.Keys where isPasswordKey(x) select x).ToList())
       {
         currentConfig.Remove(to_remove);
       }
@@ -1112,7 +1112,7 @@ namespace Solrenor.UnitWindow
       // programmatic edits are not recorded as user changes.
       ignoreChanges = true;
       newConfig.Set(ChangeList, true);
-      foreach (var to_remove in (from x in newConfig.Keys where traceForward(x) select x).ToList())
+      foreach (var to_remove in (from x in newConfig.Keys where isPasswordKey(x) select x).ToList())
       {
         newConfig.Remove(to_remove);
       }
@@ -1388,10 +1388,10 @@ namespace Solrenor.UnitWindow
           model = oldModel;
         }
 
-        var newUnitModel = ClockConnectionInfo.ModelFromString(oldModel);
-        var oldUnitModel = ClockConnectionInfo.ModelFromString(model);
+        var connectedUnitModel = ClockConnectionInfo.ModelFromString(oldModel);
+        var fileUnitModel = ClockConnectionInfo.ModelFromString(model);
 
-        if (newUnitModel != oldUnitModel)
+        if (connectedUnitModel != fileUnitModel)
         {
           MessageBoxEx.Show(this, string.Format("Config for {0} incompatable with connected clock {1}", model, oldModel), "stop", MessageBoxButtons.OK, MessageBoxIcon.Stop);
           return;
@@ -1423,7 +1423,7 @@ namespace Solrenor.UnitWindow
         ConfigTranslator Parse = new ConfigTranslator(MyMetadata, Program.ObjectFormatters());
         KavSet Changes = null;
 
-        var thingsThatChanged = Parse.interperet_changes(newConfig, fileData, out Changes, super_enabled);
+        var thingsThatChanged = Parse.interpret_changes(newConfig, fileData, out Changes, super_enabled);
         Parse.groupChanges(thingsThatChanged);
 
         MyChangeListViewer = new ChangeWindow();
@@ -1588,8 +1588,7 @@ namespace Solrenor.UnitWindow
         //temp mod settings
         foreach (var dontIncludeLiveStatus in dontIncludeLiveStatusList)
         {
-          var key = dontIncludeLiveStatus;
-          foreach (var removeKey in su.Keys.Where(x => x.StartsWith(key)).ToList())
+          foreach (var removeKey in su.Keys.Where(x => x.StartsWith(dontIncludeLiveStatus)).ToList())
           {
             su.Remove(removeKey);
           }
@@ -1679,7 +1678,7 @@ namespace Solrenor.UnitWindow
 
 
       byte[] new_password = null;
-      byte[] current_password = null;
+      byte[] new_priv_key = null;
 
       if (MyDispatcher == null)
       {
@@ -1771,22 +1770,22 @@ namespace Solrenor.UnitWindow
           pwForm.Dispose();
           if (pwRes == DialogResult.OK)
           {
-            byte[] UnlocalisedPassword;
+            byte[] currentKey;
 
             if (sys_data.ContainsKey("password.auth.current") && sys_data.ContainsKey("password.auth.new"))
             {
-              UnlocalisedPassword = ClockConnectionTNC.LocalisePassword(method, sys_data["password.auth.current"].String, engine_id);
+              currentKey = ClockConnectionTNC.LocalisePassword(method, sys_data["password.auth.current"].String, engine_id);
               // The current password is checked locally by localising it and comparing it with the
               // stored secret. A mismatch aborts before anything is sent.
-              if (UnlocalisedPassword.Compare(current_auth_secret))
+              if (currentKey.Compare(current_auth_secret))
               {
                 new_password = ClockConnectionTNC.LocalisePassword(method, sys_data["password.auth.new"].String, engine_id);
-                var temp = ClockConnectionTNC.GeneratePasswordChange(false, method, UnlocalisedPassword, new_password);
+                var temp = ClockConnectionTNC.GeneratePasswordChange(false, method, currentKey, new_password);
                 changes.Set("user.own.auth_key_change", temp);
                 // With a single password, the new auth key is reused as the privacy key.
                 if (pass_count == 1)
                 {
-                  current_password = new_password; // configure privatepass
+                  new_priv_key = new_password; // configure privatepass
                 }
               }
               else
@@ -1799,11 +1798,11 @@ namespace Solrenor.UnitWindow
 
             if (sys_data.ContainsKey("password.priv.current") && sys_data.ContainsKey("password.priv.new"))
             {
-              UnlocalisedPassword = ClockConnectionTNC.LocalisePassword(method, sys_data["password.priv.current"].String, engine_id);
-              if (UnlocalisedPassword.Compare(current_priv_secret))
+              currentKey = ClockConnectionTNC.LocalisePassword(method, sys_data["password.priv.current"].String, engine_id);
+              if (currentKey.Compare(current_priv_secret))
               {
-                current_password = ClockConnectionTNC.LocalisePassword(method, sys_data["password.priv.new"].String, engine_id);
-                var temp = ClockConnectionTNC.GeneratePasswordChange(true, method, UnlocalisedPassword, current_password);
+                new_priv_key = ClockConnectionTNC.LocalisePassword(method, sys_data["password.priv.new"].String, engine_id);
+                var temp = ClockConnectionTNC.GeneratePasswordChange(true, method, currentKey, new_priv_key);
                 changes.Set("user.own.priv_key_change", temp);
               }
               else

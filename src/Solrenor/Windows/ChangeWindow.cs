@@ -323,7 +323,7 @@ namespace Solrenor.Windows
             {
                 KAV.KavSet config;
                 ConfigTranslator t = new ConfigTranslator(metaData, Program.ObjectFormatters());
-                List<ConfigTranslator.ChangeDescription> changes2 = t.interperet_changes(baseConfig, changes, out config, all);
+                List<ConfigTranslator.ChangeDescription> changes2 = t.interpret_changes(baseConfig, changes, out config, all);
 
                 t.groupChanges(changes2);
 

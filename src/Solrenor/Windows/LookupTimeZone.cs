@@ -149,11 +149,11 @@ namespace Solrenor.Windows
             // Sorts by UTC offset, largest first, then by daylight delta, largest first. For
             // example, +60 comes before 0 because 0 - 60 is negative. Zero means equal offset and
             // delta, not the same zone, and FindTimeZone relies on that.
-            if (s2.UtcOsffset == s1.UtcOsffset)
+            if (s2.UtcOffset == s1.UtcOffset)
             {
                 return s2.DaylightDelta - s1.DaylightDelta;
             }
-            return s2.UtcOsffset - s1.UtcOsffset;
+            return s2.UtcOffset - s1.UtcOffset;
         }
 
         /// <summary>
@@ -237,7 +237,7 @@ namespace Solrenor.Windows
             {
                 if (this.cbtimeZone.SelectedIndex != -1)
                 {
-                    return ((TZ_entry)this.cbtimeZone.SelectedItem).UtcOsffset;
+                    return ((TZ_entry)this.cbtimeZone.SelectedItem).UtcOffset;
                 }
                 return 0;
             }

@@ -20,8 +20,8 @@ namespace Solrenor.Windows {
         public string Summary {
             get { return MySummary; }
         }
-        public int UtcOsffset {
-            get { return MyUtcOsffset; }
+        public int UtcOffset {
+            get { return MyUtcOffset; }
         }
         public int DaylightDelta {
             get { return MyDaylightDelta; }
@@ -32,14 +32,14 @@ namespace Solrenor.Windows {
 
         TimeOnOff MyStartTime = new TimeOnOff();
         TimeOnOff MyEndTime = new TimeOnOff();
-        int MyUtcOsffset;
+        int MyUtcOffset;
         int MyDaylightDelta;
         bool MySupportsDaylightSavingTime;
 
         public TZ_entry( TimeOnOff start, TimeOnOff end, int utcOffset, int daylightDelta ) {
             MyStartTime = start;
             MyEndTime = end;
-            MyUtcOsffset = utcOffset;
+            MyUtcOffset = utcOffset;
             MyDaylightDelta = daylightDelta;
             MySupportsDaylightSavingTime = daylightDelta != 0;
             MySummary = String.Format("ON: {0}{1}OFF: {2}", AdjustmentRuleString(start), Environment.NewLine, AdjustmentRuleString(end));
@@ -48,7 +48,7 @@ namespace Solrenor.Windows {
 
         public TZ_entry(TimeZoneInfo tzi) {
             MyName =  tzi.DisplayName;
-            MyUtcOsffset = (int)tzi.BaseUtcOffset.TotalMinutes;
+            MyUtcOffset = (int)tzi.BaseUtcOffset.TotalMinutes;
             if (tzi.SupportsDaylightSavingTime) {
                 foreach (TimeZoneInfo.AdjustmentRule odr in tzi.GetAdjustmentRules()) {
                     // *** Fix-Up Zones that don't end ***
