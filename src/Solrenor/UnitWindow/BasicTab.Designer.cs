@@ -59,7 +59,7 @@ namespace Solrenor.UnitWindow
             this.MyStaticElements.Add("nudDhcpRetries", new UserElement(new NewDispatcher(this.SetNumeric), new NewFetcher(this.GetNumeric), new string[] { "ipv4.dhcp.max_retries" }, new string[] { "IPV4 DHCP Maximum Retries" }, new System.Windows.Forms.Control[] { this.nudDhcpRetries, this.lDhcpRetries }));
 
             this.MyStaticElements.Add("cbLinkSettings", new UserElement(new NewDispatcher(this.SetLinkSettings), new NewFetcher(this.GetLinkSettings), new string[] { "eth.auto_neg", "eth.fast", "eth.full_duplex" }, new string[] { "Ethernet: Link Settings" }, new System.Windows.Forms.Control[] { this.cbLinkSettings, this.lLinkSettings, this.gbEthernet }));
-            this.MyStaticElements.Add("cbRedundancy", new UserElement(new NewDispatcher(this.SetRedundancy), new NewFetcher(this.GetReduncancy), new string[] { "eth.redundancy_mode" }, new string[] { "Ethernet: Redundancy Settings" }, new System.Windows.Forms.Control[] { this.cbRedundancy, this.gbRedundancy }));
+            this.MyStaticElements.Add("cbRedundancy", new UserElement(new NewDispatcher(this.SetRedundancy), new NewFetcher(this.GetRedundancy), new string[] { "eth.redundancy_mode" }, new string[] { "Ethernet: Redundancy Settings" }, new System.Windows.Forms.Control[] { this.cbRedundancy, this.gbRedundancy }));
 
             this.MyStaticElements.Add("cbVlanEnable", new UserElement(new NewDispatcher(this.SetVlanEnable), null, new string[] { "eth.vlan.id", "eth.vlan.priority" }, new string[] { }, new System.Windows.Forms.Control[] { this.cbVlanEnable, this.gbVlan }));
             this.MyStaticElements.Add("nudVlanID", new UserElement(new NewDispatcher(this.SetNumeric), new NewFetcher(this.GetNumeric), new string[] { "eth.vlan.id" }, new string[] { "VLAN ID" }, new System.Windows.Forms.Control[] { this.nudVlanID, this.lVlanId }));
@@ -233,7 +233,7 @@ namespace Solrenor.UnitWindow
 
         }
 
-        private void GetReduncancy(UserElement me, KAV.KavSet data, bool FetchAll)
+        private void GetRedundancy(UserElement me, KAV.KavSet data, bool FetchAll)
         {
             if (FetchAll || (me.OldValue != null && me.OldValue != this.cbRedundancy.SelectedItem.ToString()))
             {

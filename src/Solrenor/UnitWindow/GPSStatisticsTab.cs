@@ -149,8 +149,7 @@ namespace Solrenor.UnitWindow
         {
             if (NewData.Accessable(me.VariableNames.First()))
             {
-                int x = NewData[me.VariableNames.First()].Int32;;
-                skyChart1.MaskAngle = x;
+                skyChart1.MaskAngle = NewData[me.VariableNames.First()].Int32;
             }
         }
 
@@ -412,7 +411,7 @@ namespace Solrenor.UnitWindow
                 {
                     dataLogger.LogFileName = saveLog.FileName;
 
-                    String displayFunct = saveLog.FileName;
+                    String displayName = saveLog.FileName;
                     String startText = "Log to: ";
                     // The label is trimmed from the left until it fits in the group box, keeping
                     // the file name end visible; "..." is added once on the first cut.
@@ -420,15 +419,15 @@ namespace Solrenor.UnitWindow
 
                     using (Graphics g = cbLog.CreateGraphics())
                     {
-                        while (g.MeasureString(startText + displayFunct, cbLog.Font).Width > width)
+                        while (g.MeasureString(startText + displayName, cbLog.Font).Width > width)
                         {
-                            displayFunct = displayFunct.Substring(1);
+                            displayName = displayName.Substring(1);
                             if (!startText.EndsWith("..."))
                                 startText += "...";
                         }
                     }
 
-                    this.cbLog.Text = startText + displayFunct;
+                    this.cbLog.Text = startText + displayName;
                 }
                 else
                 {

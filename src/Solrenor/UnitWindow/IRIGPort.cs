@@ -50,34 +50,34 @@ namespace Solrenor.UnitWindow
                 {
                     // Casting an int to an enum never throws. A value outside OutputKind is not
                     // one of the ALT kinds, so it falls to the else branch and shows as Stream A.
-                    OutputKind kok = (OutputKind)ke.Int32;
+                    OutputKind kind = (OutputKind)ke.Int32;
                     // Any ALT kind is treated as Stream B and every other kind as Stream A. The
                     // kind is then rebuilt as AM or DCLS from isAM, so Manchester, pulse and DCF77
                     // values are not kept.
-                    if (kok == OutputKind.IRIGB_ALT_DCLS || kok == OutputKind.IRIGB_ALT_MM || kok == OutputKind.IRIGB_ALT_AM)
+                    if (kind == OutputKind.IRIGB_ALT_DCLS || kind == OutputKind.IRIGB_ALT_MM || kind == OutputKind.IRIGB_ALT_AM)
                     {
-                        kok = isAM ? OutputKind.IRIGB_ALT_AM : OutputKind.IRIGB_ALT_DCLS;
+                        kind = isAM ? OutputKind.IRIGB_ALT_AM : OutputKind.IRIGB_ALT_DCLS;
                     }
                     else
                     {
-                        kok = isAM ? OutputKind.IRIGB_AM : OutputKind.IRIGB_DCLS;
+                        kind = isAM ? OutputKind.IRIGB_AM : OutputKind.IRIGB_DCLS;
                     }
                     // Stream B is set first and Stream A is its complement, so exactly one radio
                     // is checked. Each change raises rbCheckedChanged.
-                    radioStreamB.Checked = (kok == OutputKind.IRIGB_ALT_DCLS || kok == OutputKind.IRIGB_ALT_MM || kok == OutputKind.IRIGB_ALT_AM);
+                    radioStreamB.Checked = (kind == OutputKind.IRIGB_ALT_DCLS || kind == OutputKind.IRIGB_ALT_MM || kind == OutputKind.IRIGB_ALT_AM);
                     radioStreamA.Checked = !radioStreamB.Checked;
                     // OldValue stores Stream A's state as "True" or "False". GetType compares
                     // against this baseline to decide whether anything changed.
                     if (!UpdateOnly)
                         me.OldValue = radioStreamA.Checked.ToString();
 
-                    if (kok == OutputKind.IRIGB_ALT_AM || kok == OutputKind.IRIGB_AM)
+                    if (kind == OutputKind.IRIGB_ALT_AM || kind == OutputKind.IRIGB_AM)
                     {
                         me.OldValue = radioStreamA.Checked.ToString();
                     }
 
                     // The tab title is taken from the normalised kind, not the raw device value.
-                    MyName = GetTypeString(kok);
+                    MyName = GetTypeString(kind);
                     WindowUpdater.Invoke();
                     MyChangeFunct.Invoke(me.GetVariableNames, me.OldValue, radioStreamA.Checked.ToString());
                 }

@@ -276,8 +276,6 @@ namespace Solrenor.UnitWindow
             //Set these invisable.  The objects before are enabled, but the device ignores the setting.
             this.cbIndependentSlaves.Visible = false;
 
-            //This will also set the current group to the one we have access rights to.
-            //Otherwise we might start with a blank window and missing the event.
             this.SetAccessRights();
             this.CheckFieldAvailability(false);
         }
@@ -476,12 +474,7 @@ namespace Solrenor.UnitWindow
         public UserTabControl GetPage(string page)
         {
             // Expects a current group; with no network groups CurrentGroup stays null.
-            Control found = CurrentGroup.Find(page);
-            if (found != null && found is UserTabControl)
-            {
-                return (UserTabControl)found;
-            }
-            return null;
+            return CurrentGroup.Find(page);
         }
 
         /// <summary>
@@ -505,7 +498,7 @@ namespace Solrenor.UnitWindow
         }
 
         /// <summary>
-        /// Set current group this is called only by the tab change event in the network summary tree.
+        /// Sets the current group by its name.
         /// </summary>
         /// <param name="newGroup">The string of the new group.</param>
         private void setCurrentGroup(string newGroup)

@@ -885,10 +885,10 @@ namespace Solrenor.UnitWindow
                 return;
             }
 
-            KavElement TempBool;
-            if (NewData.TryGetValue(me.VariableNames[0], out TempBool) && TempBool.IsValid)
+            KavElement element;
+            if (NewData.TryGetValue(me.VariableNames[0], out element) && element.IsValid)
             {
-                uint holdValue = TempBool.UInt32;
+                uint holdValue = element.UInt32;
                 int minDiff = Int32.MaxValue;
                 int comboIndex = 0;
 
@@ -946,7 +946,6 @@ namespace Solrenor.UnitWindow
                 return;
             }
 
-            uint getSeconds;
             if (FetchAll || (me.OldValue != null && me.OldValue != locK.Text))
             {
                 // Index 0 ("off") and no selection (-1) are both written as 0 seconds.
@@ -956,8 +955,7 @@ namespace Solrenor.UnitWindow
                     return;
                 }
 
-                getSeconds = ntpIntervals[locK.SelectedIndex - 1];
-                data.Set(me.VariableNames[0], getSeconds);
+                data.Set(me.VariableNames[0], ntpIntervals[locK.SelectedIndex - 1]);
             }
         }
 
@@ -969,27 +967,27 @@ namespace Solrenor.UnitWindow
         private void SetMd5Value(UserElement me, KavSet NewData, bool UpdateOnly)
         {
             int md5Key = GetArrayIndex(me.VariableNames.First());
-            KavElement TempBool;
+            KavElement element;
             byte[] TempByteArray = null;
-            if (NewData.TryGetValue(me.VariableNames[0], out TempBool))
+            if (NewData.TryGetValue(me.VariableNames[0], out element))
             {
-                if (TempBool.IsValid)
-                    TempByteArray = TempBool.ByteArray;
+                if (element.IsValid)
+                    TempByteArray = element.ByteArray;
                 // An invalid or missing value still builds a key from a null array, so the slot is
                 // filled and the handlers can use it.
-                NTPKey dummy = new NTPKey(TempByteArray);
+                NTPKey key = new NTPKey(TempByteArray);
                 if (!UpdateOnly)
                 {
-                    me.OldValue = dummy.ToString();
+                    me.OldValue = key.ToString();
                 }
-                NTPKeys[md5Key - 1] = dummy;
-                dummy.CurrentHex = !dummy.IsAscii;
+                NTPKeys[md5Key - 1] = key;
+                key.CurrentHex = !key.IsAscii;
                 CheckBox hexBox = (CheckBox)panelKeys.Controls.Find(string.Format("cbHex{0}", md5Key), false)[0];
                 noUpdate = true;
-                ((TextBox)me.Controls.First()).Text = dummy.ToString();
-                hexBox.Checked = dummy.CurrentHex;
+                ((TextBox)me.Controls.First()).Text = key.ToString();
+                hexBox.Checked = key.CurrentHex;
                 noUpdate = false;
-                MyChangeFunct(me.GetVariableNames, me.OldValue, dummy.ToString());
+                MyChangeFunct(me.GetVariableNames, me.OldValue, key.ToString());
             }
         }
 
@@ -1076,19 +1074,19 @@ namespace Solrenor.UnitWindow
         {
             CheckBox locK = (CheckBox)sender;
             UserElement locUserElement = MyStaticElements[locK.Name];
-            CheckBox SLAVE1kTDOFEnable = (CheckBox)locUserElement.Controls[0];
+            CheckBox enableBox = (CheckBox)locUserElement.Controls[0];
             LogComboBox locM = (LogComboBox)locUserElement.Controls[1];
             string newHoldValueText = "off";
-            if (SLAVE1kTDOFEnable.Checked)
+            if (enableBox.Checked)
             {
                 newHoldValueText = locM.SelectedText;
             }
             // Hiding the log combo while unchecked means "off" is reported as the new value.
-            locM.Visible = SLAVE1kTDOFEnable.Checked;
-            if (SLAVE1kTDOFEnable.Name == "cbSendMulticasts")
+            locM.Visible = enableBox.Checked;
+            if (enableBox.Name == "cbSendMulticasts")
             {
-                lMulticastIpAddress.Enabled = SLAVE1kTDOFEnable.Checked;
-                ipMulticast.Enabled = SLAVE1kTDOFEnable.Checked;
+                lMulticastIpAddress.Enabled = enableBox.Checked;
+                ipMulticast.Enabled = enableBox.Checked;
             }
 
             if (locUserElement.OldValue == null)
@@ -1211,8 +1209,8 @@ namespace Solrenor.UnitWindow
                 }
                 else
                 {
-                    UTF8Encoding holdString = new UTF8Encoding();
-                    NTPKeys[keyIndex].Raw = holdString.GetBytes(locT.Text.ToArray());
+                    UTF8Encoding utf8 = new UTF8Encoding();
+                    NTPKeys[keyIndex].Raw = utf8.GetBytes(locT.Text.ToArray());
                 }
 
                 // The first edit records the pre-edit value as OldValue, if SetMd5Value has not
@@ -1264,8 +1262,8 @@ namespace Solrenor.UnitWindow
                 }
                 else
                 {
-                    UTF8Encoding holdString = new UTF8Encoding();
-                    byteArray = holdString.GetBytes(tempString);
+                    UTF8Encoding utf8 = new UTF8Encoding();
+                    byteArray = utf8.GetBytes(tempString);
                 }
                 if (byteArray != null && byteArray.Length > MaxKeyLength)
                 {

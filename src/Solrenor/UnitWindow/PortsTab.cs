@@ -283,8 +283,7 @@ namespace Solrenor.UnitWindow
         {
             //Intelligently build IRIG ports
             int MaxIrig = 1;
-            string BaseString;
-            while (configNew.Accessable(BaseString = string.Format("output.irig.binary_seconds.{0}", MaxIrig++))) ;
+            while (configNew.Accessable(string.Format("output.irig.binary_seconds.{0}", MaxIrig++))) ;
             MaxIrig -= 2;
 
 

@@ -208,17 +208,17 @@ namespace Solrenor.UnitWindow
                 return;
             try
             {
-                uint num1 = kavElement.UInt32;
-                int num2 = 0;
+                uint mode = kavElement.UInt32;
+                int index = 0;
                 // The comparison is on the raw bits cast to int. This gives the same result as
                 // comparing the uint, because 181 fits in both types.
-                if ((int)num1 == 181)
-                    num2 = 1;
+                if ((int)mode == 181)
+                    index = 1;
                 // A full load also records the displayed text as the baseline, so GetDegradation
                 // can spot later edits.
                 if (!UpdateOnly)
-                    me.OldValue = control.Items[num2].ToString();
-                control.SelectedIndex = num2;
+                    me.OldValue = control.Items[index].ToString();
+                control.SelectedIndex = index;
                 // Reports the baseline and the current text so the owner can flag a pending
                 // change. When both are equal, nothing has changed.
                 this.MyChangeFunct(me.GetVariableNames, me.OldValue, control.Text);

@@ -169,23 +169,23 @@ namespace Solrenor.UnitWindow
 
         void GetTimeInterval(UserElement me, KavSet data, bool FetchAll)
         {
-            uint id;
+            uint hundredths;
             try
             {
                 // Controls[0..3] must be hours, minutes, seconds and hundredths, in the order
                 // given when the element was registered. For example, 1:00:02.05 gives 360000 +
                 // 200 + 5 = 360205.
-                id = Convert.ToUInt32(me.Controls[0].Text) * 360000 + Convert.ToUInt32(me.Controls[1].Text) * 6000 + Convert.ToUInt32(me.Controls[2].Text) * 100 + Convert.ToUInt32(me.Controls[3].Text);
+                hundredths = Convert.ToUInt32(me.Controls[0].Text) * 360000 + Convert.ToUInt32(me.Controls[1].Text) * 6000 + Convert.ToUInt32(me.Controls[2].Text) * 100 + Convert.ToUInt32(me.Controls[3].Text);
             }
             catch (OverflowException)
             {
-                id = 1;
+                hundredths = 1;
             }
             // A value is written only when FetchAll is set, or when a baseline was recorded on
             // load and the value differs from it.
-            if (FetchAll || me.OldValue != null && me.OldValue != id.ToString())
+            if (FetchAll || me.OldValue != null && me.OldValue != hundredths.ToString())
             {
-                data.Set(me.VariableNames.First(), (UInt32)id);
+                data.Set(me.VariableNames.First(), hundredths);
             }
         }
 
@@ -238,12 +238,12 @@ namespace Solrenor.UnitWindow
 
         void GetFrequency(UserElement me, KavSet data, bool FetchAll)
         {
-            ComboBox group = (ComboBox)me.Controls.First();
-            if (group.Text != "")
+            ComboBox combo = (ComboBox)me.Controls.First();
+            if (combo.Text != "")
             {
-                if (FetchAll || me.OldValue != null && me.OldValue != group.Text)
+                if (FetchAll || me.OldValue != null && me.OldValue != combo.Text)
                 {
-                    data.Set(me.VariableNames.First(), Convert.ToInt32(group.Text));
+                    data.Set(me.VariableNames.First(), Convert.ToInt32(combo.Text));
                 }
             }
         }

@@ -79,7 +79,7 @@ namespace Solrenor.UnitWindow
         {
             // The tab shows only when the authenticated-access variable for this slave is present
             // in the configuration and its access is not None.
-            return (configNew.TryGetValue(CanBeVisableString, out var brain) && (brain.Access != KavElement.AccessType.None));
+            return (configNew.TryGetValue(CanBeVisableString, out var element) && (element.Access != KavElement.AccessType.None));
         }
 
         internal override void doSetIndex(KeyValuePair<string, UserElement> work, int index)

@@ -416,13 +416,13 @@ namespace Solrenor.UnitWindow
 
         private void cbSerialStrings_SelectedIndexChanged(object sender, EventArgs e)
         {
-            ComboBox Index = (ComboBox)sender;
+            ComboBox combo = (ComboBox)sender;
             // The shared change handling runs before the description is redrawn for the new
             // selection.
             cbSelectedIndexChanged(sender, e);
 
-            SetSerialString(Index.SelectedIndex);
-            SetSerialDefaults(Index.SelectedIndex);
+            SetSerialString(combo.SelectedIndex);
+            SetSerialDefaults(combo.SelectedIndex);
         }
 
         internal override void cbSelectedIndexChanged(object sender, EventArgs e)

@@ -109,9 +109,9 @@ namespace Solrenor.UnitWindow
                 {
                     BoundComboBox cb = (BoundComboBox)me_ctl;
 
-                    // Only the combo for the current mode is read, matched by its name containing
-                    // "T1", "E1" or "J1"; J1 mode matches no combo name, since both T1/J1 combos
-                    // are named "T1J1" and contain "J1".
+                    // Only the combos for the current mode are read, matched by their name
+                    // containing "T1", "E1" or "J1"; the combos named "T1J1" match both T1 and J1
+                    // mode.
                     if (cb.Name.Contains(mode))
                     {
                         // Value not set or unavailable

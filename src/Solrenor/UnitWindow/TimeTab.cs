@@ -148,18 +148,18 @@ namespace Solrenor.UnitWindow
 			List<string> alarms = null;
 			List<StatusItem> pairList = new List<StatusItem>();
 			bool ethPresent = false;
-			String s2 = "";
+			String systemSerial = "";
 			String stat = "";
 
 			if (DynamicData.TryGetValue("system.serial_number", out ret) && ret.IsValid)
 			{
-				s2 = ret.String;
+				systemSerial = ret.String;
 			}
 
 			// A separate host serial number that differs from the system serial number means that
 			// an Ethernet module sits in front of the clock. The headings below then label each
 			// serial number and firmware version by its part.
-			if (DynamicData.TryGetValue("host.serial_number", out ret) && ret.IsValid && ret.String != s2)
+			if (DynamicData.TryGetValue("host.serial_number", out ret) && ret.IsValid && ret.String != systemSerial)
 				ethPresent = true;
 
 			if (configNew.ContainsKey("system.is_ttm") && configNew["system.is_ttm"].Bool)
@@ -496,11 +496,11 @@ namespace Solrenor.UnitWindow
 				{
 					try
 					{
-						Int32 m4 = ret.Int32;
+						Int32 value = ret.Int32;
 						if (elementname.Contains("lst"))
-							lst_offset = m4;
+							lst_offset = value;
 						else if (elementname.Contains("ldt"))
-							ldt_offset = m4;
+							ldt_offset = value;
 					}
 					catch { }
 				}
@@ -590,14 +590,14 @@ namespace Solrenor.UnitWindow
 				{
 					if (NewData.TryGetValue(elementname, out ret))
 					{
-						int m4 = ret.Int32;
+						int value = ret.Int32;
 						switch (elementname.Split(new char[] { '.' }).Last())
 						{
-							case "month": time.Month = m4; state |= 1; break;
-							case "day_of_week": time.DayOfWeek = m4; state |= 2; break;
-							case "instance": time.Instance = m4; state |= 4; break;
-							case "hour": time.Hour = m4; state |= 8; break;
-							case "minute": time.Minute = m4; state |= 16; break;
+							case "month": time.Month = value; state |= 1; break;
+							case "day_of_week": time.DayOfWeek = value; state |= 2; break;
+							case "instance": time.Instance = value; state |= 4; break;
+							case "hour": time.Hour = value; state |= 8; break;
+							case "minute": time.Minute = value; state |= 16; break;
 						}
 					}
 				}
@@ -822,13 +822,13 @@ namespace Solrenor.UnitWindow
 					// This gives the same cbLstOffset index as the minute-based mapping. For
 					// +05:30 it is 5 * 4 + 30 / 15 + 48 = 70. TimeSpan gives negative offsets
 					// negative hours and minutes, so -03:30 is -12 - 2 + 48 = 34.
-					int tzHour = NewTimeZone.BaseUtcOffset.Hours * 4 + (NewTimeZone.BaseUtcOffset.Minutes / 15) + 48;
+					int lstOffsetIndex = NewTimeZone.BaseUtcOffset.Hours * 4 + (NewTimeZone.BaseUtcOffset.Minutes / 15) + 48;
 					UserElement ue;
 					int delta = (int)ar.DaylightDelta.TotalMinutes;
 					ue = MyStaticElements["LxtOffset"];
 					ue.OldValue = String.Format("{0}:{1}", NewTimeZone.BaseUtcOffset.TotalMinutes, NewTimeZone.BaseUtcOffset.TotalMinutes + ar.DaylightDelta.TotalMinutes);
 					nudDaylightSaving.Value = delta;
-					cbLstOffset.SelectedIndex = tzHour;
+					cbLstOffset.SelectedIndex = lstOffsetIndex;
 					cbDstObserved.Checked = NewTimeZone.SupportsDaylightSavingTime;
 					dstStart.SetTime(MyTimeOn, false);
 					dstEnd.SetTime(MyTimeOff, false);

@@ -229,8 +229,8 @@ namespace Solrenor.UnitWindow
         #region SetControlStyles
         public virtual void Setup()
         {
-            foreach (UserTabControl maybe in MySubTabs)
-                maybe.Setup();
+            foreach (UserTabControl subTab in MySubTabs)
+                subTab.Setup();
         }
         #endregion
 
@@ -283,8 +283,7 @@ namespace Solrenor.UnitWindow
             // Takes the span from the first digit to the last digit of the final dot-separated
             // segment, so "ch.item12" gives 12 and "a.b3x4" parses "3x4" and throws
             // FormatException. A segment with no digits gives start = -1 and Substring throws.
-            int result = System.Convert.ToInt32(subind.Substring(start, end-start+1));
-            return result;
+            return System.Convert.ToInt32(subind.Substring(start, end-start+1));
         }
 
         #region Dynamic Elements
