@@ -139,8 +139,7 @@ namespace Asn1Ber
         /// </summary>
         public string ToString(uint typeHint)
         {
-            string res = "";
-            return res;
+            return "";
         }
 
         /// <summary>
@@ -618,8 +617,8 @@ namespace Asn1Ber
             }
             BerElement result = new BerElement();
 
-            // This resolves to Set(UInt64), so the first child becomes an INTEGER holding the tag
-            // value.
+            // This resolves to Set(Int64), which passes the tag on to Set(UInt64), so the first child
+            // becomes an INTEGER holding the tag value.
             result.Set(tag);
             children.Add( result);
 
@@ -979,7 +978,7 @@ namespace Asn1Ber
             Stack<StackVal> stack = new Stack<StackVal>();
 
             while ((elt = Decode(reader, 0)) != null) {
-                if (elt.Tag == 0 && lastDecodedLength == 0) {
+                if (elt.Tag == BerTag.UniversalEoc && lastDecodedLength == 0) {
                     if (stack.Count() > 0) {
                         stack.Pop();
                     }
@@ -1018,7 +1017,7 @@ namespace Asn1Ber
             BerElement res = null;
 
             uint current;
-            uint pos = 0;
+            uint tag = 0;
             uint length = 0;
             uint current_length = 0;
             uint dataPos = 0;
@@ -1044,8 +1043,8 @@ namespace Asn1Ber
                 {
                     case DecodeState.TagFirst:
                         {
-                            pos = current;
-                            if ((pos & 0x1f) == 0x1f)
+                            tag = current;
+                            if ((tag & 0x1f) == 0x1f)
                             {
                                 state = DecodeState.TagSub;
                                 length = 0;
@@ -1064,7 +1063,7 @@ namespace Asn1Ber
                             length |= (current & 0x7f);
                             if ((current & 0x80) == 0)
                             {
-                                pos |= (length << 8);
+                                tag |= (length << 8);
                                 state = DecodeState.LengthFirst;
                             }
                         }
@@ -1110,14 +1109,14 @@ namespace Asn1Ber
                 }
             }
 
-            if ((expectedTag != 0) && (expectedTag != pos))
+            if ((expectedTag != 0) && (expectedTag != tag))
             {
                 return null;
             }
             
-            if ((pos & 0x20) != 0)
+            if ((tag & 0x20) != 0)
             {
-                res = new BerElement(pos);
+                res = new BerElement(tag);
             }
             else
             {
@@ -1147,7 +1146,7 @@ namespace Asn1Ber
                     }
                 }
 
-                res = new BerElement(pos);
+                res = new BerElement(tag);
                 res.RawData = data;
             }
 

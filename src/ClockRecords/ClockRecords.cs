@@ -188,8 +188,7 @@ namespace ClockRecords
                     r.Read();
                 }
 
-                string unescaped = unescape(r);
-                items.Add(unescaped);
+                items.Add(unescape(r));
 
                 // At end of stream Read returns -1, which becomes the char U+FFFF and falls into
                 // the end-of-line branch.

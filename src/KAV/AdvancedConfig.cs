@@ -854,7 +854,6 @@ namespace KAV
         {
             var reader = new StreamReader(source, Encoding.UTF8);
 
-            string gparse = null;
             bool objects = false;
             try
             {
@@ -863,8 +862,7 @@ namespace KAV
                     var line = reader.ReadLine().Trim();
                     if (line.Length > 0 && line.StartsWith("OBJECTS:"))
                     {
-                        gparse = line.Substring(8).Trim();
-                        settings.Set("system.config_target", gparse, KavElement.Base.String);
+                        settings.Set("system.config_target", line.Substring(8).Trim(), KavElement.Base.String);
                         settings.SetAccess("system.config_target", KavElement.AccessType.ReadOnly, 0);
                         objects = true;
                     }

@@ -431,7 +431,7 @@ namespace KAV {
                 if (payload != null && !int.TryParse(payload, out result)) {
                     // Same fallback as UInt32: "True" gives 1, other unparsable text gives 2, and
                     // a null payload gives 0.
-                    return Bool ? (int)1 : (int)2;   // Support old (broken) integers that were sent as numbers.
+                    return Bool ? 1 : 2;   // Support old (broken) integers that were sent as numbers.
                 }
                 return result;
             }

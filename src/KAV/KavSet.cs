@@ -157,14 +157,11 @@ namespace KAV
         /// </summary>
         public KavElement TryGetValue(string key)
         {
-            KavElement work;
-
             if (!Accessable(key))
             {
                 return null;
             }
-            work = this[key];
-            return work;
+            return this[key];
         }
 
         public bool TryGetValueNP(string key, out KavElement work)
@@ -566,14 +563,14 @@ namespace KAV
                     continue;
                 }
 
-                int looks = string.Compare(st.Current, se.Current);
-                if (looks < 0)
+                int order = string.Compare(st.Current, se.Current);
+                if (order < 0)
                 {
                     iDel.Add(st.Current, this[st.Current]);
                     readyT = st.MoveNext();
                     continue;
                 }
-                if (looks > 0)
+                if (order > 0)
                 {
                     iAdd.Add(se.Current, compare[se.Current]);
                     readyC = se.MoveNext();

@@ -44,16 +44,16 @@ namespace ListViewSorter
 			listviewY = (ListViewItem)y;
 
 			//Try and special case things, "add..." is always bottom.
-			bool nullx = (listviewX.Text == "add...");
-			bool nully = (listviewY.Text == "add...");
+			bool isAddRowX = (listviewX.Text == "add...");
+			bool isAddRowY = (listviewY.Text == "add...");
 
 			// "add..." sorts after every other item whatever the sort order.
-			if (nullx || nully)
+			if (isAddRowX || isAddRowY)
 			{
-				if (!nullx)
+				if (!isAddRowX)
 					return -1;
     
-				if (!nully)
+				if (!isAddRowY)
 					return 1;
     
 				return 0;	// If they are the same, they are both "add...".

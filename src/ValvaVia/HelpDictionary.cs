@@ -72,7 +72,6 @@ namespace ValvaVia
                                 // Trimmed text is appended.
                                 builder.AppendLine(line.Substring(startsection, starttag - 1 - startsection).Trim());
                                 String s = builder.ToString();
-                                // Sections with no text are not stored.
                                 if (s.Length > 0 && !dict.helpDict.ContainsKey(curr)) dict.helpDict.Add(curr, builder.ToString());
                                 curr = null;
                                 starttag = -1;
