@@ -2401,13 +2401,6 @@ namespace Comms
                     case 1:
                         if (outputQueue.TryDequeue(out outgoingMessage))
                         {
-                            /* The poison pill signals us to close */
-                            if (outgoingMessage == null)
-                            {
-                                conn.Close();
-                                return;
-                            }
-
                             // A request expecting a reply is sent twice, 10 ms apart, to cover a
                             // first packet lost on the network.
                             conn.Send(outgoingMessage.request.payload, outgoingMessage.request.payload.Length, outgoingMessage.request.talker);

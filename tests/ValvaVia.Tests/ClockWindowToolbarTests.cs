@@ -146,7 +146,7 @@ namespace ValvaVia.Tests
         }
 
         /// <summary>A step that presses the button with that text on a form of that type name.</summary>
-        static Func<Form, bool> Press(string formType, string button, Action<Form> before = null)
+        internal static Func<Form, bool> Press(string formType, string button, Action<Form> before = null)
         {
             return form =>
             {

@@ -196,12 +196,7 @@ namespace ValvaVia.Tests
                 try
                 {
                     clock.Legacy = null;
-                    using (var dialogs = new Dialogs(form =>
-                    {
-                        Button close = AllControls(form).OfType<Button>().FirstOrDefault(x => x.Text == "Close");
-                        close?.PerformClick();
-                        return close != null;
-                    }))
+                    using (var dialogs = new Dialogs(ClockWindowToolbarTests.Press("CommsActionInProgress", "Close")))
                     {
                         Click(editor, "pbRefresh_Click");
                         Assert.Equal("CommsActionInProgress: Refresh: Refresh Settings: Failed.", dialogs.Seen.Single());
