@@ -672,7 +672,8 @@ namespace Comms
 				}
 
 				// send notification event
-				ret(this, new NotificationEventArgs(keys));
+				if (ret != null)
+					ret(this, new NotificationEventArgs(keys));
 			}
 			return true;
 		}
@@ -726,7 +727,7 @@ namespace Comms
 					if (tact.result != Result.SUCCESS)
 					{
 						tact.ev.Set();
-						return (tact.result != Result.CANCELLED);
+						return (tact.result == Result.CANCELLED);
 					}
 				}
 				if (conn is ClockConnectionRCM && tact.inputArgs.ContainsKey("source.test.time"))
@@ -864,7 +865,7 @@ namespace Comms
 				{
 					tact.result = transactionResult = res.Item1;
 					tact.ev.Set();
-					return (tact.result != Result.CANCELLED);
+					return false;
 				}
 				// Trailing 0xFF bytes are dropped before decoding. Only the bytes that remain are
 				// treated as banner text.
@@ -947,11 +948,12 @@ namespace Comms
 			}
 
 			// The login banner is read as a file, not as a value. GetLoginBanner removes it from
-			// inputArgs, and a banner-only request then succeeds with no device Get.
+			// inputArgs, and a banner-only request then succeeds with no device Get. A failed read
+			// ends the request with its result, and only a cancel is not a comms failure.
 			if (tact.inputArgs.ContainsKey("system.login_banner"))
 			{
 				if (!GetLoginBanner(tact))
-					return false;
+					return tact.result == Result.CANCELLED;
 			}
 			if (tact.inputArgs.Count == 0)
 			{

@@ -97,6 +97,36 @@ namespace ValvaVia.Tests
         }
 
         [Fact]
+        public void ACancelledBannerStoreOrReadKeepsTheSession()
+        {
+            Dispatcher dispatcher = LogInAdmin();
+            clock.Stop();
+            try
+            {
+                var change = new KavSet();
+                change.Set("system.login_banner", "Authorised users only");
+                var store = dispatcher.Set(change);
+                Thread.Sleep(500);
+                dispatcher.Cancel();
+                Assert.Equal(Result.CANCELLED, store.Result);
+                dispatcher.UpdateSessionObjects(new KavSet()); // answered once the manager has dealt with the cancel
+                Assert.True(dispatcher.Online);
+
+                var read = dispatcher.Get(new KavSet("system.login_banner"));
+                Thread.Sleep(500);
+                dispatcher.Cancel();
+                Assert.Equal(Result.CANCELLED, read.Result);
+                dispatcher.UpdateSessionObjects(new KavSet());
+                Assert.True(dispatcher.Online);
+            }
+            finally
+            {
+                clock.Start();
+                dispatcher.Disassociate(null);
+            }
+        }
+
+        [Fact]
         public void SetValueIsHeldAndReadBack()
         {
             Dispatcher dispatcher = LogInAdmin();
