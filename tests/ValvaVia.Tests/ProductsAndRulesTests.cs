@@ -256,6 +256,8 @@ namespace ValvaVia.Tests
         [InlineData("ptp.port.delay_mechanism.1", 5, "PTP Delay Mechanism 1", "* bad value (5)")]
         // A unit after ';' converts the value and is printed after it.
         [InlineData("group.session_timeout.2", 300, "Group 2 Session Timeout", "5 Minutes")]
+        // An element present but not valid shows empty, with no unit.
+        [InlineData("group.session_timeout.2", null, "Group 2 Session Timeout", "")]
         // An object without a formatter is shown under its own name, as it is.
         [InlineData("system.unitname", "clock-1", "system.unitname", "clock-1")]
         public void FormatterGivesNameAndText(string key, object value, string name, string text)

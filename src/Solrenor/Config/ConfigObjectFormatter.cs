@@ -336,9 +336,10 @@ namespace Solrenor.Config
             }
           }
         }
-        if (FormattUnit_ != null)
+        // Empty text (an element present but not valid) and the boolean "invert" flag take no unit.
+        if (FormattUnit_ != null && result.Length > 0 && FormattUnit_ != "invert")
           result = unitConversion(result, FormattUnit_,out PrintUnit_);                  // this is a formatting operation with the unit of measure
-        if (PrintUnit_ != null)
+        if (PrintUnit_ != null && result.Length > 0 && PrintUnit_ != "invert")
           return string.Format("{0} {1}", result, result != "1" ? PrintUnit_ + 's' : PrintUnit_); // this is output with the unit of measure, not a formatting operation
       }
       else
