@@ -514,6 +514,7 @@ namespace ValvaVia.Tests
                     Answering(form =>
                     {
                         Assert.Equal("admin", Find<TextBox>(form, "tbSecurityName").Text);
+                        Assert.True(Find<ComboBox>(form, "cbType").Items.Count > 1); // a full list still lets a row change its type
                         Find<TextBox>(form, "tbSecurityName").Text = "monitor";
                         Find<Button>(form, "bOK").PerformClick();
                     }, () => Call(tab, "EditSubscription", tab, EventArgs.Empty));

@@ -331,11 +331,11 @@ namespace Solrenor.UnitWindow
 
         private UInt32 AvailableSubscriptionTypes(ListViewItem selected)
         {
-            // Returns a bit mask of subscription types the dialog may offer. It returns 0 once the
-            // list is full, and 0xff (no restriction) on devices without v2 networking.
+            // Returns a bit mask of subscription types the dialog may offer. It returns 0 for a new
+            // entry once the list is full, and 0xff (no restriction) on devices without v2 networking.
             UInt32 mask = 0xff;
 
-            if (lvSubscription.Items.Count >= MaxSubscriptions)
+            if (selected == null && lvSubscription.Items.Count >= MaxSubscriptions)
             {
                 return 0;
             }
