@@ -176,8 +176,8 @@ namespace ValvaVia
 					.StartNew(() =>
 					{
 						bool cont = true;
-						// This loop exits only when Get returns OK. A CANCELLED result sets cont
-						// but does not break, so the loop keeps retrying until a Get succeeds.
+						// This loop retries until Get returns OK, or CANCELLED once the dialog's
+						// Cancel was pressed.
 						while (true)
 						{
 							Result result = dispatcher.Get(null).Result;
@@ -188,6 +188,7 @@ namespace ValvaVia
 							if (result == Result.CANCELLED)
 							{
 								cont = false;
+								break;
 							}
 						}
 						//
@@ -401,7 +402,7 @@ namespace ValvaVia
 				ClockConnectionInfo info = (ClockConnectionInfo)lvUnit.SelectedItems[0].Tag;
 				if (info.Protocol != ClockConnectionProtocol.Password)
 				{
-					using (CommsActionInProgress wnd = new CommsActionInProgress("Connecting", "Establising Connection..."))
+					CommsActionInProgress wnd = new CommsActionInProgress("Connecting", "Establising Connection...");
 					{
 						Task.Factory
 						.StartNew(() => {
@@ -610,8 +611,8 @@ namespace ValvaVia
 							}));
 						});
 
-						// The window is shown modeless, so the using block can dispose it while
-						// the worker is still running. The worker closes it through Invoke.
+						// The window is shown modeless; the worker closes it through Invoke,
+						// which also disposes it.
 						wnd.Show(this);
 					}
 				}

@@ -322,6 +322,28 @@ namespace ValvaVia.Tests
         }
 
         [Fact]
+        public void ConfigureShowsItsBusyWindowUntilAnAwayClockGivesUp()
+        {
+            AddStandIn();
+            clock.Stop();
+            try
+            {
+                using (var fail = new Answers(Answer("frmSimpleMessage", "Ok")))
+                {
+                    Call("pbConfigure_Click");
+                    PumpUntil(() => false, 1000);
+                    Assert.Contains(Application.OpenForms.OfType<Solrenor.Windows.CommsActionInProgress>(), x => x.Visible && x.Text == "Connecting");
+                    Assert.True(PumpUntil(() => fail.Done));
+                }
+                Assert.Empty(Application.OpenForms.OfType<Solrenor.Windows.CommsActionInProgress>());
+            }
+            finally
+            {
+                clock.Start();
+            }
+        }
+
+        [Fact]
         public void ClosingTheMainWindowEndsTheDispatcherOfARefusedLogIn()
         {
             AddStandIn();
@@ -457,6 +479,13 @@ namespace ValvaVia.Tests
                 {
                     Assert.True(PumpUntil(() => lost.Done, 60000));
                     Assert.False(dispatcher.Online);
+
+                    // Reconnecting while the clock is still away: Cancel gives up, and the program says so.
+                    using (var giveUp = new Answers(Answer("CommsActionInProgress", "Cancel"), Answer("frmSimpleMessage", "Ok")))
+                    {
+                        typeof(MainWind).GetMethod("Reconnect", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, new object[] { editor, dispatcher, false });
+                        Assert.True(PumpUntil(() => giveUp.Done, 30000));
+                    }
                 }
                 finally
                 {
