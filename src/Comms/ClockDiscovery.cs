@@ -435,7 +435,7 @@ namespace Comms
                             // to absorb the duplicate reply.
                             if (t.Wait((Int32)(timeout - w.ElapsedMilliseconds)) && !found)
                                 {
-                                result = ProcessDiscoveryResult(null, u, t.Result, info.Protocol, rep, info.RemoteAddress);
+                                result = ProcessDiscoveryResult(null, u, t.Result, info.Protocol, stt.e, info.RemoteAddress);
                                 // Replies from other clocks that share the broadcast are
                                 // discarded.
                                 if (result != null && result.ClockId == info.ClockId)
