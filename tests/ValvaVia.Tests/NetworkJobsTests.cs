@@ -100,24 +100,21 @@ namespace ValvaVia.Tests
         public void ACancelledBannerStoreOrReadKeepsTheSession()
         {
             Dispatcher dispatcher = LogInAdmin();
+            void CancelKeepsTheSession(System.Threading.Tasks.Task<Result> request)
+            {
+                Thread.Sleep(500);
+                dispatcher.Cancel();
+                Assert.Equal(Result.CANCELLED, request.Result);
+                dispatcher.UpdateSessionObjects(new KavSet()); // answered once the manager has dealt with the cancel
+                Assert.True(dispatcher.Online);
+            }
             clock.Stop();
             try
             {
                 var change = new KavSet();
                 change.Set("system.login_banner", "Authorised users only");
-                var store = dispatcher.Set(change);
-                Thread.Sleep(500);
-                dispatcher.Cancel();
-                Assert.Equal(Result.CANCELLED, store.Result);
-                dispatcher.UpdateSessionObjects(new KavSet()); // answered once the manager has dealt with the cancel
-                Assert.True(dispatcher.Online);
-
-                var read = dispatcher.Get(new KavSet("system.login_banner"));
-                Thread.Sleep(500);
-                dispatcher.Cancel();
-                Assert.Equal(Result.CANCELLED, read.Result);
-                dispatcher.UpdateSessionObjects(new KavSet());
-                Assert.True(dispatcher.Online);
+                CancelKeepsTheSession(dispatcher.Set(change));
+                CancelKeepsTheSession(dispatcher.Get(new KavSet("system.login_banner")));
             }
             finally
             {
